@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+
+namespace HealthMonitor
+{
+    /// <summary>
+    /// LinkedList with a movable current node. Next and Previous wrap around the ends, and every
+    /// Add method moves the cursor to the node it inserts.
+    /// </summary>
+    class AwareLinkedList<T> : IDisposable
+    {
+        LinkedList<T> mainList;
+        LinkedListNode<T> currentNode;
+
+        bool disposed = false;
+
+
+        public AwareLinkedList(LinkedList<T> orig)
+        {
+            mainList = orig;
+
+            // For an empty list the cursor starts null.
+            currentNode = mainList.First;
+        }
+
+        /// <summary>
+        /// Clears the list passed to the constructor as well. After disposal, any member that
+        /// touches the list throws NullReferenceException.
+        /// </summary>
+        public virtual void Dispose(bool disposing)
+        {
+            if(!disposed)
+            {
+                if(disposing)
+                {
+                    // dispose
+                }
+
+                // nul all fields
+                mainList.Clear();
+                mainList = null;
+                currentNode = null;
+
+
+                // set disposed
+                disposed = true;
+
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        ~AwareLinkedList()
+        {
+            Dispose(false);
+        }
+
+        public T Next()
+        {
+            // Moves the current position to the next node then returns the current nodes value
+            if (currentNode == null)
+                return default(T);
+
+            // With A, B, C and the cursor on C, Next returns A.
+            currentNode = currentNode.Next;
+
+            if (currentNode == null)
+            {
+                currentNode = mainList.First;
+            }
+
+            return currentNode.Value;
+        }
+
+        public T Current()
+        {
+            if (currentNode == null)
+                return default(T);
+
+            return currentNode.Value;
+        }
+
+        public T Previous()
+        {
+            if (currentNode == null)
+                return default(T);
+
+            // With A, B, C and the cursor on A, Previous returns C.
+            currentNode = currentNode.Previous;
+
+            if (currentNode == null)
+            {
+                currentNode = mainList.Last;
+            }
+            return currentNode.Value;
+        }
+
+        public void AddLast(T obj)
+        {
+            mainList.AddLast(obj);
+            currentNode = mainList.Last;
+        }
+
+        public void AddFirst(T obj)
+        {
+            mainList.AddFirst(obj);
+            currentNode = mainList.First;
+        }
+
+        public void AddBeforeCurrent(T obj)
+        {
+            if (currentNode != null)
+            {
+                mainList.AddBefore(currentNode, obj);
+                currentNode = currentNode.Previous;
+            }
+            else
+            {
+                mainList.AddFirst(obj);
+                currentNode = mainList.First;
+            }
+        }
+
+        public void AddAfterCurrent(T obj)
+        {
+            if (currentNode != null)
+            {
+                mainList.AddAfter(currentNode, obj);
+                currentNode = currentNode.Next;
+            }
+            else
+            {
+                mainList.AddLast(obj);
+                currentNode = mainList.Last;
+            }
+        }
+
+        /// <summary>
+        /// Returns the live list; changes made through it do not move the cursor.
+        /// </summary>
+        public LinkedList<T> GetList()
+        {
+            return mainList;
+        }
+
+        /// <summary>
+        /// Throws InvalidOperationException on an empty list.
+        /// </summary>
+        public void DeleteLast()
+        {
+            mainList.RemoveLast();
+        }
+
+        public void DeleteFirst()
+        {
+            mainList.RemoveFirst();
+        }
+
+        /// <summary>
+        /// The cursor must have a predecessor: on the first node it becomes null, and the Remove
+        /// line then throws NullReferenceException.
+        /// </summary>
+        public void DeleteCurrent()
+        {
+            currentNode = currentNode.Previous;
+            if(mainList.Count > 0)
+                mainList.Remove(currentNode.Next);
+        }
+
+        public int Count { get { return mainList.Count; } }
+    }
+}

@@ -1,0 +1,17 @@
+using HealthMonitor;
+
+namespace HealthMonitor
+{
+    /// <summary>
+    /// Has no state or behaviour beyond a parameterless constructor.
+    /// </summary>
+    class ConfigurationManager
+    {
+        public ConfigurationManager()
+        {
+        }
+
+    }   
+
+ 
+}

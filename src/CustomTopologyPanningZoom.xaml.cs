@@ -1,0 +1,17 @@
+namespace HealthMonitor {
+    using System.Windows;
+    using System.Windows.Controls;
+    
+    
+    /// <summary>
+    /// CustomTopologyPanningZoom
+    /// </summary>
+    public partial class CustomTopologyPanningZoom : System.Windows.Controls.UserControl {
+        
+        public CustomTopologyPanningZoom() {
+            // Creates the device list, map grid and ZoomBorder from XAML. Named elements are null
+            // before this call.
+            InitializeComponent();
+        }
+    }
+}

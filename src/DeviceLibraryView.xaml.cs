@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace HealthMonitor
+{
+    public partial class DeviceLibraryView : Page
+    {
+        /// <summary>
+        /// Builds the page from its XAML; this page's code holds no other logic.
+        /// </summary>
+        public DeviceLibraryView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using System.Data.SqlServerCe;
+using System.Net.NetworkInformation;
+
+
+namespace HealthMonitor
+{
+    /// <summary>
+    /// Interaction logic for Log.xaml
+    /// </summary>
+    public partial class Log : Page
+    {
+        /// <summary>
+        /// Only loads the XAML; the page's behaviour comes from the view model bound to it.
+        /// </summary>
+        public Log()
+        {
+            InitializeComponent();
+        }
+    }
+
+    /// <summary>
+    /// Interaction logic for LogConfiguration.xaml
+    /// </summary>
+    public partial class LogConfiguration : Page
+    {
+        /// <summary>
+        /// Only loads the XAML; filters and sorting are handled by LogConfigurationViewModel.
+        /// </summary>
+        public LogConfiguration()
+        {
+            InitializeComponent();
+        }
+    }
+}
