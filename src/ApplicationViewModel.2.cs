@@ -10,7 +10,7 @@ using System.Net;
 using System.Net.Mail;
 
 using System.Data.Entity;
-using HealthMonitor.Model;
+using HealthMonitor.Models;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Permissions;
 namespace HealthMonitor
@@ -320,23 +320,23 @@ namespace HealthMonitor
             // already applied to it.
             if (SortedAllList == null || SortedAllList.Count != AllList.Count)
             {
-                SortedAllList = new List<NetObserver.all>(AllList);
+                SortedAllList = new List<all>(AllList);
             }
             if (SortedSnmpList == null || SortedSnmpList.Count != SNMPList.Count)
             {
-                SortedSnmpList = new List<NetObserver.snmp>(SNMPList);
+                SortedSnmpList = new List<snmp>(SNMPList);
             }
             if (SortedTcpList == null || SortedTcpList.Count != TcpList.Count)
             {
-                SortedTcpList = new List<NetObserver.tcp>(TcpList);
+                SortedTcpList = new List<tcp>(TcpList);
             }
             if (SortedUdpList == null || SortedUdpList.Count != UdpList.Count)
             {
-                SortedUdpList = new List<NetObserver.udp>(UdpList);
+                SortedUdpList = new List<udp>(UdpList);
             }
             if (SortedSyslogList == null || SortedSyslogList.Count != SyslogList.Count)
             {
-                SortedSyslogList = new List<NetObserver.syslog>(SyslogList);
+                SortedSyslogList = new List<syslog>(SyslogList);
             }
 
             // The copies are emptied only when filters exist, because each filter below appends
@@ -429,11 +429,11 @@ namespace HealthMonitor
             {
                 // With date sorting off, the lists are sorted ascending in place. List.Sort is not
                 // stable, so messages with equal timestamps may swap.
-                SortedAllList.Sort((NetObserver.all x, NetObserver.all y) => DateTime.Compare(x.Date, y.Date));
-                SortedSnmpList.Sort((NetObserver.snmp x, NetObserver.snmp y) => DateTime.Compare(x.Date, y.Date));
-                SortedTcpList.Sort((NetObserver.tcp x, NetObserver.tcp y) => DateTime.Compare(x.Date, y.Date));
-                SortedUdpList.Sort((NetObserver.udp x, NetObserver.udp y) => DateTime.Compare(x.Date, y.Date));
-                SortedSyslogList.Sort((NetObserver.syslog x, NetObserver.syslog y) => DateTime.Compare(x.Date, y.Date));
+                SortedAllList.Sort((all x, all y) => DateTime.Compare(x.Date, y.Date));
+                SortedSnmpList.Sort((snmp x, snmp y) => DateTime.Compare(x.Date, y.Date));
+                SortedTcpList.Sort((tcp x, tcp y) => DateTime.Compare(x.Date, y.Date));
+                SortedUdpList.Sort((udp x, udp y) => DateTime.Compare(x.Date, y.Date));
+                SortedSyslogList.Sort((syslog x, syslog y) => DateTime.Compare(x.Date, y.Date));
             }
         }
         public void SortLog ()

@@ -12,7 +12,6 @@ using System.Net.Sockets;
 using System.ServiceModel.Discovery;
 using System.Linq;
 using System.Windows.Forms;
-using BRATAVANLib;
 using HealthMonitor.Helpers;
 
 using System.Security.AccessControl;
@@ -647,31 +646,31 @@ namespace HealthMonitor
         /// <summary>
         /// These remove callbacks act on the unsorted backing lists only.
         /// </summary>
-        public void RemoveFromNetstatAll(BRATAVANLib.all item)
+        public void RemoveFromNetstatAll(all item)
         {
             allList.Remove(item);
         }
 
 
-        public void RemoveFromNetstatSNMP(BRATAVANLib.snmp item)
+        public void RemoveFromNetstatSNMP(snmp item)
         {
             snmpList.Remove(item);
         }
 
 
-        public void RemoveFromNetstatTcp(BRATAVANLib.tcp item)
+        public void RemoveFromNetstatTcp(tcp item)
         {
             tcpList.Remove(item);
         }
 
 
-        public void RemoveFromNetstatUdp(BRATAVANLib.udp item)
+        public void RemoveFromNetstatUdp(udp item)
         {
             udpList.Remove(item);
         }
 
 
-        public void RemoveFromNetstatSyslog(BRATAVANLib.syslog item)
+        public void RemoveFromNetstatSyslog(syslog item)
         {
             syslogList.Remove(item);
         }

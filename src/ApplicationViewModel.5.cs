@@ -1,5 +1,4 @@
 using HealthMonitor;
-using HealthMonitor.FullScreenModal;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

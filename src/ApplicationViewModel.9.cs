@@ -12,7 +12,6 @@ using System.Text;
 using HealthMonitor.Properties;
 using System.Windows;
 using System.Net.Mail;
-using HealthMonitor.ViewModels;
 
 namespace HealthMonitor
 {

@@ -25,8 +25,6 @@ using System.Runtime.InteropServices;
 using System.ServiceModel.Discovery;
 using System.Linq;
 using HealthMonitor.Properties;
-using HealthMonitor.Database;
-using HealthMonitor.Database.DomainObjects;
 using System.Management;
 using System.Security.Cryptography;
 

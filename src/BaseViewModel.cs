@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Windows.Input;
 
 namespace HealthMonitor
@@ -223,7 +224,7 @@ namespace HealthMonitor
         /// separate string does not notify. propertyName must match the property's name exactly,
         /// because bindings match on that string.
         /// </summary>
-        protected bool SetField<T>(ref T field, T value, string propertyName)
+        protected bool SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             if (EqualityComparer<T>.Default.Equals(field, value)) return false;
             field = value;

@@ -1,6 +1,4 @@
-using HealthMonitor.HelpersClasses;
-using HealthMonitor.HelpersClasses.DBUtils;
-using HealthMonitor.HelpersClasses.EventArgsHelper;
+using HealthMonitor.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

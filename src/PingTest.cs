@@ -4,8 +4,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading;
 using System.Windows;
-using HealthMonitor.HelpersClasses;
-using HealthMonitor.HelpersClasses.DBUtils;
+using HealthMonitor.Helpers;
 
 namespace HealthMonitor
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Web.Script.Serialization;
-using UtilityLibrary;
 
 namespace HealthMonitor.Helpers
 {
