@@ -230,8 +230,8 @@ namespace HealthMonitor
             // end with one.
             var writePath = Settings.Default["NetObserverPath"] + "ErrorLog.txt";
 
-            // OpenOrCreate creates the error log on first use instead of failing.
-            using (FileStream fs = File.Open(writePath, FileMode.OpenOrCreate))
+            // Append creates the error log on first use and adds each entry at its end.
+            using (FileStream fs = File.Open(writePath, FileMode.Append))
             {
                 // The entry is stamped with local time in the current culture's default format.
                 AddText(fs, "Date and Time: " + DateTime.Now + " " + MessageToLog + "\n\n");

@@ -332,7 +332,7 @@ namespace HealthMonitor
             if (hasValidLicense == true)
             {
                 if(HasTempLicense()) ((LoginViewModel)this.PageCollection.LoginView.DataContext).ChangePageToRegistration(null);
-                else ((LoginViewModel)this.PageCollection.LoginView.DataContext).ChangePageToEvalRegistration(null);
+                else ((LoginViewModel)this.PageCollection.LoginView.DataContext).ChangePageToEvaluationRegistration(null);
             }
             else
             {
@@ -676,7 +676,7 @@ namespace HealthMonitor
 
 
         #region license security helper functions
-        private static bool VerifySerialNumber(string sn)
+        internal static bool VerifySerialNumber(string sn)
         {
             Regex rx = new Regex("^[S]{1}[0-9]{3}[a-zA-Z0-9]{8}$");
             if (string.IsNullOrEmpty(sn) || !rx.IsMatch(sn))

@@ -66,7 +66,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty ManageUsersNotificationTriggerProperty =
-        DependencyProperty.Register("ManageUsersNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("ManageUsersNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool ManageUsersNotificationTrigger
@@ -107,7 +107,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty DeviceLibraryNotificationTriggerProperty =
-        DependencyProperty.Register("DeviceLibraryNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("DeviceLibraryNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool DeviceLibraryNotificationTrigger
@@ -143,7 +143,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty NetStatNotificationTriggerProperty =
-        DependencyProperty.Register("NetStatNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("NetStatNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool NetStatNotificationTrigger
@@ -176,7 +176,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty TestGeneratorNotificationTriggerProperty =
-        DependencyProperty.Register("TestGeneratorNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("TestGeneratorNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool TestGeneratorNotificationTrigger
@@ -209,7 +209,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty MappingNotificationTriggerProperty =
-        DependencyProperty.Register("MappingNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("MappingNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool MappingNotificationTrigger
@@ -242,7 +242,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty NetworkNotificationTriggerProperty =
-        DependencyProperty.Register("NetworkNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("NetworkNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool NetworkNotificationTrigger
@@ -275,7 +275,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty AlertsNotificationTriggerProperty =
-        DependencyProperty.Register("AlertsNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("AlertsNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool AlertsNotificationTrigger
@@ -311,7 +311,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty EmailSettingsNotificationTriggerProperty =
-        DependencyProperty.Register("EmailSettingsNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("EmailSettingsNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool EmailSettingsNotificationTrigger
@@ -344,7 +344,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty LogSettingsNotificationTriggerProperty =
-        DependencyProperty.Register("LogSettingsNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("LogSettingsNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool LogSettingsNotificationTrigger
@@ -377,7 +377,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty SaveConfigurationNotificationTriggerProperty =
-        DependencyProperty.Register("SaveConfigurationNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("SaveConfigurationNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool SaveConfigurationNotificationTrigger
@@ -410,7 +410,7 @@ namespace HealthMonitor
 
         // the bool dependency property for Notification trigger
         public static readonly DependencyProperty SignOutNotificationTriggerProperty =
-        DependencyProperty.Register("SignOutNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(null));
+        DependencyProperty.Register("SignOutNotificationTrigger", typeof(bool), typeof(CustomNavigationMenu), new UIPropertyMetadata(false));
 
         // wrapper property for the bool 
         public bool SignOutNotificationTrigger
