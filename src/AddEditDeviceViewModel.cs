@@ -342,7 +342,7 @@ namespace HealthMonitor
         public void ChangePageBack(object parameter)
         {
             ChangePageEventArgs args = new ChangePageEventArgs();
-            args.NextPage = typeof(DeviceLibrary);
+            args.NextPage = typeof(DeviceLibraryView);
             args.StringProperties = new String[] { Username, Privilege };
             OnChangePage(args);
         }
