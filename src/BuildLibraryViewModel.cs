@@ -491,6 +491,7 @@ namespace HealthMonitor
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.ApplicationIdle, new Action(() =>
                 {
                     SearchNotInProgress = true;
+                    IsOnvifSearching = false;
                 }));
                 MessageBox.Show("Onviff search complete. Try a UPnP search to further expand your library.", "Search Complete!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
