@@ -19,5 +19,17 @@ namespace HealthMonitor
         {
             e.Handled = true;
         }
+
+        /// <summary>
+        /// Hands a new device selection on to the view model, which rebuilds the port grid. The
+        /// ComboBoxes in the grid raise the same event, so only the grid's own selection counts.
+        /// </summary>
+        private void DeviceGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource != sender)
+                return;
+            ManageLibraryViewModel model = this.DataContext as ManageLibraryViewModel;
+            model.SelectedRowChanged.Execute(null);
+        }
     }
 }

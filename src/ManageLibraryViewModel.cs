@@ -208,6 +208,7 @@ namespace HealthMonitor
             PopulateDeviceTypes();
             // Builds currentValues before any row is selected, so the filtering in
             // SelectionChanged already sees which devices are plugged in.
+            currentValues.Clear();
             PopulateInUse();
             OtherDevices = new ObservableCollection<string>();
             using (DBUtil db = new DBUtil())
