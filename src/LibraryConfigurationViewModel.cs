@@ -242,7 +242,7 @@ namespace HealthMonitor
 
         /// <summary>
         /// Removes an icon from every place it is used. Types using it are reset to
-        /// Images\noicon.png in the grid, in IconManager and in DeviceTypes. Then the icon record
+        /// Images/noicon.png in the grid, in IconManager and in DeviceTypes. Then the icon record
         /// and its file are deleted.
         /// </summary>
         public void RemoveIconImage(object param)
@@ -280,18 +280,18 @@ namespace HealthMonitor
                         {
                             if (row.Field<string>("DeviceType") == type)
                             {
-                                row["IconPath"] = "Images\\noicon.png";
+                                row["IconPath"] = "Images/noicon.png";
                             }
                         }
                     }
                     cmd_str = "UPDATE DeviceTypes SET IconPath=@newpath WHERE IconPath=@path";
                     db.Establish_DB_Command(cmd_str);
-                    db.CmdToExecute.Parameters.AddWithValue("@newpath", "Images\\noicon.png");
+                    db.CmdToExecute.Parameters.AddWithValue("@newpath", "Images/noicon.png");
                     db.CmdToExecute.Parameters.AddWithValue("@path", path);
                     db.Execute_SQL();
                     foreach (var type in typesToReset)
                     {
-                        IconManager.AddImage(type, "Images\\noicon.png");
+                        IconManager.AddImage(type, "Images/noicon.png");
                     }
                     cmd_str = "DELETE FROM DeviceIcons WHERE IconPath=@path";
                     db.Establish_DB_Command(cmd_str);
@@ -299,9 +299,9 @@ namespace HealthMonitor
                     db.Execute_SQL();
                     db.Close_DB_Connection();
                 }
-                // The file is deleted only after no database row refers to it. Paths containing
-                // "noimage" are kept on disk.
-                if (File.Exists(path) && !path.Contains("noimage"))
+                // The file is deleted only after no database row refers to it. The placeholder,
+                // Images/noicon.png, is kept on disk.
+                if (File.Exists(path) && !path.Contains("noicon"))
                 {
                     File.Delete(path);
                 }
@@ -351,7 +351,7 @@ namespace HealthMonitor
                             db.Establish_DB_Command(cmd_str);
                             db.CmdToExecute.Parameters.AddWithValue("@type", r.Field<string>("DeviceType"));
                             db.CmdToExecute.Parameters.AddWithValue("@path", r.Field<string>("IconPath"));
-                            db.CmdToExecute.Parameters.AddWithValue("@ismain", false);
+                            db.CmdToExecute.Parameters.AddWithValue("@ismain", r["IsMain"].ToString() == bool.TrueString);
                             db.Execute_SQL();
                             IconManager.AddImage(r.Field<string>("DeviceType"), r.Field<string>("IconPath"));
                         }
