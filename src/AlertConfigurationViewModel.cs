@@ -206,7 +206,7 @@ namespace HealthMonitor
 
 
         /// <summary>
-        /// Writes the backing fields rather than the properties, so no PropertyChanged is raised.
+        /// Writes the backing fields, then tells the page that every property may have changed.
         /// SendEmailWithAlert is not set here and stays false on first load; DefaultAlertConfigs
         /// later sets it to true.
         /// </summary>
@@ -241,6 +241,8 @@ namespace HealthMonitor
             pseOverloadProtectionEvent = true;
             trafficDetectedEvent = true;
             lossOfTrafficDetectedEvent = true;
+
+            OnPropertyChanged(String.Empty);
         }
 
 
@@ -285,6 +287,8 @@ namespace HealthMonitor
 
                         trigger.IsActive = (bool)row["IsActive"];
 
+                        trigger.ReadEvents(row);
+
                         // The outer DataTable is already filled and disconnected, so reusing
                         // dbUtil for a second query inside this loop does not disturb the rows
                         // being iterated.
@@ -300,6 +304,15 @@ namespace HealthMonitor
                             // Field<string> yields null for a DBNull Source, so a trigger's
                             // Sources list can hold null entries.
                             trigger.Sources = sourceTable.AsEnumerable().Select(dr => dr.Field<string>("Source")).ToList();
+                        }
+
+                        query = "SELECT TextTrigger FROM TextTriggers WHERE AlertName = @alert";
+                        dbUtil.Establish_DB_Command(query);
+                        dbUtil.CmdToExecute.Parameters.AddWithValue("@alert", trigger.AlertName);
+
+                        using (DataTable textTable = dbUtil.Get_DataTable())
+                        {
+                            trigger.TextTriggersList = textTable.AsEnumerable().Select(dr => dr.Field<string>("TextTrigger")).ToList();
                         }
 
                         //Add imported trigger to the list of alert triggers.
@@ -575,12 +588,38 @@ namespace HealthMonitor
 
             newTrigger.SendEmailWithAlert = SendEmailWithAlert;
 
+            // AlertTrigger names two of the events differently from this page.
+            newTrigger.ColdStartEvent = ColdStartEvent;
+            newTrigger.WarmStartEvent = WarmStartEvent;
+            newTrigger.LinkUpEvent = LinkUpEvent;
+            newTrigger.LinkDownEvent = LinkDownEvent;
+            newTrigger.AuthenticationFailureEvent = AuthenticationFailureEvent;
+            newTrigger.PoeOnEvent = PoeOnEvent;
+            newTrigger.PoeOffEvent = PoeOffEvent;
+            newTrigger.SecurPortEvent = SecurPortEvent;
+            newTrigger.PortOverloadEvent = PortOverloadEvent;
+            newTrigger.PortShortCircuitEvent = PortShortCircuitEvent;
+            newTrigger.PortMPSErrorEvent = PortMPSErrorEvent;
+            newTrigger.PortSeverShortCircuitEvent = PortSevereShortCircuitEvent;
+            newTrigger.PortThermalShutdownEvent = PortThermalShutdownEvent;
+            newTrigger.PortTemperatureLimitEvent = PortTemperatureLimitEvent;
+            newTrigger.MainPowerOverloadEvent = MainPowerOverloadEvent;
+            newTrigger.PoeAutoCheckTimeoutEvent = PoeAutoCheckTimeoutEvent;
+            newTrigger.PowerBudgetExceededEvent = PowerBudgetExceededEvent;
+            newTrigger.PowerBudgetAttemptingRestoreEvent = PowerBudgetAttemptingRestoreEvent;
+            newTrigger.PowerBudgetStoppedAttemptsToRestoreEvent = PowerBudgetStoppedAttemptsToRestoreEvent;
+            newTrigger.PowerBudgetUnderSafeLevelsEvent = PowerBudgetUnderSafeLevelsEvent;
+            newTrigger.PseOverloadEvent = PseOverloadProtectionEvent;
+            newTrigger.TrafficDetectedEvent = TrafficDetectedEvent;
+            newTrigger.LossOfTrafficDetectedEvent = LossOfTrafficDetectedEvent;
+
             // New triggers always start active.
             newTrigger.IsActive = true;
 
             // Copied with ToList before DefaultAlertConfigs clears CurrentSourcesList. Without the
             // copy, the clear would also empty the new trigger's sources.
             newTrigger.Sources = CurrentSourcesList.ToList();
+            newTrigger.TextTriggersList = TextTriggersList.ToList();
 
             //Add the new trigger to the List
             TriggerList.Add(newTrigger);
@@ -627,9 +666,9 @@ namespace HealthMonitor
 
 
         /// <summary>
-        /// Full rewrite. Every row in the three tables is deleted, then AlertTriggers and
-        /// TriggerSources are rebuilt from TriggerList. Triggers deleted or toggled in memory take
-        /// effect only here.
+        /// Full rewrite. Every row in the three tables is deleted, then AlertTriggers,
+        /// TriggerSources and TextTriggers are rebuilt from TriggerList. Triggers deleted or
+        /// toggled in memory take effect only here.
         /// </summary>
         public void SaveToDatabase()
         {
@@ -674,6 +713,53 @@ namespace HealthMonitor
                     dbUtil.CmdToExecute.Parameters.AddWithValue("@IsActive", trigger.IsActive);
                     dbUtil.Execute_SQL();
 
+                    // The event flags go into the row just inserted.
+                    query2 = "UPDATE AlertTriggers SET " +
+                        "ColdStartEvent = @ColdStartEvent, WarmStartEvent = @WarmStartEvent, " +
+                        "LinkUpEvent = @LinkUpEvent, LinkDownEvent = @LinkDownEvent, " +
+                        "AuthenticationFailureEvent = @AuthenticationFailureEvent, PoeOnEvent = @PoeOnEvent, " +
+                        "PoeOffEvent = @PoeOffEvent, SecurPortEvent = @SecurPortEvent, " +
+                        "PortOverloadEvent = @PortOverloadEvent, PortShortCircuitEvent = @PortShortCircuitEvent, " +
+                        "PortMPSErrorEvent = @PortMPSErrorEvent, " +
+                        "PortSeverShortCircuitEvent = @PortSeverShortCircuitEvent, " +
+                        "PortThermalShutdownEvent = @PortThermalShutdownEvent, " +
+                        "PortTemperatureLimitEvent = @PortTemperatureLimitEvent, " +
+                        "MainPowerOverloadEvent = @MainPowerOverloadEvent, " +
+                        "PoeAutoCheckTimeoutEvent = @PoeAutoCheckTimeoutEvent, " +
+                        "PowerBudgetExceededEvent = @PowerBudgetExceededEvent, " +
+                        "PowerBudgetAttemptingRestoreEvent = @PowerBudgetAttemptingRestoreEvent, " +
+                        "PowerBudgetStoppedAttemptsToRestoreEvent = @PowerBudgetStoppedAttemptsToRestoreEvent, " +
+                        "PowerBudgetUnderSafeLevelsEvent = @PowerBudgetUnderSafeLevelsEvent, " +
+                        "PseOverloadEvent = @PseOverloadEvent, TrafficDetectedEvent = @TrafficDetectedEvent, " +
+                        "LossOfTrafficDetectedEvent = @LossOfTrafficDetectedEvent WHERE AlertName = @AlertName";
+                    dbUtil.Establish_DB_Command(query2);
+
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@ColdStartEvent", trigger.ColdStartEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@WarmStartEvent", trigger.WarmStartEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@LinkUpEvent", trigger.LinkUpEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@LinkDownEvent", trigger.LinkDownEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@AuthenticationFailureEvent", trigger.AuthenticationFailureEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PoeOnEvent", trigger.PoeOnEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PoeOffEvent", trigger.PoeOffEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@SecurPortEvent", trigger.SecurPortEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PortOverloadEvent", trigger.PortOverloadEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PortShortCircuitEvent", trigger.PortShortCircuitEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PortMPSErrorEvent", trigger.PortMPSErrorEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PortSeverShortCircuitEvent", trigger.PortSeverShortCircuitEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PortThermalShutdownEvent", trigger.PortThermalShutdownEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PortTemperatureLimitEvent", trigger.PortTemperatureLimitEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@MainPowerOverloadEvent", trigger.MainPowerOverloadEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PoeAutoCheckTimeoutEvent", trigger.PoeAutoCheckTimeoutEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PowerBudgetExceededEvent", trigger.PowerBudgetExceededEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PowerBudgetAttemptingRestoreEvent", trigger.PowerBudgetAttemptingRestoreEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PowerBudgetStoppedAttemptsToRestoreEvent", trigger.PowerBudgetStoppedAttemptsToRestoreEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PowerBudgetUnderSafeLevelsEvent", trigger.PowerBudgetUnderSafeLevelsEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@PseOverloadEvent", trigger.PseOverloadEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@TrafficDetectedEvent", trigger.TrafficDetectedEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@LossOfTrafficDetectedEvent", trigger.LossOfTrafficDetectedEvent);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@AlertName", trigger.AlertName);
+                    dbUtil.Execute_SQL();
+
 
                     //Add the individual sourecs for the current trigger
                     foreach (var source in trigger.Sources)
@@ -685,6 +771,16 @@ namespace HealthMonitor
 
                         dbUtil.CmdToExecute.Parameters.AddWithValue("@alert", trigger.AlertName);
                         dbUtil.CmdToExecute.Parameters.AddWithValue("@source", source);
+                        dbUtil.Execute_SQL();
+                    }
+
+                    foreach (var text in trigger.TextTriggersList)
+                    {
+                        query2 = "INSERT INTO TextTriggers (AlertName, TextTrigger) VALUES (@alert, @text)";
+                        dbUtil.Establish_DB_Command(query2);
+
+                        dbUtil.CmdToExecute.Parameters.AddWithValue("@alert", trigger.AlertName);
+                        dbUtil.CmdToExecute.Parameters.AddWithValue("@text", text);
                         dbUtil.Execute_SQL();
                     }
                 }

@@ -150,6 +150,36 @@ namespace HealthMonitor
             return generatedString;
         }
 
+        /// <summary>
+        /// Sets the event flags from a row of AlertTriggers, whose event columns bear the flags' names.
+        /// </summary>
+        public void ReadEvents(System.Data.DataRow row)
+        {
+            ColdStartEvent = (bool)row["ColdStartEvent"];
+            WarmStartEvent = (bool)row["WarmStartEvent"];
+            LinkUpEvent = (bool)row["LinkUpEvent"];
+            LinkDownEvent = (bool)row["LinkDownEvent"];
+            AuthenticationFailureEvent = (bool)row["AuthenticationFailureEvent"];
+            PoeOnEvent = (bool)row["PoeOnEvent"];
+            PoeOffEvent = (bool)row["PoeOffEvent"];
+            SecurPortEvent = (bool)row["SecurPortEvent"];
+            PortOverloadEvent = (bool)row["PortOverloadEvent"];
+            PortShortCircuitEvent = (bool)row["PortShortCircuitEvent"];
+            PortMPSErrorEvent = (bool)row["PortMPSErrorEvent"];
+            PortSeverShortCircuitEvent = (bool)row["PortSeverShortCircuitEvent"];
+            PortThermalShutdownEvent = (bool)row["PortThermalShutdownEvent"];
+            PortTemperatureLimitEvent = (bool)row["PortTemperatureLimitEvent"];
+            MainPowerOverloadEvent = (bool)row["MainPowerOverloadEvent"];
+            PoeAutoCheckTimeoutEvent = (bool)row["PoeAutoCheckTimeoutEvent"];
+            PowerBudgetExceededEvent = (bool)row["PowerBudgetExceededEvent"];
+            PowerBudgetAttemptingRestoreEvent = (bool)row["PowerBudgetAttemptingRestoreEvent"];
+            PowerBudgetStoppedAttemptsToRestoreEvent = (bool)row["PowerBudgetStoppedAttemptsToRestoreEvent"];
+            PowerBudgetUnderSafeLevelsEvent = (bool)row["PowerBudgetUnderSafeLevelsEvent"];
+            PseOverloadEvent = (bool)row["PseOverloadEvent"];
+            TrafficDetectedEvent = (bool)row["TrafficDetectedEvent"];
+            LossOfTrafficDetectedEvent = (bool)row["LossOfTrafficDetectedEvent"];
+        }
+
         protected virtual void OnPropertyChanged(string propertyName)
         {
             // Copies the delegate to a local first. A subscriber that detaches between the null

@@ -500,6 +500,7 @@ namespace HealthMonitor
                         at.IsSYSLOG = (bool)row["IsSYSLOG"];
                         at.SendEmailWithAlert = (bool)row["SendEmailWithAlert"];
                         at.IsActive = (bool)row["IsActive"];
+                        at.ReadEvents(row);
 
                         //Obtain list of alert ips and add to 'at' object
                         selectQry = "SELECT Source FROM TriggerSources WHERE AlertName = @alert";
@@ -508,6 +509,13 @@ namespace HealthMonitor
                         using (System.Data.DataTable sources = db.Get_DataTable())
                         {
                             at.Sources = sources.AsEnumerable().Select(dr => dr.Field<string>("Source")).ToList();
+                        }
+                        selectQry = "SELECT TextTrigger FROM TextTriggers WHERE AlertName = @alert";
+                        db.Establish_DB_Command(selectQry);
+                        db.CmdToExecute.Parameters.AddWithValue("@alert", at.AlertName);
+                        using (System.Data.DataTable texts = db.Get_DataTable())
+                        {
+                            at.TextTriggersList = texts.AsEnumerable().Select(dr => dr.Field<string>("TextTrigger")).ToList();
                         }
                         ActiveTriggers.Add(at);
                     }
@@ -527,6 +535,7 @@ namespace HealthMonitor
                         at.IsSYSLOG = (bool)row["IsSYSLOG"];
                         at.SendEmailWithAlert = (bool)row["SendEmailWithAlert"];
                         at.IsActive = (bool)row["IsActive"];
+                        at.ReadEvents(row);
 
                         //Obtain list of alert ips and add to 'at' object
                         selectQry = "SELECT Source FROM TriggerSources WHERE AlertName = @alert";
@@ -535,6 +544,13 @@ namespace HealthMonitor
                         using (System.Data.DataTable sources = db.Get_DataTable())
                         {
                             at.Sources = sources.AsEnumerable().Select(dr => dr.Field<string>("Source")).ToList();
+                        }
+                        selectQry = "SELECT TextTrigger FROM TextTriggers WHERE AlertName = @alert";
+                        db.Establish_DB_Command(selectQry);
+                        db.CmdToExecute.Parameters.AddWithValue("@alert", at.AlertName);
+                        using (System.Data.DataTable texts = db.Get_DataTable())
+                        {
+                            at.TextTriggersList = texts.AsEnumerable().Select(dr => dr.Field<string>("TextTrigger")).ToList();
                         }
                         InactiveTriggers.Add(at);
                     }
