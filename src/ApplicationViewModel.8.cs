@@ -399,9 +399,9 @@ namespace HealthMonitor
                 {
                     snmp PotentialSNMP = PotentialAlert as snmp;
                     // A trigger with null or empty Sources applies to every device. Otherwise the
-                    // resolved device name must appear exactly in its list, and the trigger must
-                    // be enabled for this message type.
-                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialSNMP.SourceName)) && trigger.IsSNMP)).ToList();
+                    // resolved device name or the sender's address must appear exactly in its
+                    // list, and the trigger must be enabled for this message type.
+                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialSNMP.SourceName || src == PotentialSNMP.Source)) && trigger.IsSNMP)).ToList();
                     // With no candidate triggers, the message can still mark its device with the
                     // look-ahead icon. It is then logged and no alert is made.
                     if (MatchingSNMPTriggers.Count == 0)
@@ -422,7 +422,7 @@ namespace HealthMonitor
                 else if (PotentialAlert is tcp)
                 {
                     tcp PotentialTCP = PotentialAlert as tcp;
-                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialTCP.SourceName)) && trigger.IsTCP)).ToList();
+                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialTCP.SourceName || src == PotentialTCP.Source)) && trigger.IsTCP)).ToList();
                     if (MatchingSNMPTriggers.Count == 0)
                     {
                         if (MatchForLookAhead(PotentialTCP.Description))
@@ -439,7 +439,7 @@ namespace HealthMonitor
                 else if (PotentialAlert is udp)
                 {
                     udp PotentialUDP = PotentialAlert as udp;
-                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialUDP.SourceName)) && trigger.IsUDP)).ToList();
+                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialUDP.SourceName || src == PotentialUDP.Source)) && trigger.IsUDP)).ToList();
                     if (MatchingSNMPTriggers.Count == 0)
                     {
                         if (MatchForLookAhead(PotentialUDP.Description))
@@ -456,7 +456,7 @@ namespace HealthMonitor
                 else if (PotentialAlert is syslog)
                 {
                     syslog PotentialSYSLOG = PotentialAlert as syslog;
-                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialSYSLOG.SourceName)) && trigger.IsSYSLOG)).ToList();
+                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialSYSLOG.SourceName || src == PotentialSYSLOG.Source)) && trigger.IsSYSLOG)).ToList();
                     if (MatchingSNMPTriggers.Count == 0)
                     {
                         if (MatchForLookAhead(PotentialSYSLOG.Description))
