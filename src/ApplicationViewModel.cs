@@ -289,6 +289,8 @@ namespace HealthMonitor
                 // Create list of active alert triggers
                 PopulateActiveTriggers();
 
+                PopulateAlerts();
+
                 PopulatePingTests();
 
                 PopulateDeviceMap();
