@@ -49,5 +49,14 @@ namespace HealthMonitor
                 }
            }
        }
+
+        /// <summary>
+        /// Passes a new selection in the trigger list on to the view model, which shows its
+        /// description.
+        /// </summary>
+        private void TriggerList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (this.DataContext as AlertConfigurationViewModel).SelectedTriggerChanged.Execute(null);
+        }
     }
 }
