@@ -58,6 +58,19 @@ namespace HealthMonitor
         {
 
         }
+
+        /// <summary>
+        /// Passes a new selection in either list on to the view model, which shows its message.
+        /// </summary>
+        private void PendingList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (this.DataContext as AlertsViewModel).SelectedPendingAlertChanged.Execute(null);
+        }
+
+        private void ClearedList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (this.DataContext as AlertsViewModel).SelectedClearedAlertChanged.Execute(null);
+        }
     }
 
     /// <summary>
