@@ -9,11 +9,25 @@ namespace HealthMonitor
     public partial class Email : Page
     {
         /// <summary>
-        /// Builds the page from its XAML; this page's code holds no other logic.
+        /// Builds the page from its XAML; the handlers below only pass the password between the
+        /// PasswordBox, which cannot be bound, and the view model.
         /// </summary>
         public Email()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Shows the stored password, which LoadViewModel has just set, each time the page opens.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            PasswordInput.Password = (DataContext as EmailViewModel).EmailPassword ?? "";
+        }
+
+        private void PasswordInput_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            (DataContext as EmailViewModel).EmailPassword = PasswordInput.Password;
         }
     }
 }

@@ -77,7 +77,7 @@ namespace HealthMonitor
             EmailAddress = email.Address;
             EmailPassword = email.Password;
             Subject = email.Subject;
-            body = email.Body;
+            Body = email.Body;
             IsAlertEmail = email.IsAlertEmail;
             RefreshEmail = RefreshEmailConfig;
 
