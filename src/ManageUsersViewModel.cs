@@ -22,6 +22,8 @@ namespace HealthMonitor
         private ICommand changePassword;
         private bool canChangePassword;
 
+        private ICommand backButton;
+
         #endregion
 
         #region constructors
@@ -40,6 +42,8 @@ namespace HealthMonitor
 
             this.CanChangePassword = true;
             this.ChangePassword = new RelayCommand(this.ChangePageToChangePassword, param => this.CanChangePassword);
+
+            this.BackButton = new RelayCommand(this.ChangePageBack, param => true);
         }
 
         #endregion
@@ -158,6 +162,12 @@ namespace HealthMonitor
         {
             get { return this.canChangePassword; }
             set { this.canChangePassword = value; }
+        }
+
+        public ICommand BackButton
+        {
+            get { return this.backButton; }
+            set { this.backButton = value; }
         }
 
         #endregion
