@@ -18,5 +18,24 @@ namespace HealthMonitor
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Edits of the new user's fields clear their errors through the view model's commands; the
+        /// view model empties a field before it sets a new error, so its own clearing keeps it.
+        /// </summary>
+        private void NewUsernameChanged(object sender, TextChangedEventArgs e)
+        {
+            (this.DataContext as AccessUsersViewModel).UsernameChange.Execute(null);
+        }
+
+        private void NewPasswordChanged(object sender, TextChangedEventArgs e)
+        {
+            (this.DataContext as AccessUsersViewModel).PasswordChange.Execute(null);
+        }
+
+        private void NewUserTypeChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (this.DataContext as AccessUsersViewModel).UserTypeChange.Execute(null);
+        }
     }
 }
