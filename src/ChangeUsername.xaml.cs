@@ -14,6 +14,15 @@ namespace HealthMonitor
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Edits of the new name clear the error through UsernameIsChanged; the view model empties
+        /// the field before it sets a new error, so its own clearing keeps it.
+        /// </summary>
+        private void NewUsernameChanged(object sender, TextChangedEventArgs e)
+        {
+            (this.DataContext as ChangeUsernameViewModel).UsernameIsChanged.Execute(null);
+        }
     }
 
 
