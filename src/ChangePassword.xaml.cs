@@ -15,6 +15,30 @@ namespace HealthMonitor
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Typing in a box (text input, or Backspace, Delete and Space, which raise none) clears its
+        /// error through the view model's command. PasswordChanged is not used: the view model
+        /// clears the boxes itself when it shows an error, and that would wipe the error at once.
+        /// </summary>
+        private void PasswordKeyInput(object sender, RoutedEventArgs e)
+        {
+            KeyEventArgs key = e as KeyEventArgs;
+            if (key != null && key.Key != Key.Back && key.Key != Key.Delete && key.Key != Key.Space)
+            {
+                return;
+            }
+
+            ChangePasswordViewModel model = this.DataContext as ChangePasswordViewModel;
+            if (sender == this.OldPasswordInput)
+            {
+                model.OldPasswordIsChanged.Execute(null);
+            }
+            else
+            {
+                model.NewPasswordIsChanged.Execute(null);
+            }
+        }
     }
 
     /// <summary>
