@@ -635,8 +635,10 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.LoginView);
 
-                // The login page gets no LoadViewModel call, so it keeps whatever state it had the
-                // last time it was shown.
+                // Loading the sign-out's empty user and privilege clears the name shown, so the
+                // login page asks for the user again.
+                (PageCollection.LoginView.DataContext as LoginViewModel).LoadViewModel(e);
+
                 currentViewModel = e.NextPage;
             }
             

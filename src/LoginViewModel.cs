@@ -5,8 +5,8 @@ using System.Windows.Input;
 namespace HealthMonitor
 {
     /// <summary>
-    /// View model for the sign-in page. The page gets no LoadViewModel call, so it clears the
-    /// password itself after each attempt.
+    /// View model for the sign-in page. Sign-out loads it with an empty user, which clears the name;
+    /// the password it clears itself after each attempt.
     /// </summary>
     class LoginViewModel : BaseViewModel
     {
