@@ -84,10 +84,11 @@ namespace HealthMonitor
                 }
                 // Commas are stripped from DeviceName and Description so the row always splits
                 // into exactly six columns. Line breaks in Description become spaces, first the
-                // platform newline, then any lone carriage return, so one record stays on one row.
+                // platform newline, then any lone carriage return or line feed, so one record stays
+                // on one row.
                 return string.Format("{0},{1},{2},{3},{4},{5}", 
                                     this.DateString, this.TimeString, this.IPAddress, this.DeviceName.Replace(",", "")
-                                    , this.LogObjectType, this.Description.Replace(",","").Replace(System.Environment.NewLine, " ").Replace('\r', ' '));
+                                    , this.LogObjectType, this.Description.Replace(",","").Replace(System.Environment.NewLine, " ").Replace('\r', ' ').Replace('\n', ' '));
             }
         }
 
@@ -98,7 +99,7 @@ namespace HealthMonitor
                 // Line breaks in Description are flattened here too, so each record fits on one
                 // log line.
                 return string.Format("{0} {1} Source IP: {2}, Source Device: {3}, Event: {4}, Description: {5}", this.DateString, this.TimeString,
-                    this.IPAddress, this.DeviceName, this.LogObjectType, this.Description.Replace(System.Environment.NewLine, " ").Replace('\r', ' '));
+                    this.IPAddress, this.DeviceName, this.LogObjectType, this.Description.Replace(System.Environment.NewLine, " ").Replace('\r', ' ').Replace('\n', ' '));
             }
         }
     }
