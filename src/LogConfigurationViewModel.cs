@@ -153,9 +153,22 @@ namespace HealthMonitor
                 dbu.CmdToExecute.Parameters.AddWithValue("@start", SortConfig.StartHour.ToString() + ":" + SortConfig.StartMinute.ToString());
                 dbu.CmdToExecute.Parameters.AddWithValue("@end", SortConfig.EndHour.ToString() + ":" + SortConfig.EndMinute.ToString());
                 dbu.Execute_SQL();
+                // The page's filters replace the stored ones, which the callback below reloads.
+                cmd_str = "DELETE FROM LogFilters";
+                dbu.Establish_DB_Command(cmd_str);
+                dbu.Execute_SQL();
+                foreach (Filter filter in FilterList)
+                {
+                    cmd_str = "INSERT INTO LogFilters(FilterMethod, FilterBy, Argument) VALUES(@method, @filterby, @argument)";
+                    dbu.Establish_DB_Command(cmd_str);
+                    dbu.CmdToExecute.Parameters.AddWithValue("@method", filter.Method);
+                    dbu.CmdToExecute.Parameters.AddWithValue("@filterby", filter.FilterBy);
+                    dbu.CmdToExecute.Parameters.AddWithValue("@argument", filter.Argument);
+                    dbu.Execute_SQL();
+                }
                 dbu.Close_DB_Connection();
             }
-            refreshConfiguration(new List<Filter>(), SortConfig);
+            refreshConfiguration(new List<Filter>(FilterList), SortConfig);
             MessageBox.Show("Successfully saved configuration!", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
         public LogConfigurationViewModel()
