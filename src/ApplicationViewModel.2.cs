@@ -158,9 +158,9 @@ namespace HealthMonitor
                         if (DateTime.TryParse(datatable.Rows[0].Field<string>("StartDate"), out startDate) && DateTime.TryParse(datatable.Rows[0].Field<string>("EndDate"), out endDate))
                         {
                             LogSorting.StartDate = startDate;
-                            // Unlike the net-stat range, the end date is kept exactly as parsed,
-                            // which is usually midnight at the start of that day.
-                            LogSorting.EndDate = endDate;
+                            // As for the net-stat range, the end date is pushed to 23:59:59 so
+                            // that SortLog includes the whole end day.
+                            LogSorting.EndDate = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59);
                         }
                         else
                         {
@@ -484,13 +484,11 @@ namespace HealthMonitor
                 SortedLog = SortedLog.Where(l => DateTime.Compare(l.Date, LogSorting.StartDate) >= 0 && !(DateTime.Compare(l.Date, LogSorting.EndDate) > 0)).ToList();
                 if (LogSorting.SelectedOrder == "Earliest First")
                 {
-                    // The ordered list is filtered again against the net-stat range rather than
-                    // the log range, so entries must fall inside both ranges to remain.
-                    SortedLog = SortedLog.OrderBy(x => x.Date).Where(date => date.Date >= NetStatSorting.StartDate.Date && date.Date <= NetStatSorting.EndDate).ToList();
+                    SortedLog = SortedLog.OrderBy(x => x.Date).Where(date => date.Date >= LogSorting.StartDate.Date && date.Date <= LogSorting.EndDate).ToList();
                 }
                 else
                 {
-                    SortedLog = SortedLog.OrderByDescending(x => x.Date).Where(date => date.Date >= NetStatSorting.StartDate.Date && date.Date <= NetStatSorting.EndDate).ToList();
+                    SortedLog = SortedLog.OrderByDescending(x => x.Date).Where(date => date.Date >= LogSorting.StartDate.Date && date.Date <= LogSorting.EndDate).ToList();
                 }
             }
             else

@@ -99,10 +99,18 @@ namespace HealthMonitor
                 sortActive = LogSorting.IsSortTimeDate;
             }
 
+            // With log filters stored, the page starts from the log as SortLog filters it.
+            List<LogObject> source = this.Log;
+            if (LogFilters.Count > 0)
+            {
+                SortLog();
+                source = SortedLog;
+            }
+
             List<LogObject> result;
             if (sortActive)
             {
-                List<LogObject> sorted = new List<LogObject>(this.Log);
+                List<LogObject> sorted = new List<LogObject>(source);
                 DateTime startDate = new DateTime(LogSorting.StartDate.Year, LogSorting.StartDate.Month, LogSorting.StartDate.Day, LogSorting.StartHour, LogSorting.StartMinute, 0);
                 DateTime endDate = new DateTime(LogSorting.EndDate.Year, LogSorting.EndDate.Month, LogSorting.EndDate.Day, LogSorting.EndHour, LogSorting.EndMinute, 0);
                 if (!LogSorting.Device.Equals(""))
@@ -116,14 +124,14 @@ namespace HealthMonitor
             }
             else
             {
-                this.Log.ForEach(value =>
+                source.ForEach(value =>
                 {
                     if (string.IsNullOrEmpty(value.DeviceName))
                     {
                         value.DeviceName = "";
                     }
                 });
-                result = this.Log;
+                result = source;
             }
             return result;
         }

@@ -727,6 +727,17 @@ namespace HealthMonitor
             // Add object to log
             Log.Add(newLogObj);
 
+            // With log filters stored, the entry goes on only if SortLog keeps it; it is taken out
+            // of SortedLog again and placed below like any other entry.
+            if (LogFilters.Count > 0)
+            {
+                SortLog();
+                if (!SortedLog.Remove(newLogObj))
+                {
+                    return;
+                }
+            }
+
             // With time sorting off, every entry goes into SortedLog at index 0. The device filter
             // below is not applied then.
             if (LogSorting.IsSortTimeDate)

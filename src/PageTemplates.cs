@@ -19,6 +19,15 @@ namespace HealthMonitor
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Passes the list's selection change on to the view model's SelectionChanged command.
+        /// </summary>
+        private void LogList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            LogViewModel model = this.DataContext as LogViewModel;
+            model.SelectionChanged.Execute(null);
+        }
     }
 
     /// <summary>
