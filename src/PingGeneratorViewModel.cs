@@ -48,6 +48,7 @@ namespace HealthMonitor
         private Func<string, bool> freeRunRespondReference;
         private bool _fragmentPackets;
         private int? _pingQuantity;
+        private ObservableCollection<PingTest> activeTests;
         /// <summary>
         /// PingLength is an index into this list, not a byte count. For example, PingLength 3 gives
         /// 512-byte packets, so valid indexes are 0 to 6.
@@ -172,12 +173,12 @@ namespace HealthMonitor
             AddPingTestReference = addPingTest;
             manageAlertReference = manageAlerts;
             freeRunRespondReference = freeRunResponse;
+            ActiveTests = activeTests;
             // Defaults for the entry fields: timeout in milliseconds, number of pings, and
-            // interval in seconds. They are written to the backing fields, so no change
-            // notification is raised.
-            timeout = "500";
-            pingCount = "4";
-            interval = "180";
+            // interval in seconds. They are set through the properties, so the page shows them.
+            Timeout = "500";
+            PingCount = "4";
+            Interval = "180";
         }
 
         //Change Page Back
@@ -708,6 +709,15 @@ namespace HealthMonitor
             {
                 this.SetField(ref this.pingResult, value, "PingResult");
             }
+        }
+
+        /// <summary>
+        /// The program's ping tests as handed to LoadViewModel; the page lists them.
+        /// </summary>
+        public ObservableCollection<PingTest> ActiveTests
+        {
+            get => activeTests;
+            set => SetField(ref activeTests, value, "ActiveTests");
         }
 
         public object SelectedTest
