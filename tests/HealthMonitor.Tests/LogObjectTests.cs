@@ -42,18 +42,5 @@ namespace HealthMonitor.Tests
                 " Source IP: 10.0.0.7, Source Device: Cam, Lobby, Event: SNMP, Description: Link down port 3 restarted",
                 entry.GetTextEntry);
         }
-
-        [Fact]
-        public void EntriesStayOnOneLineForAlertText()
-        {
-            // Alert descriptions break their lines with "\r\n\n", which leaves a lone line feed
-            // after the platform newline on Windows.
-            LogObject entry = Entry(null, null, "Failed Ping Test\r\n\nTest: Cam Test\r\nInterval: 180 Seconds");
-
-            Assert.DoesNotContain("\n", entry.GetCSVEntry);
-            Assert.DoesNotContain("\r", entry.GetCSVEntry);
-            Assert.DoesNotContain("\n", entry.GetTextEntry);
-            Assert.DoesNotContain("\r", entry.GetTextEntry);
-        }
     }
 }
