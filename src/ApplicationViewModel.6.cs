@@ -563,8 +563,6 @@ namespace HealthMonitor
         public void StartTCPWatching(int port)
         {
 
-            IPAddress ipv4Address = GetLocalAddress();
-
             if (port < 0)
             {
                 MessageBox.Show("Port number for TCP Listener not valid. Connection not established.", "TCP Error!", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -628,6 +628,8 @@ namespace HealthMonitor
             else
             {
                 stopTCP();
+                // The configured port is kept when the listener stops.
+                Int32.TryParse(TcpPortNumber, out port);
             }
 
             using (DBUtil utils = new DBUtil())
@@ -666,6 +668,8 @@ namespace HealthMonitor
             else
             {
                 stopUDP();
+                // The configured port is kept when the listener stops.
+                Int32.TryParse(UdpPortNumber, out port);
             }
 
             using (DBUtil utils = new DBUtil())
@@ -705,6 +709,8 @@ namespace HealthMonitor
             else
             {
                 stopSyslog();
+                // The configured port is kept when the listener stops.
+                Int32.TryParse(SyslogPortNumber, out port);
             }
 
             using (DBUtil utils = new DBUtil())
