@@ -376,7 +376,7 @@ namespace HealthMonitor
                 }
                 else if (filter.FilterBy.ToLower() == "content")
                 {
-                    SortedAllList = AllList.Where(all => (Encoding.UTF8.GetString(all.RawMsg).ToLower()).Contains(filter.Argument.ToLower())).ToList();
+                    SortedAllList = SortedAllList.Concat(AllList.Where(all => ((Encoding.UTF8.GetString(all.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
                     // Content is matched case-insensitively against the raw bytes decoded as
                     // UTF-8. For example, argument "LinkDown" matches a message containing
                     // "linkdown".
@@ -395,14 +395,15 @@ namespace HealthMonitor
                 // These comparisons use only the calendar day on both sides. With a range ending
                 // on the 5th, a message at 23:00 on the 5th still passes, and the hour and minute
                 // fields have no effect here.
-                SortedAllList = AllList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
-                SortedSnmpList = SNMPList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
-                SortedTcpList = TcpList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
-                SortedUdpList = UdpList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
-                SortedSyslogList = SyslogList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
-                // Only the combined list is narrowed to the saved device. The per-protocol lists
-                // keep every device within the date range.
-                SortedAllList = SortedAllList.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
+                SortedAllList = SortedAllList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
+                SortedSnmpList = SortedSnmpList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
+                SortedTcpList = SortedTcpList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
+                SortedUdpList = SortedUdpList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
+                SortedSyslogList = SortedSyslogList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
+                // Only the combined list is narrowed to the saved device, and an empty Device means
+                // every device. The per-protocol lists keep every device within the date range.
+                if (!NetStatSorting.Device.Equals(""))
+                    SortedAllList = SortedAllList.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
 
                 
                 //Sort Earliest/Latest time and date

@@ -644,35 +644,41 @@ namespace HealthMonitor
 
 
         /// <summary>
-        /// These remove callbacks act on the unsorted backing lists only.
+        /// These remove callbacks act on the unsorted backing lists and on the sorted lists,
+        /// which the NetStat page reads while filters exist.
         /// </summary>
         public void RemoveFromNetstatAll(all item)
         {
             allList.Remove(item);
+            sortedAllList.Remove(item);
         }
 
 
         public void RemoveFromNetstatSNMP(snmp item)
         {
             snmpList.Remove(item);
+            sortedSnmpList.Remove(item);
         }
 
 
         public void RemoveFromNetstatTcp(tcp item)
         {
             tcpList.Remove(item);
+            sortedTcpList.Remove(item);
         }
 
 
         public void RemoveFromNetstatUdp(udp item)
         {
             udpList.Remove(item);
+            sortedUdpList.Remove(item);
         }
 
 
         public void RemoveFromNetstatSyslog(syslog item)
         {
             syslogList.Remove(item);
+            sortedSyslogList.Remove(item);
         }
 
         /// <summary>

@@ -897,9 +897,10 @@ namespace HealthMonitor
             // unchanged and in insertion order.
             if(NetStatFilters.Count > 0 || NetStatSorting.IsSortTimeDate)
             {
-                // This starts as a reference to AllList, but every step below builds a new list
-                // with ToList, so AllList itself is never reordered or trimmed here.
-                List<all> sortedAllList = AllList;
+                // This starts as a reference to AllList, or to SortedAllList, which SortNetStat
+                // and the listeners fill with what the filters accept, when filters exist. Every
+                // step below builds a new list with ToList, so neither is reordered or trimmed here.
+                List<all> sortedAllList = NetStatFilters.Count > 0 ? SortedAllList : AllList;
                 
                 // The range bounds take the date part from StartDate and EndDate and the time from
                 // the separate hour and minute settings, with seconds set to zero. For example, a
@@ -910,7 +911,7 @@ namespace HealthMonitor
                 DateTime endDate = new DateTime(NetStatSorting.EndDate.Year, NetStatSorting.EndDate.Month, NetStatSorting.EndDate.Day, NetStatSorting.EndHour, NetStatSorting.EndMinute, 00);
 
 
-                // Filters alone do not change this list. Only date sorting narrows and orders it.
+                // Date sorting narrows and orders the list further.
                 if (NetStatSorting.IsSortTimeDate)
                 {
                     // An empty Device means every device. Otherwise names must match exactly. A
@@ -944,15 +945,15 @@ namespace HealthMonitor
 
         /// <summary>
         /// Returns the SNMP list as NetStat should show it, with the same rules as
-        /// RefreshNetStatAllList. Without date sorting, the result is SNMPList itself.
+        /// RefreshNetStatAllList. Without filters or date sorting, the result is SNMPList itself.
         /// </summary>
         public List<snmp> RefreshNetStatSNMPList()
         {
             if(NetStatFilters.Count > 0 || NetStatSorting.IsSortTimeDate)
             {
-                // A reference to SNMPList. Each later step builds a new list, so SNMPList keeps
-                // its order and contents.
-                List<snmp> sortedSNMPList = SNMPList;
+                // A reference to SNMPList, or to the filtered SortedSnmpList when filters exist.
+                // Each later step builds a new list, so neither changes its order or contents.
+                List<snmp> sortedSNMPList = NetStatFilters.Count > 0 ? SortedSnmpList : SNMPList;
 
                 // The bounds combine the sorting dates with the hour and minute fields and zero
                 // seconds. Hours outside 0–23 or minutes outside 0–59 make the constructor throw.

@@ -15,7 +15,7 @@ namespace HealthMonitor
         {
             if (NetStatFilters.Count > 0 || NetStatSorting.IsSortTimeDate)
             {
-                List<tcp> list = TcpList;
+                List<tcp> list = NetStatFilters.Count > 0 ? SortedTcpList : TcpList;
                 DateTime startDate = new DateTime(NetStatSorting.StartDate.Year, NetStatSorting.StartDate.Month, NetStatSorting.StartDate.Day, NetStatSorting.StartHour, NetStatSorting.StartMinute, 0);
                 DateTime endDate = new DateTime(NetStatSorting.EndDate.Year, NetStatSorting.EndDate.Month, NetStatSorting.EndDate.Day, NetStatSorting.EndHour, NetStatSorting.EndMinute, 0);
                 if (NetStatSorting.IsSortTimeDate)
@@ -37,7 +37,7 @@ namespace HealthMonitor
         {
             if (NetStatFilters.Count > 0 || NetStatSorting.IsSortTimeDate)
             {
-                List<udp> list = UdpList;
+                List<udp> list = NetStatFilters.Count > 0 ? SortedUdpList : UdpList;
                 DateTime startDate = new DateTime(NetStatSorting.StartDate.Year, NetStatSorting.StartDate.Month, NetStatSorting.StartDate.Day, NetStatSorting.StartHour, NetStatSorting.StartMinute, 0);
                 DateTime endDate = new DateTime(NetStatSorting.EndDate.Year, NetStatSorting.EndDate.Month, NetStatSorting.EndDate.Day, NetStatSorting.EndHour, NetStatSorting.EndMinute, 0);
                 if (NetStatSorting.IsSortTimeDate)
@@ -59,7 +59,7 @@ namespace HealthMonitor
         {
             if (NetStatFilters.Count > 0 || NetStatSorting.IsSortTimeDate)
             {
-                List<syslog> list = SyslogList;
+                List<syslog> list = NetStatFilters.Count > 0 ? SortedSyslogList : SyslogList;
                 DateTime startDate = new DateTime(NetStatSorting.StartDate.Year, NetStatSorting.StartDate.Month, NetStatSorting.StartDate.Day, NetStatSorting.StartHour, NetStatSorting.StartMinute, 0);
                 DateTime endDate = new DateTime(NetStatSorting.EndDate.Year, NetStatSorting.EndDate.Month, NetStatSorting.EndDate.Day, NetStatSorting.EndHour, NetStatSorting.EndMinute, 0);
                 if (NetStatSorting.IsSortTimeDate)

@@ -114,13 +114,28 @@ namespace HealthMonitor
                 dbUtil.CmdToExecute.Parameters.AddWithValue("@end", (object)(this.SortConfig.EndHour.ToString() + ":" + this.SortConfig.EndMinute.ToString()));
                 dbUtil.Execute_SQL();
 
+                // The page's filters replace the stored ones.
+                commandString = "DELETE FROM NetStatFilters";
+                dbUtil.Establish_DB_Command(commandString);
+                dbUtil.Execute_SQL();
+
+                foreach (Filter filter in this.FilterList)
+                {
+                    commandString = "INSERT INTO NetStatFilters(FilterMethod, FilterBy, Argument) VALUES (@method, @filterby, @argument)";
+                    dbUtil.Establish_DB_Command(commandString);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@method", (object)filter.Method);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@filterby", (object)filter.FilterBy);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@argument", (object)filter.Argument);
+                    dbUtil.Execute_SQL();
+                }
+
                 System.Windows.MessageBox.Show("Successfully saved configuration!", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
                 dbUtil.Close_DB_Connection();
             }
 
-            // Hands the caller an empty filter list; the filters built on this page are not passed
-            // on here.
+            // Hands the caller an empty filter list; the caller reloads the filters saved above
+            // from NetStatFilters.
             this.refreshConfiguration(new List<Filter>(), this.SortConfig);
         }
 
@@ -143,6 +158,8 @@ namespace HealthMonitor
 
             this.refreshConfiguration = RefreshNetStatConfig;
             this.SortConfig = config;
+            // A copy of the current filters, so that they change only when saved.
+            this.FilterList = new ObservableCollection<Filter>(filters);
             this.DeviceList = new ObservableCollection<string>();
             // The leading empty entry lets the user pick no device, which OnAddFilterPress treats
             // as not selected.
@@ -262,7 +279,7 @@ namespace HealthMonitor
                 newFilter.Argument = this.FilterArgument;
             }
 
-            // FilterList must have been set before this runs; nothing on this page assigns it.
+            // FilterList is set by LoadViewModel.
             this.FilterList.Add(newFilter);
         }
 

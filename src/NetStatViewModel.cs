@@ -379,8 +379,8 @@ namespace HealthMonitor
             }
             else
             {
-                // Only AllList uses IsFilter. The per-protocol lists always show the full backend
-                // lists.
+                // Only AllList uses IsFilter. The per-protocol lists show what their backend
+                // getters return, which apply the filters themselves.
                 if (IsFilter)
                     AllList = new ObservableCollection<all>(sortedFullAllList());
                 else
