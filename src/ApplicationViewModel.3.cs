@@ -890,7 +890,7 @@ namespace HealthMonitor
 
             FreeRunEvents.Add("Loss Of Traffic Detected Event");
 
-            SelectedFreeRunEvent = "ColdStartEvent";
+            SelectedFreeRunEvent = "Cold Start Event";
 
             using (DBUtil dbConn = new DBUtil())
             {

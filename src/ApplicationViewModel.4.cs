@@ -17,9 +17,9 @@ namespace HealthMonitor
         #region snmpSimulationFreeRun
         /// <summary>
         /// Builds a simulated SNMP trap for the free-run device or IP, raises its alert and adds it
-        /// to AllList. It also adds it to the sorted and NetStat lists when it falls inside the
-        /// date range, or to the NetStat lists alone when date sorting is off. Unlike the TCP path,
-        /// this path applies no NetStat filters.
+        /// to SNMPList and AllList. It also adds it to the sorted and NetStat lists when it falls
+        /// inside the date range, or to the NetStat lists alone when date sorting is off. Unlike the
+        /// TCP path, this path applies no NetStat filters.
         /// </summary>
         public void SendFakeSNMP(object param) {
             snmp fakeSNMP = new snmp();
@@ -92,12 +92,12 @@ namespace HealthMonitor
                     fakeSNMP.Description = "E2: Port MPS Error (DC Disconnect) on port 1";
                     break;
 
-                case "PortSeverShortCircuitEvent":
+                case "PortSevereShortCircuitEvent":
                     fakeSNMP.Description = "E3: Port Severe Short Circuit Event on port 1";
                     break;
 
                 case "PortThermalShutdownEvent":
-                    fakeSNMP.Description = "E4: Port Thermal Shurtdown Event on port 1";
+                    fakeSNMP.Description = "E4: Port Thermal Shutdown Event on port 1";
                     break;
 
                 case "PortTemperatureLimitEvent":
@@ -151,6 +151,7 @@ namespace HealthMonitor
             // Invoke is synchronous, so the alert is fully handled on the UI thread before the
             // event is added to any list.
             Application.Current.Dispatcher.Invoke(new System.Action(() => { ManageAlert(fakeSNMP); }));
+            SNMPList.Add(fakeSNMP);
             all fakeAll = new all(fakeSNMP);
             AllList.Add(fakeAll);
             if (NetStatSorting.IsSortTimeDate) {
@@ -264,12 +265,12 @@ namespace HealthMonitor
                     fakeTCP.Description = "E2: Port MPS Error (DC Disconnect) on port 1";
                     break;
 
-                case "PortSeverShortCircuitEvent":
+                case "PortSevereShortCircuitEvent":
                     fakeTCP.Description = "E3: Port Severe Short Circuit Event on port 1";
                     break;
 
                 case "PortThermalShutdownEvent":
-                    fakeTCP.Description = "E4: Port Thermal Shurtdown Event on port 1";
+                    fakeTCP.Description = "E4: Port Thermal Shutdown Event on port 1";
                     break;
 
                 case "PortTemperatureLimitEvent":

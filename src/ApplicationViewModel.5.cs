@@ -91,11 +91,11 @@ namespace HealthMonitor
                 case "PortMPSErrorEvent":
                     fakeUDP.Description = "E2: Port MPS Error (DC Disconnect) on port 1";
                     break;
-                case "PortSeverShortCircuitEvent":
+                case "PortSevereShortCircuitEvent":
                     fakeUDP.Description = "E3: Port Severe Short Circuit Event on port 1";
                     break;
                 case "PortThermalShutdownEvent":
-                    fakeUDP.Description = "E4: Port Thermal Shurtdown Event on port 1";
+                    fakeUDP.Description = "E4: Port Thermal Shutdown Event on port 1";
                     break;
                 case "PortTemperatureLimitEvent":
                     fakeUDP.Description = "E5: Port Temperature Limit on port 1";
@@ -520,11 +520,11 @@ namespace HealthMonitor
                 case "PortMPSErrorEvent":
                     fakeSyslog.Description = "E2: Port MPS Error (DC Disconnect) on port 1";
                     break;
-                case "PortSeverShortCircuitEvent":
+                case "PortSevereShortCircuitEvent":
                     fakeSyslog.Description = "E3: Port Severe Short Circuit Event on port 1";
                     break;
                 case "PortThermalShutdownEvent":
-                    fakeSyslog.Description = "E4: Port Thermal Shurtdown Event on port 1";
+                    fakeSyslog.Description = "E4: Port Thermal Shutdown Event on port 1";
                     break;
                 case "PortTemperatureLimitEvent":
                     fakeSyslog.Description = "E5: Port Temperature Limit on port 1";

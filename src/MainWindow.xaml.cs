@@ -31,8 +31,10 @@ namespace HealthMonitor
             Navigated -= StartApplication;
 
             ApplicationViewModel applicationViewModel = new ApplicationViewModel(this);
-            DataContext = applicationViewModel;
+            // The Emulate commands raise no change notice, so they are made before the free-run
+            // panel binds to them.
             applicationViewModel.PopulateFreeRun();
+            DataContext = applicationViewModel;
         }
 
         /// <summary>
