@@ -20,9 +20,9 @@ namespace HealthMonitor.Tests
         [Fact]
         public void CsvEntryKeepsSixColumnsOnOneLine()
         {
-            LogObject entry = Entry("10.0.0.7", "Cam, Lobby", "Link down, port 3" + Environment.NewLine + "restarted\rok");
+            LogObject entry = Entry("10.0.0.7", "Cam, Lobby", "Link down, port 3" + Environment.NewLine + "restarted\rok\nagain");
 
-            Assert.Equal(Stamp() + ",10.0.0.7,Cam Lobby,SNMP,Link down port 3 restarted ok", entry.GetCSVEntry);
+            Assert.Equal(Stamp() + ",10.0.0.7,Cam Lobby,SNMP,Link down port 3 restarted ok again", entry.GetCSVEntry);
         }
 
         [Fact]
@@ -36,10 +36,10 @@ namespace HealthMonitor.Tests
         [Fact]
         public void TextEntryFlattensTheDescription()
         {
-            LogObject entry = Entry("10.0.0.7", "Cam, Lobby", "Link down" + Environment.NewLine + "port 3\rrestarted");
+            LogObject entry = Entry("10.0.0.7", "Cam, Lobby", "Link down" + Environment.NewLine + "port 3\rrestarted\nagain");
 
             Assert.Equal(When.ToShortDateString() + " " + When.ToShortTimeString() +
-                " Source IP: 10.0.0.7, Source Device: Cam, Lobby, Event: SNMP, Description: Link down port 3 restarted",
+                " Source IP: 10.0.0.7, Source Device: Cam, Lobby, Event: SNMP, Description: Link down port 3 restarted again",
                 entry.GetTextEntry);
         }
     }
