@@ -10,8 +10,8 @@ namespace HealthMonitor
     {
         public MapSelect()
         {
-            // Builds the page from MapSelect.xaml, which declares no content, so the page starts
-            // empty.
+            // Builds the page from MapSelect.xaml: the shown image with its name and the buttons
+            // that browse, load, remove and select images.
             InitializeComponent();
         }
     }

@@ -236,8 +236,8 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// Copies a chosen image file into the SavedMaps folder and appends it to the list,
-        /// pointing the index at it.
+        /// Copies a chosen image file into the SavedMaps folder, appends it to the list and shows
+        /// it.
         /// </summary>
         public void LoadMap(object parameter)
         {
@@ -282,9 +282,10 @@ namespace HealthMonitor
                     image.Save(customMapPath);
                     MapInfo customMap = new MapInfo(new Uri(customMapPath).ToString(), Path.GetFileNameWithoutExtension(customMapPath));
                     this.SavedMapsList.Add(customMap);
-                    // Only the index changes; MapDisplayed is not updated here, so the view keeps
-                    // showing the previous image.
+                    // The new image is shown, so Select and Remove act on the image in view.
                     this.MapIndex = this.SavedMapsList.Count - 1;
+                    this.MapDisplayed = customMap.ImagePath;
+                    this.MapDisplayedText = customMap.ImageFilename;
                 }
             }
         }
