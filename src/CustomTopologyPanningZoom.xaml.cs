@@ -9,8 +9,8 @@ namespace HealthMonitor {
     public partial class CustomTopologyPanningZoom : System.Windows.Controls.UserControl {
         
         public CustomTopologyPanningZoom() {
-            // Creates the device list, map grid and ZoomBorder from XAML. Named elements are null
-            // before this call.
+            // Creates the ZoomBorder and the TopologyCanvas it pans and zooms from XAML. Named
+            // elements are null before this call.
             InitializeComponent();
         }
     }

@@ -1,11 +1,126 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 
 namespace HealthMonitor
 {
+    /// <summary>
+    /// The devices not yet on the map. One is dragged out with a DeviceImageAdorner following the
+    /// pointer, while icon placement is allowed; dropped on a MapIconCanvas, it moves from the
+    /// unplaced to the placed icons at the place it was dropped.
+    /// </summary>
+    public partial class DevicePalette : UserControl
+    {
+        public static readonly DependencyProperty UnplacedIconsProperty =
+            DependencyProperty.Register("UnplacedIcons", typeof(ObservableCollection<IconData>), typeof(DevicePalette));
+
+        public static readonly DependencyProperty PlacedIconsProperty =
+            DependencyProperty.Register("PlacedIcons", typeof(ObservableCollection<IconData>), typeof(DevicePalette));
+
+        public static readonly DependencyProperty AllowIconPlacementProperty =
+            DependencyProperty.Register("AllowIconPlacement", typeof(bool), typeof(DevicePalette));
+
+        private IconData draggedIcon;
+        private Point dragStart;
+        private AdornerDecorator dragArea;
+        private DeviceImageAdorner dragAdorner;
+
+        public DevicePalette()
+        {
+            InitializeComponent();
+        }
+
+        public ObservableCollection<IconData> UnplacedIcons
+        {
+            get { return (ObservableCollection<IconData>)GetValue(UnplacedIconsProperty); }
+            set { SetValue(UnplacedIconsProperty, value); }
+        }
+
+        public ObservableCollection<IconData> PlacedIcons
+        {
+            get { return (ObservableCollection<IconData>)GetValue(PlacedIconsProperty); }
+            set { SetValue(PlacedIconsProperty, value); }
+        }
+
+        public bool AllowIconPlacement
+        {
+            get { return (bool)GetValue(AllowIconPlacementProperty); }
+            set { SetValue(AllowIconPlacementProperty, value); }
+        }
+
+        private void Palette_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            FrameworkElement pressed = e.OriginalSource as FrameworkElement;
+            draggedIcon = pressed == null ? null : pressed.DataContext as IconData;
+            dragStart = e.GetPosition(this);
+        }
+
+        /// <summary>
+        /// Starts the drag once the pointer has moved past the system's drag distance, then moves
+        /// the adorner with it.
+        /// </summary>
+        private void Palette_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (dragAdorner != null)
+            {
+                dragAdorner.UpdatePosition(e.GetPosition(dragArea.Child));
+                return;
+            }
+
+            if (draggedIcon == null || e.LeftButton != MouseButtonState.Pressed || !AllowIconPlacement)
+                return;
+
+            Vector moved = e.GetPosition(this) - dragStart;
+            if (Math.Abs(moved.X) <= SystemParameters.MinimumHorizontalDragDistance && Math.Abs(moved.Y) <= SystemParameters.MinimumVerticalDragDistance)
+                return;
+
+            dragArea = DraggableExtender.FindAncestor<AdornerDecorator>(this);
+            if (dragArea == null)
+                return;
+
+            dragAdorner = new DeviceImageAdorner(dragArea.Child, draggedIcon.DeviceType);
+            dragArea.AdornerLayer.Add(dragAdorner);
+            dragAdorner.UpdatePosition(e.GetPosition(dragArea.Child));
+            CaptureMouse();
+        }
+
+        /// <summary>
+        /// Drops the dragged device where the adorner's frame is, if that is on the map.
+        /// </summary>
+        private void Palette_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            IconData icon = draggedIcon;
+            draggedIcon = null;
+            if (dragAdorner == null)
+                return;
+
+            dragArea.AdornerLayer.Remove(dragAdorner);
+            dragAdorner = null;
+            ReleaseMouseCapture();
+            e.Handled = true;
+
+            HitTestResult hit = VisualTreeHelper.HitTest(dragArea.Child, e.GetPosition(dragArea.Child));
+            MapIconCanvas canvas = hit == null ? null : DraggableExtender.FindAncestor<MapIconCanvas>(hit.VisualHit);
+            if (canvas == null)
+                return;
+
+            // The frame DeviceImageAdorner draws starts 25 left of and 30 above the pointer.
+            Point drop = e.GetPosition(canvas);
+            drop.Offset(-25, -30);
+            Point placement = canvas.PositionWithRespectToBackground(drop);
+
+            UnplacedIcons.Remove(icon);
+            icon.IsPlaced = true;
+            icon.PlacementX = placement.X;
+            icon.PlacementY = placement.Y;
+            PlacedIcons.Add(icon);
+        }
+    }
+
     //Helper class used to help with Drag-Drop in the Canvas
     public class DraggableExtender : DependencyObject
     {

@@ -61,10 +61,9 @@ namespace HealthMonitor
                 foreach (TopologyIcon c in connectedIcons)
                 {
                     // Pings each device synchronously on the UI thread before drawing, so a slow
-                    // host delays the redraw.
-                    if (PingCheck.IsOnline(c.DeviceName))
-                        c.DeviceStatus = IconStatus.Normal;
-                    else
+                    // host delays the redraw. A device that answers keeps the status it came with,
+                    // so an alert's mark survives the redraw.
+                    if (!PingCheck.IsOnline(c.DeviceName))
                         c.DeviceStatus = IconStatus.PendingAlert;
 
                 }

@@ -14,11 +14,20 @@ namespace HealthMonitor
     public partial class NetworkTopology : Page
     {
         /// <summary>
-        /// The page is empty for now; the topology view will go in its grid.
+        /// The device list and the topology of the device chosen in it.
         /// </summary>
         public NetworkTopology()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hands a new choice in the device list on to the view model, which draws that device.
+        /// </summary>
+        private void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            NetworkTopologyViewModel model = this.DataContext as NetworkTopologyViewModel;
+            model.SelectedDeviceChanged.Execute(((ListBox)sender).SelectedItem);
         }
     }
 }
