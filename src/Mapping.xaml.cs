@@ -9,7 +9,7 @@ namespace HealthMonitor
     public partial class Mapping : Page
     {
         /// <summary>
-        /// Blank page; the layout holds only an empty grid.
+        /// The map with its placed devices, the palette of unplaced ones and the map buttons.
         /// </summary>
         public Mapping()
         {

@@ -208,6 +208,12 @@ namespace HealthMonitor
             PlacedIcons = new ObservableCollection<IconData>();
             freeRunResponseReference = freeRunResponse;
 
+            // The map list is read afresh and placement waits for a map whose icons load, so a
+            // deleted or broken map is neither browsed to nor placed on.
+            Maps = new AwareLinkedList<Map>(new LinkedList<Map>());
+            brokenMaps.Clear();
+            AllowIconPlacement = false;
+
             string temp;
             Uri uri;
             try
@@ -375,7 +381,7 @@ namespace HealthMonitor
                                         MapName = dt.Rows[0]["MapName"].ToString();
                                         MapID = (int)dt.Rows[0]["ID"];
                                         // load icons of current map
-                                        if (!brokenMaps.Contains(dt.Rows[i]["MapName"].ToString()))
+                                        if (!brokenMaps.Contains(dt.Rows[0]["MapName"].ToString()))
                                             LoadMapResources(MapID);
 
                                     }
@@ -394,11 +400,17 @@ namespace HealthMonitor
                                     if(!brokenMaps.Contains(dr["MapName"].ToString()))
                                     {
                                         // AddAfterCurrent moves the cursor to each new node, so
-                                        // entries keep row order and the cursor ends on the last
-                                        // one added. The first Next then wraps to the head.
+                                        // entries keep row order.
                                         Maps.AddAfterCurrent(new Map(dr["ImageSource"].ToString(), dr["MapName"].ToString(), (int)dr["ID"]));
                                     }
                                 }
+                            }
+
+                            // The cursor is moved to the map shown, so Previous and Next step from
+                            // it and Delete removes it.
+                            for (int step = 0; step < Maps.Count && Maps.Current().MapID != MapID; step++)
+                            {
+                                Maps.Next();
                             }
 
                             // With a single map, Next and Previous would only return that same map
@@ -1180,7 +1192,7 @@ namespace HealthMonitor
         /// </summary>
         public int MapID { get => mapID; set => mapID = value; }
         /// <summary>
-        /// Starts false and turns true only after a map's icons load without error.
+        /// False on each load; turns true only after a map's icons load without error.
         /// </summary>
         public bool AllowIconPlacement { get => allowIconPlacement; set => SetField(ref allowIconPlacement, value, "AllowIconPlacement"); }
         public ICommand DeleteMapButton { get => deleteMapButton; set => deleteMapButton = value; }
