@@ -18,11 +18,13 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// Shows the stored password, which LoadViewModel has just set, each time the page opens.
+        /// Shows the stored password, which LoadViewModel has just set, each time the page opens,
+        /// and hands the box's text back, so a save with no password stored saves an empty one.
         /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             PasswordInput.Password = (DataContext as EmailViewModel).EmailPassword ?? "";
+            (DataContext as EmailViewModel).EmailPassword = PasswordInput.Password;
         }
 
         private void PasswordInput_PasswordChanged(object sender, RoutedEventArgs e)
