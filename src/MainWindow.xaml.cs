@@ -20,6 +20,7 @@ namespace HealthMonitor
             InitializeComponent();
 
             Navigated += StartApplication;
+            Navigated += ShowFreeRunToSignedInUser;
             Navigate(new LoginView { Visibility = Visibility.Hidden });
         }
 
@@ -35,6 +36,16 @@ namespace HealthMonitor
             // panel binds to them.
             applicationViewModel.PopulateFreeRun();
             DataContext = applicationViewModel;
+        }
+
+        /// <summary>
+        /// No user is known on the sign-in and licence pages, so the free-run panel stays hidden there.
+        /// </summary>
+        private void ShowFreeRunToSignedInUser(object sender, NavigationEventArgs e)
+        {
+            bool signedIn = !(e.Content is LoginView || e.Content is RegistrationView || e.Content is EvaluationRegistrationView);
+            ApplyTemplate();
+            ((FrameworkElement)Template.FindName("FreeRunPanel", this)).Visibility = signedIn ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>
