@@ -21,6 +21,7 @@ namespace HealthMonitor
 
             Navigated += StartApplication;
             Navigated += ShowFreeRunToSignedInUser;
+            Navigating += RefuseJournalNavigation;
             Navigate(new LoginView { Visibility = Visibility.Hidden });
         }
 
@@ -36,6 +37,16 @@ namespace HealthMonitor
             // panel binds to them.
             applicationViewModel.PopulateFreeRun();
             DataContext = applicationViewModel;
+        }
+
+        /// <summary>
+        /// Pages change only through ApplicationViewModel, which keeps the page being left in the
+        /// journal: going back by key or mouse button would pass by its sign-in and licence checks.
+        /// </summary>
+        private void RefuseJournalNavigation(object sender, NavigatingCancelEventArgs e)
+        {
+            if (e.NavigationMode == NavigationMode.Back || e.NavigationMode == NavigationMode.Forward)
+                e.Cancel = true;
         }
 
         /// <summary>
