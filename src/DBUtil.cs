@@ -328,11 +328,6 @@ namespace HealthMonitor
                             cmd.CommandText = "ALTER TABLE[TriggerSources] ADD CONSTRAINT[UQ__TriggerSources__00000000000000CD] UNIQUE([ID])";
                             cmd.ExecuteNonQuery();
 
-                            // AlertName is unique here and in TextTriggers, so each alert name can
-                            // have at most one source row and one text-trigger row.
-                            cmd.CommandText = "ALTER TABLE[TriggerSources] ADD CONSTRAINT[UQ__TriggerSources__00000000000000D2] UNIQUE([AlertName])";
-                            cmd.ExecuteNonQuery();
-
                             cmd.CommandText = "CREATE TABLE[TextTriggers] ( [ID] int IDENTITY(1,1) NOT NULL, [AlertName] nvarchar(255) NOT NULL, [TextTrigger] nvarchar(255) NOT NULL)";
                             cmd.ExecuteNonQuery();
 
@@ -340,9 +335,6 @@ namespace HealthMonitor
                             cmd.ExecuteNonQuery();
 
                             cmd.CommandText = "ALTER TABLE[TextTriggers] ADD CONSTRAINT[UQ__TextTriggers__00000000000000CD] UNIQUE([ID])";
-                            cmd.ExecuteNonQuery();
-
-                            cmd.CommandText = "ALTER TABLE[TextTriggers] ADD CONSTRAINT[UQ__TextTriggers__00000000000000D2] UNIQUE([AlertName])";
                             cmd.ExecuteNonQuery();
 
                             // Port is smallint, with a range of -32768 to 32767, so a port such as
