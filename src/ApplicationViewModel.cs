@@ -290,6 +290,7 @@ namespace HealthMonitor
                 PopulateActiveTriggers();
 
                 PopulateAlerts();
+                PendingAlertCount = PendingAlerts.Count.ToString();
 
                 PopulatePingTests();
 
