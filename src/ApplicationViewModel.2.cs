@@ -251,6 +251,8 @@ namespace HealthMonitor
             IsPendingAlerts = false;
             PushAlertConsole = false;
             PendingAlerts.Clear();
+            PopulateAlerts();
+            PendingAlertCount = PendingAlerts.Count.ToString();
             PopulateActiveTriggers();
             PopulatePingTests();
             PopulateDeviceMap();
@@ -260,6 +262,15 @@ namespace HealthMonitor
             PopulateNetStatConfiguration();
             PopulateLogConfiguration();
             PopulateEmailConfig();
+
+            if (NetStatFilters.Count > 0 || NetStatSorting.IsSortTimeDate)
+            {
+                SortNetStat();
+            }
+            if (LogFilters.Count > 0 || LogSorting.IsSortTimeDate)
+            {
+                SortLog();
+            }
         }
 
         public void PopulateEmailConfig ()
