@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Globalization;
 using System.Windows.Input;
 
 namespace HealthMonitor
@@ -25,7 +24,8 @@ namespace HealthMonitor
 
         /// <summary>
         /// A trial that has already started keeps its first date. The date is stored as
-        /// yyyy-MM-dd, which fits the column and which DateTime.TryParse reads in any culture.
+        /// yyyy-MM-dd in the user's culture and calendar, the culture in which VerifyTempLicense
+        /// reads it back with DateTime.TryParse.
         /// </summary>
         private void StartEvaluationPressed(object parameter)
         {
@@ -39,7 +39,7 @@ namespace HealthMonitor
                     {
                         db.Establish_DB_Command("INSERT INTO TempLicense (HasTempLicense, TempLicenseCreationDate) VALUES (@hastemplicense, @creationdate)");
                         db.CmdToExecute.Parameters.AddWithValue("@hastemplicense", true);
-                        db.CmdToExecute.Parameters.AddWithValue("@creationdate", DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+                        db.CmdToExecute.Parameters.AddWithValue("@creationdate", DateTime.Now.ToString("yyyy-MM-dd"));
                         db.Execute_SQL();
                     }
                 }
