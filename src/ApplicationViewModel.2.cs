@@ -406,11 +406,11 @@ namespace HealthMonitor
                 // These comparisons use only the calendar day on both sides. With a range ending
                 // on the 5th, a message at 23:00 on the 5th still passes, and the hour and minute
                 // fields have no effect here.
-                SortedAllList = SortedAllList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
-                SortedSnmpList = SortedSnmpList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
-                SortedTcpList = SortedTcpList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
-                SortedUdpList = SortedUdpList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
-                SortedSyslogList = SortedSyslogList.Where(date => date.Date >= startDate.Date && date.Date <= endDate.Date).ToList();
+                SortedAllList = SortedAllList.Where(date => date.Date.Date >= startDate.Date && date.Date.Date <= endDate.Date).ToList();
+                SortedSnmpList = SortedSnmpList.Where(date => date.Date.Date >= startDate.Date && date.Date.Date <= endDate.Date).ToList();
+                SortedTcpList = SortedTcpList.Where(date => date.Date.Date >= startDate.Date && date.Date.Date <= endDate.Date).ToList();
+                SortedUdpList = SortedUdpList.Where(date => date.Date.Date >= startDate.Date && date.Date.Date <= endDate.Date).ToList();
+                SortedSyslogList = SortedSyslogList.Where(date => date.Date.Date >= startDate.Date && date.Date.Date <= endDate.Date).ToList();
                 // Only the combined list is narrowed to the saved device, and an empty Device means
                 // every device. The per-protocol lists keep every device within the date range.
                 if (!NetStatSorting.Device.Equals(""))
