@@ -205,7 +205,7 @@ namespace HealthMonitor
                 SortConfig.OrderList = new ObservableCollection<string>();
                 SortConfig.OrderList.Add("Earliest First");
                 SortConfig.OrderList.Add("Latest First");
-
+                OnPropertyChanged("SortConfig");
             }
             using (DBUtil db = new DBUtil())
             {

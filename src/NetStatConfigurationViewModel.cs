@@ -179,6 +179,7 @@ namespace HealthMonitor
                 this.SortConfig.OrderList = new ObservableCollection<string>();
                 this.SortConfig.OrderList.Add("Earliest First");
                 this.SortConfig.OrderList.Add("Latest First");
+                this.OnPropertyChanged("SortConfig");
             }
             
 
