@@ -379,7 +379,7 @@ namespace HealthMonitor
             newRow["IconPath"] = "";
             newRow["IsMain"] = false;
             ConfigurationTable.Rows.Add(newRow);
-            SelectedRow = newRow;
+            SelectedRow = ConfigurationTable.DefaultView.Cast<DataRowView>().First(view => view.Row == newRow);
         }
 
         public void AddIcon(object param)
