@@ -31,6 +31,10 @@ namespace System.Data.SqlServerCe
         // A character column right after '(' or ',' (CREATE TABLE) or ADD (ALTER TABLE).
         private static readonly Regex TextColumn = new Regex(@"((?:[(,]|\bADD\s)\s*" + Name + @"\s+(?>(?:nvarchar|nchar|ntext|varchar|char|text)\b(?:\s*\(\s*(?:\d+|max)\s*\))?))(?!\s*COLLATE)", Options);
 
+        // An int or smallint column (not the IDENTITY key, which is INTEGER by then), placed as
+        // TextColumn is.
+        private static readonly Regex IntegerColumn = new Regex(@"((?:[(,]|\bADD\s)\s*" + Name + @"\s+(int|smallint)\b)", Options);
+
         private static readonly Regex InformationSchemaTables = new Regex(@"\bINFORMATION_SCHEMA\s*\.\s*TABLES\b", Options);
         private static readonly Regex InformationSchemaColumns = new Regex(@"\bINFORMATION_SCHEMA\s*\.\s*COLUMNS\b", Options);
 
@@ -79,13 +83,26 @@ namespace System.Data.SqlServerCe
                 // like IDENTITY, does not reuse the numbers of deleted rows.
                 sql = Identity.Replace(sql, "INTEGER PRIMARY KEY AUTOINCREMENT");
                 sql = TextColumn.Replace(sql, "$1 COLLATE NOCASE");
+                sql = IntegerColumn.Replace(sql, IntegerCheck);
             }
             else if (AddColumn.IsMatch(sql))
             {
                 sql = TextColumn.Replace(sql, "$1 COLLATE NOCASE");
+                sql = IntegerColumn.Replace(sql, IntegerCheck);
             }
 
             return sql;
+        }
+
+        /// <summary>
+        /// SQLite stores any value in any column, where SQL CE refuses one that is not a whole
+        /// number in the column's range. SQLite turns a numeric string into an integer before the
+        /// check, and a NULL passes it, as NOT NULL decides those.
+        /// </summary>
+        private static string IntegerCheck(Match match)
+        {
+            string range = match.Groups[3].Value.Equals("smallint", StringComparison.OrdinalIgnoreCase) ? "-32768 AND 32767" : "-2147483648 AND 2147483647";
+            return match.Groups[1].Value + " CHECK (typeof(" + match.Groups[2].Value + ") IN ('integer', 'null') AND " + match.Groups[2].Value + " BETWEEN " + range + ")";
         }
 
         /// <summary>
