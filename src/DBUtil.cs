@@ -10,7 +10,8 @@ namespace HealthMonitor
     /// <summary>
     /// Wraps one connection and one command. Typical order: Establish_DB_Connection,
     /// Establish_DB_Command, add parameters, then Execute_SQL or Get_DataTable, then
-    /// Close_DB_Connection. Dispose releases both objects.
+    /// Close_DB_Connection. Dispose releases both objects. Statements that must stand or fall
+    /// together run between Begin_Transaction and Commit_Transaction.
     /// </summary>
     class DBUtil : IDisposable
     {
@@ -18,6 +19,8 @@ namespace HealthMonitor
 
         private SqlCeConnection dbConnection;
         private SqlCeCommand cmdToExecute;
+        private SqlCeTransaction transaction;
+        private bool statementFailed;
 
         #endregion
 
@@ -540,7 +543,56 @@ namespace HealthMonitor
                 CmdToExecute.Dispose();
 
             if (DbConnection != null)
-                CmdToExecute = new SqlCeCommand(strCmd, DbConnection);
+                CmdToExecute = new SqlCeCommand(strCmd, DbConnection, transaction);
+        }
+
+        /// <summary>
+        /// Call Establish_DB_Connection first. The commands built after this run in one
+        /// transaction, which Commit_Transaction ends.
+        /// </summary>
+        public void Begin_Transaction()
+        {
+            statementFailed = false;
+            try
+            {
+                transaction = DbConnection.BeginTransaction();
+            }
+            catch (Exception ex)
+            {
+                statementFailed = true;
+                MessageBox.Show(ex.Message, "DB Command Execution Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                ApplicationViewModel.LogEvent(ex.Message + "\r\n\n" + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Commits and returns true when every Execute_SQL since Begin_Transaction succeeded.
+        /// Otherwise all of them are rolled back, so the tables stay as they were, and it returns
+        /// false; the error has already been shown.
+        /// </summary>
+        public bool Commit_Transaction()
+        {
+            if (transaction != null)
+            {
+                try
+                {
+                    if (statementFailed)
+                        transaction.Rollback();
+                    else
+                        transaction.Commit();
+                }
+                catch (Exception ex)
+                {
+                    statementFailed = true;
+                    MessageBox.Show(ex.Message, "DB Command Execution Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    ApplicationViewModel.LogEvent(ex.Message + "\r\n\n" + ex.StackTrace);
+                }
+
+                transaction.Dispose();
+                transaction = null;
+            }
+
+            return !statementFailed;
         }
 
         /// <summary>
@@ -571,7 +623,8 @@ namespace HealthMonitor
 
         /// <summary>
         /// Does nothing when no command has been built. Errors are shown and logged, not rethrown,
-        /// so callers carry on after a failed statement.
+        /// so callers carry on after a failed statement; in a transaction, Commit_Transaction then
+        /// rolls it back.
         /// </summary>
         public void Execute_SQL()
         {
@@ -582,6 +635,7 @@ namespace HealthMonitor
             }
             catch (Exception ex)
             {
+                statementFailed = true;
                 MessageBox.Show(ex.Message, "DB Command Execution Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 ApplicationViewModel.LogEvent(ex.Message + "\r\n\n" + ex.StackTrace);
             }

@@ -27,9 +27,21 @@ namespace System.Data.SqlServerCe
         }
 
         /// <summary>
+        /// SQLite runs every command of a connection in its open transaction, so the transaction
+        /// is only kept here.
+        /// </summary>
+        public SqlCeCommand(string commandText, SqlCeConnection connection, SqlCeTransaction transaction)
+            : this(commandText, connection)
+        {
+            Transaction = transaction;
+        }
+
+        /// <summary>
         /// Changing the text keeps the parameters already added.
         /// </summary>
         public string CommandText { get; set; }
+
+        public SqlCeTransaction Transaction { get; set; }
 
         public SqlCeParameterCollection Parameters
         {
@@ -95,11 +107,11 @@ namespace System.Data.SqlServerCe
 
             try
             {
-                string sql = SqlCeTranslator.Translate(CommandText ?? "", connection.Connection);
+                string sql = SqlCeTranslator.Translate(CommandText ?? "", connection);
                 if (sql == null)
                     return action(null);
 
-                using (SqliteCommand command = connection.Connection.CreateCommand())
+                using (SqliteCommand command = connection.CreateSqliteCommand())
                 {
                     command.CommandText = sql;
                     Bind(command);

@@ -12,6 +12,7 @@ namespace System.Data.SqlServerCe
     {
         private readonly SqliteConnection connection;
         private readonly string dataSource;
+        private SqlCeTransaction transaction;
 
         /// <summary>
         /// Takes the program's own form, "Data Source = file.sdf; Password = admin", with or
@@ -28,11 +29,6 @@ namespace System.Data.SqlServerCe
         public ConnectionState State
         {
             get { return connection.State; }
-        }
-
-        internal SqliteConnection Connection
-        {
-            get { return connection; }
         }
 
         public void Open()
@@ -63,6 +59,30 @@ namespace System.Data.SqlServerCe
         public SqlCeCommand CreateCommand()
         {
             return new SqlCeCommand("", this);
+        }
+
+        public SqlCeTransaction BeginTransaction()
+        {
+            try
+            {
+                transaction = new SqlCeTransaction(connection.BeginTransaction());
+                return transaction;
+            }
+            catch (SqliteException ex)
+            {
+                throw new SqlCeException(ex.Message, ex);
+            }
+        }
+
+        /// <summary>
+        /// A SQLite command on this connection, in its open transaction if there is one, as
+        /// SQLite requires.
+        /// </summary>
+        internal SqliteCommand CreateSqliteCommand()
+        {
+            SqliteCommand command = connection.CreateCommand();
+            command.Transaction = transaction == null ? null : transaction.Open;
+            return command;
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace System.Data.SqlServerCe
         /// <summary>
         /// The statement in its SQLite form, or null when it has nothing left to do in SQLite.
         /// </summary>
-        internal static string Translate(string sql, SqliteConnection connection)
+        internal static string Translate(string sql, SqlCeConnection connection)
         {
             Match match = AddConstraint.Match(sql);
             if (match.Success)
@@ -111,7 +111,7 @@ namespace System.Data.SqlServerCe
         /// constraint becomes a unique index under the constraint's name, which SQLite enforces
         /// the same way.
         /// </summary>
-        private static string TranslateAddConstraint(Match match, SqliteConnection connection)
+        private static string TranslateAddConstraint(Match match, SqlCeConnection connection)
         {
             string table = Unquote(match.Groups[1].Value);
             List<string> key = new List<string>();
@@ -150,10 +150,10 @@ namespace System.Data.SqlServerCe
         /// The table's columns, each with its place in the primary key (0 when not in it), the
         /// key's columns last and in key order; empty when there is no such table.
         /// </summary>
-        private static List<KeyValuePair<string, int>> TableInfo(SqliteConnection connection, string table)
+        private static List<KeyValuePair<string, int>> TableInfo(SqlCeConnection connection, string table)
         {
             List<KeyValuePair<string, int>> columns = new List<KeyValuePair<string, int>>();
-            using (SqliteCommand command = connection.CreateCommand())
+            using (SqliteCommand command = connection.CreateSqliteCommand())
             {
                 command.CommandText = "SELECT name, pk FROM pragma_table_info(@table) ORDER BY pk, cid";
                 command.Parameters.AddWithValue("@table", table);
