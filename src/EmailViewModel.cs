@@ -162,12 +162,14 @@ namespace HealthMonitor
                 return;
 
             //Save to Database using the DBUtil Class
+            bool saved;
             using (DBUtil connection = new DBUtil())
             {
                 connection.Establish_DB_Connection();
+                connection.Begin_Transaction();
 
                 // Both tables are emptied first, so a completed save leaves one configuration row
-                // and exactly the recipients now in the list.
+                // and exactly the recipients now in the list; a failed one leaves both as they were.
                 string sql = "DELETE FROM EmailRecipients";
                 connection.Establish_DB_Command(sql);
                 connection.Execute_SQL();
@@ -177,8 +179,8 @@ namespace HealthMonitor
                 
                 try
                 {
-                    // Any failure of this column change is swallowed, so the save goes on with the
-                    // column as it already is.
+                    // Execute_SQL shows and logs a failure of this column change instead of
+                    // throwing, and the save is then rolled back at the commit below.
                     sql = "ALTER TABLE EmailConfiguration ALTER COLUMN Password nvarchar(400) NOT NULL";
                     connection.Establish_DB_Command(sql);
                     connection.Execute_SQL();
@@ -212,8 +214,11 @@ namespace HealthMonitor
                     connection.CmdToExecute.Parameters.AddWithValue("@rec", recipient);
                     connection.Execute_SQL();
                 }
+                saved = connection.Commit_Transaction();
                 connection.Close_DB_Connection();
             }
+            if (!saved)
+                return;
             
             MessageBox.Show("Email configuration saved successfully.", "Success!", MessageBoxButton.OK, MessageBoxImage.Information);
 
