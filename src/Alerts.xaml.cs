@@ -245,15 +245,15 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// Empties the Alerts table and reinserts every pending alert, then every cleared alert.
-        /// Nothing wraps the delete and inserts together, so a failure partway can leave the table
-        /// holding only some of the alerts.
+        /// Empties the Alerts table and reinserts every pending alert, then every cleared alert,
+        /// in one transaction, so a failure partway leaves the table as it was.
         /// </summary>
         public void RefreshDB()
         {
             using (DBUtil db = new DBUtil())
             {
                 db.Establish_DB_Connection();
+                db.Begin_Transaction();
                 String SQL = "DELETE FROM Alerts";
                 db.Establish_DB_Command(SQL);
                 db.Execute_SQL();
@@ -286,6 +286,7 @@ namespace HealthMonitor
                     db.CmdToExecute.Parameters.AddWithValue("@pend", a.IsPending);
                     db.Execute_SQL();
                 }
+                db.Commit_Transaction();
                 db.Close_DB_Connection();
             }
         }
