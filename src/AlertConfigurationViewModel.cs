@@ -666,9 +666,10 @@ namespace HealthMonitor
 
 
         /// <summary>
-        /// Full rewrite. Every row in the three tables is deleted, then AlertTriggers,
-        /// TriggerSources and TextTriggers are rebuilt from TriggerList. Triggers deleted or
-        /// toggled in memory take effect only here.
+        /// Full rewrite in one transaction. Every row in the three tables is deleted, then
+        /// AlertTriggers, TriggerSources and TextTriggers are rebuilt from TriggerList; if any
+        /// statement fails, the tables keep what they held. Triggers deleted or toggled in memory
+        /// take effect only here.
         /// </summary>
         public void SaveToDatabase()
         {
@@ -676,6 +677,7 @@ namespace HealthMonitor
             {
                 //Establish connection to database
                 dbUtil.Establish_DB_Connection();
+                dbUtil.Begin_Transaction();
                 
                 //Clean up all the tables that will be changed.
                 string query2 = "DELETE FROM TriggerSources";
@@ -785,9 +787,9 @@ namespace HealthMonitor
                     }
                 }
 
-                // Reached only if every statement above succeeded; an exception skips this
-                // message, the close and the refresh.
-                MessageBox.Show("Successfully saved configuration!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+                // Shown only if every statement above succeeded and was committed.
+                if (dbUtil.Commit_Transaction())
+                    MessageBox.Show("Successfully saved configuration!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
 
                 //Close connection to database
                 dbUtil.Close_DB_Connection();
