@@ -97,7 +97,7 @@ namespace HealthMonitor
                 // The setting is written before the existence check, so it points at this file
                 // whether the database is reused or newly created. Establish_DB_Connection reads
                 // this key on every call.
-                HealthMonitor.Properties.Settings.Default["connectionString"] = "Data Source = " + dbLocation + "; Password = admin";
+                HealthMonitor.Properties.Settings.Default["connectionString"] = "Data Source = " + dbLocation + "; Password = " + HealthMonitor.Properties.Settings.Default["DatabasePassword"];
 
                 // Only the file's presence is checked. If creation stopped part-way through the
                 // tables, the file remains, and later calls return true here without building the
@@ -107,7 +107,7 @@ namespace HealthMonitor
                 else if (!Directory.Exists(connString))
                     Directory.CreateDirectory(connString);
 
-                string strConn = "Data Source = " + dbLocation + "; Password=admin"; //database unique for each PC
+                string strConn = "Data Source = " + dbLocation + "; Password=" + HealthMonitor.Properties.Settings.Default["DatabasePassword"];
 
                 // Create DB if does not exist, using create engine!
                 try
@@ -436,7 +436,7 @@ namespace HealthMonitor
 
                     // This is the same value set before the existence check, assigned again once
                     // the tables are in place.
-                    HealthMonitor.Properties.Settings.Default["connectionString"] = "Data Source = " + dbLocation + "; Password = admin"; //database unique for each PC
+                    HealthMonitor.Properties.Settings.Default["connectionString"] = "Data Source = " + dbLocation + "; Password = " + HealthMonitor.Properties.Settings.Default["DatabasePassword"];
 
                     return true;
                 }

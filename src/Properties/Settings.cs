@@ -31,6 +31,18 @@ namespace HealthMonitor.Properties
             set { this["connectionString"] = value; }
         }
 
+        /// <summary>
+        /// The password of the database file, a setting so that an installation can choose its
+        /// own before the database is made; the default is the one older databases have.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("admin")]
+        public string DatabasePassword
+        {
+            get { return (string)this["DatabasePassword"]; }
+            set { this["DatabasePassword"] = value; }
+        }
+
         [UserScopedSetting]
         [DefaultSettingValue("")]
         public string SerialNumber
