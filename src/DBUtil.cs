@@ -456,17 +456,23 @@ namespace HealthMonitor
 
         #region DBExists
 
+        /// <summary>
+        /// True when the query finds a database of that name; false when it finds none or fails,
+        /// and a failure is logged.
+        /// </summary>
         public bool DBExists(string dbName)
         {
+            bool exists;
             try
             {
                 using (DBUtil db = new DBUtil())
                 {
+                    db.Establish_DB_Connection();
                     string strCmd = "SELECT database_id FROM sys.databases WHERE Name = @name";
                     db.Establish_DB_Command(strCmd);
                     if (db.CmdToExecute != null)
                         db.CmdToExecute.Parameters.AddWithValue("@name", (object)dbName ?? DBNull.Value);
-                    db.Execute_SQL();
+                    exists = db.CmdToExecute.ExecuteScalar() != null;
                     db.Close_DB_Connection();
                 }
             }
@@ -476,7 +482,7 @@ namespace HealthMonitor
                 return false;
             }
 
-            return true;
+            return exists;
         }
 
         #endregion
