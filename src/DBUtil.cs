@@ -178,6 +178,7 @@ namespace HealthMonitor
                             cmd.Parameters.AddWithValue("@username", "admin");
                             cmd.Parameters.AddWithValue("@usertype", "Admin");
                             cmd.ExecuteNonQuery();
+                            cmd.Parameters.Clear();
 
                             cmd.CommandText = "CREATE TABLE [DeviceTypes] ([Id] int IDENTITY(1,1) NOT NULL, [DeviceType] nvarchar(100) DEFAULT('Unknown') NOT NULL, [IconPath] nvarchar(255) NULL, [IsMain] bit DEFAULT(0) NOT NULL)";
                             cmd.ExecuteNonQuery();
