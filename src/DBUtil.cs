@@ -99,9 +99,8 @@ namespace HealthMonitor
                 // this key on every call.
                 HealthMonitor.Properties.Settings.Default["connectionString"] = "Data Source = " + dbLocation + "; Password = " + HealthMonitor.Properties.Settings.Default["DatabasePassword"];
 
-                // Only the file's presence is checked. If creation stopped part-way through the
-                // tables, the file remains, and later calls return true here without building the
-                // missing tables.
+                // Only the file's presence is checked. If creation stops part-way through the
+                // tables, the catch below deletes the file, so the next start builds it again.
                 if (File.Exists(dbLocation))
                     return true;
                 else if (!Directory.Exists(connString))
@@ -443,6 +442,7 @@ namespace HealthMonitor
                 }
                 catch (Exception ex)
                 {
+                    File.Delete(dbLocation);
                     MessageBox.Show("Error creating database. Please make sure the installer Successfully installed Sql CE 4.0 package. Otherwise install from the internet.",
                         "Database Error!", MessageBoxButton.OK, MessageBoxImage.Error);
 
