@@ -208,20 +208,13 @@ namespace HealthMonitor
 
                             }
                         }
-                        // Same path build as the save case; the existing database is deleted
-                        // before the copy.
+                        // Same path build as the save case; the copy overwrites the existing
+                        // database, which stays as it was if the copy fails.
                         string sdfPath = conStr.Replace("\r", string.Empty) + "NetObserverDBEvaluation.sdf";
-
-                        if (File.Exists(sdfPath))
-                        {
-                            // If the copy below fails, the database is already gone and the catch
-                            // only reports it.
-                            File.Delete(sdfPath);
-                        }
 
                         if (choFile.FilterIndex == 1)
                         {
-                            File.Copy(custFilePath, sdfPath);
+                            File.Copy(custFilePath, sdfPath, true);
                         }
                         // Runs even if the copy was skipped, though FilterIndex is always 1 with
                         // this single filter.
