@@ -147,15 +147,16 @@ namespace HealthMonitor
                     }
                     if (saveDiag.FilterIndex == 1)
                     {
-                        if (File.Exists(saveDiag.FileName))
+                        // The copy overwrites an existing target; a target that cannot be written
+                        // is reported, not thrown, and left as it was.
+                        try
                         {
-                            // File.Copy without overwrite throws if the target exists, so the old
-                            // file is deleted first.
-                            File.Delete(saveDiag.FileName);
-                            File.Copy(sdfPath, saveDiag.FileName);
+                            File.Copy(sdfPath, saveDiag.FileName, true);
                         }
-                        else
-                            File.Copy(sdfPath, saveDiag.FileName);
+                        catch (Exception ex)
+                        {
+                            System.Windows.MessageBox.Show(ex.Message, "Error saving configuration!", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
             }
@@ -209,7 +210,7 @@ namespace HealthMonitor
                             }
                         }
                         // Same path build as the save case; the copy overwrites the existing
-                        // database, which stays as it was if the copy fails.
+                        // database, so a file that cannot be read or copied leaves it as it was.
                         string sdfPath = conStr.Replace("\r", string.Empty) + "NetObserverDBEvaluation.sdf";
 
                         if (choFile.FilterIndex == 1)
