@@ -134,9 +134,7 @@ namespace HealthMonitor
                 dbUtil.Close_DB_Connection();
             }
 
-            // Hands the caller an empty filter list; the caller reloads the filters saved above
-            // from NetStatFilters.
-            this.refreshConfiguration(new List<Filter>(), this.SortConfig);
+            this.refreshConfiguration(new List<Filter>(this.FilterList), this.SortConfig);
         }
 
         public NetStatConfigurationViewModel()
