@@ -273,7 +273,7 @@ namespace HealthMonitor
                     (IsUDP ? "UDP, " : "") +
                     (IsTCP ? "TCP, " : "") +
                     (IsSYSLOG ? "SYSLOG" : "");
-                return generatedString;
+                return generatedString.TrimEnd(',', ' ');
             }
         }
 
