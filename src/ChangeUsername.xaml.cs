@@ -118,6 +118,7 @@ namespace HealthMonitor
                     if (dbData.Rows.Count > 0)
                     {
                         UsernameErrorMessage = "Username already exists, please enter a different name.";
+                        IsUsernameError = true;
 
                         db.Close_DB_Connection();
 
