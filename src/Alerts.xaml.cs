@@ -184,9 +184,10 @@ namespace HealthMonitor
                 this.PendingAlerts.Remove(temp);
                 temp.IsPending = false;
                 this.ClearedAlerts.Add(temp);
-                // The tray icon for the cleared alert's device is set back to normal, even if
-                // other pending alerts exist for the same device.
-                this.UpdateIconStatus(IconStatus.Normal, temp.Device);
+                // The icon for the cleared alert's device is set back to normal once no other
+                // pending alert exists for the same device.
+                if (!this.PendingAlerts.Any(a => a.Device == temp.Device))
+                    this.UpdateIconStatus(IconStatus.Normal, temp.Device);
                 this.RefreshLists(this.PendingAlerts.ToList<Alert>(), this.ClearedAlerts.ToList<Alert>());
                 // RefreshDB rewrites the whole table from both in-memory lists, so the database
                 // only matches what this page holds.
