@@ -263,7 +263,8 @@ namespace HealthMonitor
             "If this is your first time running the software, please try opening the program with the 'Run as Administrator' option.", "Database Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                     LogEvent(e.StackTrace);
                     Application.Current.Shutdown();
-
+                    // Nothing below can run without the database; the login page stays hidden.
+                    return;
                 }
 
                 // Instantiate SNMP lists
