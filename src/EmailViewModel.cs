@@ -121,7 +121,7 @@ namespace HealthMonitor
                 String fromPassword = EmailPassword;
                 String subject = Subject;
                
-                SmtpClient smtp = new SmtpClient
+                using (SmtpClient smtp = new SmtpClient
                 {
                     Host = this.SMTPServer,
                     Port = int.Parse(Port),
@@ -129,20 +129,22 @@ namespace HealthMonitor
                     DeliveryMethod = SmtpDeliveryMethod.Network,
                     UseDefaultCredentials = false,
                     Credentials = new NetworkCredential(fromAddress.Address, fromPassword)
-                };
-                // One message goes to each recipient. If a send throws partway, earlier recipients
-                // already have their mail and the success box is skipped. With no recipients
-                // nothing is sent and the success box still shows.
-                foreach (String recipient in Recipients)
+                })
                 {
-                    toAddress = new MailAddress(recipient, recipient);
-                    using (var message = new MailMessage(fromAddress, toAddress)
+                    // One message goes to each recipient. If a send throws partway, earlier recipients
+                    // already have their mail and the success box is skipped. With no recipients
+                    // nothing is sent and the success box still shows.
+                    foreach (String recipient in Recipients)
                     {
-                        Subject = subject,
-                        Body = Body
-                    })
+                        toAddress = new MailAddress(recipient, recipient);
+                        using (var message = new MailMessage(fromAddress, toAddress)
+                        {
+                            Subject = subject,
+                            Body = Body
+                        })
 
-                    smtp.Send(message);
+                        smtp.Send(message);
+                    }
                 }
 
                 MessageBox.Show("Test Email has been sent to recipients.", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
