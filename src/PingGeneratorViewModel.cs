@@ -373,6 +373,11 @@ namespace HealthMonitor
                 OnPropertyChanged("PingQuantity");
                 return;
             }
+            if (PingQuantity < 32 || PingQuantity > 10000)
+            {
+                MessageBox.Show("Ping Length must be between 32 and 10,000.", "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             CancellationTokenSource taskController = new CancellationTokenSource();
             CancellationToken token = taskController.Token;
