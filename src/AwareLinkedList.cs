@@ -161,14 +161,15 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// The cursor must have a predecessor: on the first node it becomes null, and the Remove
-        /// line then throws NullReferenceException.
+        /// The cursor steps back, or forward from the first node; it becomes null when the list
+        /// empties. Does nothing while the cursor is null.
         /// </summary>
         public void DeleteCurrent()
         {
-            currentNode = currentNode.Previous;
-            if(mainList.Count > 0)
-                mainList.Remove(currentNode.Next);
+            LinkedListNode<T> removed = currentNode;
+            currentNode = currentNode?.Previous ?? currentNode?.Next;
+            if(removed != null)
+                mainList.Remove(removed);
         }
 
         public int Count { get { return mainList.Count; } }

@@ -43,5 +43,19 @@ namespace HealthMonitor.Tests
             Assert.Equal(new[] { "A", "C" }, maps.GetList());
             Assert.Equal("A", maps.Current());
         }
+
+        [Fact]
+        public void DeleteCurrentOnFirstOrOnlyNode()
+        {
+            AwareLinkedList<string> maps = Maps("A", "B");
+            maps.DeleteCurrent();
+            Assert.Equal(new[] { "B" }, maps.GetList());
+            Assert.Equal("B", maps.Current());
+
+            maps.DeleteCurrent();
+            Assert.Empty(maps.GetList());
+            Assert.Null(maps.Current());
+            maps.DeleteCurrent();
+        }
     }
 }
