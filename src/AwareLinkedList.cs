@@ -148,16 +148,21 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// Throws InvalidOperationException on an empty list.
+        /// Throws InvalidOperationException on an empty list. A cursor on the removed node moves to
+        /// the new end, or to null when the list empties.
         /// </summary>
         public void DeleteLast()
         {
             mainList.RemoveLast();
+            if (currentNode != null && currentNode.List == null)
+                currentNode = mainList.Last;
         }
 
         public void DeleteFirst()
         {
             mainList.RemoveFirst();
+            if (currentNode != null && currentNode.List == null)
+                currentNode = mainList.First;
         }
 
         /// <summary>

@@ -57,5 +57,21 @@ namespace HealthMonitor.Tests
             Assert.Null(maps.Current());
             maps.DeleteCurrent();
         }
+
+        [Fact]
+        public void DeleteLastOrFirstMovesCursorOffTheRemovedNode()
+        {
+            AwareLinkedList<string> maps = Maps("A", "B", "C");
+            maps.Previous();
+            maps.DeleteLast();
+            Assert.Equal("B", maps.Current());
+
+            maps.Previous();
+            maps.DeleteFirst();
+            Assert.Equal("B", maps.Current());
+
+            maps.DeleteLast();
+            Assert.Null(maps.Next());
+        }
     }
 }
