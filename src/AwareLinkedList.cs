@@ -24,8 +24,8 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// Clears the list passed to the constructor as well. After disposal, any member that
-        /// touches the list throws NullReferenceException.
+        /// Dispose() clears the list passed to the constructor as well; the finalizer leaves it.
+        /// After Dispose(), any member that touches the list throws NullReferenceException.
         /// </summary>
         public virtual void Dispose(bool disposing)
         {
@@ -33,13 +33,11 @@ namespace HealthMonitor
             {
                 if(disposing)
                 {
-                    // dispose
+                    // nul all fields
+                    mainList.Clear();
+                    mainList = null;
+                    currentNode = null;
                 }
-
-                // nul all fields
-                mainList.Clear();
-                mainList = null;
-                currentNode = null;
 
 
                 // set disposed

@@ -73,5 +73,13 @@ namespace HealthMonitor.Tests
             maps.DeleteLast();
             Assert.Null(maps.Next());
         }
+
+        [Fact]
+        public void FinalizerLeavesTheCallersList()
+        {
+            LinkedList<string> names = new LinkedList<string>(new[] { "A" });
+            new AwareLinkedList<string>(names).Dispose(false);
+            Assert.Equal(new[] { "A" }, names);
+        }
     }
 }
