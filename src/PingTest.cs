@@ -100,7 +100,7 @@ namespace HealthMonitor
                             return;
                         }
 
-                        // A PingException is not counted in cntFail or cntSucc.
+                        // A PingException counts as a failed ping.
                         reply = ping.Send(IP, DeviceTimeout, packet); //synchronous ping that blocks tick
                         if (reply.Status != IPStatus.Success )
                         {
@@ -116,6 +116,7 @@ namespace HealthMonitor
                     catch (PingException)
                     {
                         this.LastStatus = false;
+                        cntFail++;
                     }
                 }
                 
