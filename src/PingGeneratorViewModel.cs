@@ -295,6 +295,7 @@ namespace HealthMonitor
             else if (tmp < 15 || tmp > 1800)
             {
                 MessageBox.Show("Please enter an interval between 15 and 1800.", "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
+                pTest.Dispose();
             }
             else
             {
@@ -303,6 +304,7 @@ namespace HealthMonitor
                 if (tmp3 < 1 || tmp3 > 4000)
                 {
                     MessageBox.Show("Please enter a timeout between 1 and 4000.", "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
+                    pTest.Dispose();
                 }
                 else
                 {
@@ -315,6 +317,7 @@ namespace HealthMonitor
                     else if (tmp2 > 20)
                     {
                         MessageBox.Show("Ping Count cannot be greater than 20.", "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
+                        pTest.Dispose();
                     }
                     else
                     {
