@@ -24,8 +24,8 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// Clears the list passed to the constructor as well. After disposal, any member that
-        /// touches the list throws NullReferenceException.
+        /// Dispose() clears the list passed to the constructor as well; the finalizer leaves it.
+        /// After Dispose(), any member that touches the list throws NullReferenceException.
         /// </summary>
         public virtual void Dispose(bool disposing)
         {
@@ -33,13 +33,11 @@ namespace HealthMonitor
             {
                 if(disposing)
                 {
-                    // dispose
+                    // nul all fields
+                    mainList.Clear();
+                    mainList = null;
+                    currentNode = null;
                 }
-
-                // nul all fields
-                mainList.Clear();
-                mainList = null;
-                currentNode = null;
 
 
                 // set disposed
@@ -148,27 +146,33 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// Throws InvalidOperationException on an empty list.
+        /// Throws InvalidOperationException on an empty list. A cursor on the removed node moves to
+        /// the new end, or to null when the list empties.
         /// </summary>
         public void DeleteLast()
         {
             mainList.RemoveLast();
+            if (currentNode != null && currentNode.List == null)
+                currentNode = mainList.Last;
         }
 
         public void DeleteFirst()
         {
             mainList.RemoveFirst();
+            if (currentNode != null && currentNode.List == null)
+                currentNode = mainList.First;
         }
 
         /// <summary>
-        /// The cursor must have a predecessor: on the first node it becomes null, and the Remove
-        /// line then throws NullReferenceException.
+        /// The cursor steps back, or forward from the first node; it becomes null when the list
+        /// empties. Does nothing while the cursor is null.
         /// </summary>
         public void DeleteCurrent()
         {
-            currentNode = currentNode.Previous;
-            if(mainList.Count > 0)
-                mainList.Remove(currentNode.Next);
+            LinkedListNode<T> removed = currentNode;
+            currentNode = currentNode?.Previous ?? currentNode?.Next;
+            if(removed != null)
+                mainList.Remove(removed);
         }
 
         public int Count { get { return mainList.Count; } }

@@ -43,5 +43,43 @@ namespace HealthMonitor.Tests
             Assert.Equal(new[] { "A", "C" }, maps.GetList());
             Assert.Equal("A", maps.Current());
         }
+
+        [Fact]
+        public void DeleteCurrentOnFirstOrOnlyNode()
+        {
+            AwareLinkedList<string> maps = Maps("A", "B");
+            maps.DeleteCurrent();
+            Assert.Equal(new[] { "B" }, maps.GetList());
+            Assert.Equal("B", maps.Current());
+
+            maps.DeleteCurrent();
+            Assert.Empty(maps.GetList());
+            Assert.Null(maps.Current());
+            maps.DeleteCurrent();
+        }
+
+        [Fact]
+        public void DeleteLastOrFirstMovesCursorOffTheRemovedNode()
+        {
+            AwareLinkedList<string> maps = Maps("A", "B", "C");
+            maps.Previous();
+            maps.DeleteLast();
+            Assert.Equal("B", maps.Current());
+
+            maps.Previous();
+            maps.DeleteFirst();
+            Assert.Equal("B", maps.Current());
+
+            maps.DeleteLast();
+            Assert.Null(maps.Next());
+        }
+
+        [Fact]
+        public void FinalizerLeavesTheCallersList()
+        {
+            LinkedList<string> names = new LinkedList<string>(new[] { "A" });
+            new AwareLinkedList<string>(names).Dispose(false);
+            Assert.Equal(new[] { "A" }, names);
+        }
     }
 }
