@@ -275,13 +275,14 @@ namespace HealthMonitor
                                     string source = Properties.Settings.Default["NetObserverPath"]?.ToString() + "Resources\\SavedMaps\\" + Path.GetFileName(path);
                                     // File.Copy without the overwrite flag throws IOException when
                                     // the target exists, so an older copy with the same file name
-                                    // is deleted first.
-                                    if (File.Exists(source))
+                                    // is deleted first. A file chosen from that folder itself is
+                                    // already in place and is left as it is.
+                                    if (File.Exists(source) && !string.Equals(Path.GetFullPath(path), Path.GetFullPath(source), StringComparison.OrdinalIgnoreCase))
                                     {
                                         File.Delete(source);  // Make sure to not overwrite
                                         File.Copy(path, source);
                                     }
-                                    else
+                                    else if (!File.Exists(source))
                                     {
                                         File.Copy(path, source);
                                     }
