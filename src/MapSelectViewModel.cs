@@ -200,13 +200,17 @@ namespace HealthMonitor
             catch (DbException)
             {
                 System.Windows.Forms.MessageBox.Show("This map already exists. Try using a new name before saving.", "Cannot Save Map!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return;
             }
             catch (Exception e)
             {
                 ApplicationViewModel.LogEvent(e.Message);
+                System.Windows.Forms.MessageBox.Show(e.Message, "Cannot Save Map!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
 
-            // Navigation back happens whether or not the save worked.
+            // Navigation back happens only once the save worked; after an error the page stays,
+            // so another name can be tried.
             ChangePageBack(null);
         }
 
