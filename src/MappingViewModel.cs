@@ -742,7 +742,8 @@ namespace HealthMonitor
 
         /// <summary>
         /// Rows are matched by DeviceName, so device names must be unique for each icon to update
-        /// only its own row. Each update is a separate statement with no transaction.
+        /// only its own row. Each update is a separate statement with no transaction; the first
+        /// that fails ends the save with the error box instead of the success message.
         /// </summary>
         public void SaveMapButtonPressed(object parameter)
         {
@@ -765,7 +766,7 @@ namespace HealthMonitor
                         updb.CmdToExecute.Parameters.AddWithValue("@x", (int)id.PlacementX);
                         updb.CmdToExecute.Parameters.AddWithValue("@y", (int)id.PlacementY);
 
-                        updb.Execute_SQL();
+                        updb.CmdToExecute.ExecuteNonQuery();
                     }
 
                     // Unplaced icons are stored back as MapID -1 at 0,0, which is the "no map"
@@ -780,7 +781,7 @@ namespace HealthMonitor
                         updb.CmdToExecute.Parameters.AddWithValue("@x", 0);
                         updb.CmdToExecute.Parameters.AddWithValue("@y", 0);
 
-                        updb.Execute_SQL();
+                        updb.CmdToExecute.ExecuteNonQuery();
                     }
 
                     updb.Close_DB_Connection();
@@ -788,9 +789,10 @@ namespace HealthMonitor
             }
             catch(Exception e)
             {
-                MessageBox.Show(e.StackTrace, "Error Saving Map!", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(e.Message, "Error Saving Map!", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 ApplicationViewModel.LogEvent(e.StackTrace);
+                return;
             }
 
             MessageBox.Show("Successfully saved configuration!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
