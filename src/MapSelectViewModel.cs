@@ -278,21 +278,31 @@ namespace HealthMonitor
                 }
 
                 filename = openFileDialog.SafeFileName;
-                Stream fileStream = openFileDialog.OpenFile();
-
-                using (StreamReader sr = new StreamReader(fileStream))
+                try
                 {
-                    Image image = Image.FromStream(sr.BaseStream);
-                    // The saved copy keeps the original file name, so a file of the same name in
-                    // SavedMaps is overwritten.
-                    string customMapPath = Properties.Settings.Default["NetObserverPath"]?.ToString() + @"Resources\SavedMaps\" + filename;
-                    image.Save(customMapPath);
-                    MapInfo customMap = new MapInfo(new Uri(customMapPath).ToString(), Path.GetFileNameWithoutExtension(customMapPath));
-                    this.SavedMapsList.Add(customMap);
-                    // The new image is shown, so Select and Remove act on the image in view.
-                    this.MapIndex = this.SavedMapsList.Count - 1;
-                    this.MapDisplayed = customMap.ImagePath;
-                    this.MapDisplayedText = customMap.ImageFilename;
+                    Stream fileStream = openFileDialog.OpenFile();
+
+                    using (StreamReader sr = new StreamReader(fileStream))
+                    {
+                        Image image = Image.FromStream(sr.BaseStream);
+                        // The saved copy keeps the original file name, so a file of the same name in
+                        // SavedMaps is overwritten.
+                        string customMapPath = Properties.Settings.Default["NetObserverPath"]?.ToString() + @"Resources\SavedMaps\" + filename;
+                        image.Save(customMapPath);
+                        MapInfo customMap = new MapInfo(new Uri(customMapPath).ToString(), Path.GetFileNameWithoutExtension(customMapPath));
+                        this.SavedMapsList.Add(customMap);
+                        // The new image is shown, so Select and Remove act on the image in view.
+                        this.MapIndex = this.SavedMapsList.Count - 1;
+                        this.MapDisplayed = customMap.ImagePath;
+                        this.MapDisplayedText = customMap.ImageFilename;
+                    }
+                }
+                catch (Exception e)
+                {
+                    // A file that is no image, or a copy that cannot be written, leaves the list
+                    // and the shown map as they were.
+                    System.Windows.Forms.MessageBox.Show(e.Message, "Error Loading Map!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    ApplicationViewModel.LogEvent(e.StackTrace);
                 }
             }
         }
