@@ -6,6 +6,7 @@ using HealthMonitor.Helpers;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 
 namespace HealthMonitor
 {
@@ -60,11 +61,15 @@ namespace HealthMonitor
             {
                 foreach (TopologyIcon c in connectedIcons)
                 {
-                    // Pings each device synchronously on the UI thread before drawing, so a slow
-                    // host delays the redraw. A device that answers keeps the status it came with,
-                    // so an alert's mark survives the redraw.
-                    if (!PingCheck.IsOnline(c.DeviceName))
-                        c.DeviceStatus = IconStatus.PendingAlert;
+                    // Each device is pinged on a worker thread, so a slow host does not hold up the
+                    // redraw; one that does not answer is marked on the UI thread once its ping
+                    // ends. A device that answers keeps the status it came with, so an alert's mark
+                    // survives the redraw.
+                    Task.Run(() =>
+                    {
+                        if (!PingCheck.IsOnline(c.DeviceName))
+                            c.Dispatcher.BeginInvoke(new Action(() => c.DeviceStatus = IconStatus.PendingAlert));
+                    });
 
                 }
             }
