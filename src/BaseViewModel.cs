@@ -130,6 +130,9 @@ namespace HealthMonitor
             LogSettings = null;
             LogSettingsIcon = null;
 
+            SaveConfiguration = null;
+            SaveConfigurationIcon = null;
+
             SignOut = null;
             SignOutIcon = null;
 
