@@ -255,13 +255,19 @@ namespace HealthMonitor
 
         private static void element_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
+            // A press that started no drag (one on a button inside the element) ends none either.
+            if (!isDragging)
+            {
+                return;
+            }
+
             FrameworkElement element = sender as FrameworkElement;
             if (element == null)
             {
                 return;
             }
 
-            // Capture is released and dragging cleared before any early return, so a drop outside
+            // Capture is released and dragging cleared before any later return, so a drop outside
             // a MapIconCanvas still ends the drag.
             element.ReleaseMouseCapture();
 
