@@ -78,8 +78,8 @@ namespace HealthMonitor
                 path = Path.Combine(Environment.CurrentDirectory, "Maps", "mapimage.png");
                 Uri defaultMap = new Uri(path);
                 using (StreamReader sr = new StreamReader(path))
+                using (Image image = Image.FromStream(sr.BaseStream))
                 {
-                    Image image = Image.FromStream(sr.BaseStream);
                     // DemoMap.png is rewritten on every load, after the folder was listed, so it
                     // only shows up in the list from the next visit onward.
                     image.Save(Properties.Settings.Default["NetObserverPath"]?.ToString() + @"Resources\SavedMaps\DemoMap.png");
@@ -283,8 +283,8 @@ namespace HealthMonitor
                     Stream fileStream = openFileDialog.OpenFile();
 
                     using (StreamReader sr = new StreamReader(fileStream))
+                    using (Image image = Image.FromStream(sr.BaseStream))
                     {
-                        Image image = Image.FromStream(sr.BaseStream);
                         // The saved copy keeps the original file name, so a file of the same name in
                         // SavedMaps is overwritten.
                         string customMapPath = Properties.Settings.Default["NetObserverPath"]?.ToString() + @"Resources\SavedMaps\" + filename;
