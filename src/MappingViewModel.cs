@@ -507,9 +507,13 @@ namespace HealthMonitor
                             0, 0, 0, IconStatus.Normal);
 
 
-                        // Determine if device is offline
-                        if (!IsOnline(obj.IPAddress))
-                            obj.DeviceStatus = IconStatus.PendingAlert;
+                        // Determine if device is offline, on a worker thread so that an offline
+                        // device does not hold up the page; the icon is marked when its ping ends.
+                        System.Threading.Tasks.Task.Run(() =>
+                        {
+                            if (!IsOnline(obj.IPAddress))
+                                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => obj.DeviceStatus = IconStatus.PendingAlert));
+                        });
 
                         // Each icon gets its own remove command built with that icon.
                         obj.ClearIcon = new RelayCommand(RemoveIconFromMap, obj, param => true);
@@ -589,9 +593,13 @@ namespace HealthMonitor
                                 (string)dr["DeviceType"], parentHost, portor.ToString(), "0", true,
                                 (int)dr["PlacementX"], (int)dr["PlacementY"], 0, IconStatus.Normal);
 
-                            // Determine if device is offline
-                            if (!IsOnline(obj.IPAddress))
-                                obj.DeviceStatus = IconStatus.PendingAlert;
+                            // Determine if device is offline, on a worker thread so that an
+                            // offline device does not hold up the map; marked when its ping ends.
+                            System.Threading.Tasks.Task.Run(() =>
+                            {
+                                if (!IsOnline(obj.IPAddress))
+                                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => obj.DeviceStatus = IconStatus.PendingAlert));
+                            });
 
                             obj.ClearIcon = new RelayCommand(RemoveIconFromMap, obj, param => true);
 
@@ -635,8 +643,7 @@ namespace HealthMonitor
                     using (Ping pinger = new Ping())
                     {
                         // Synchronous, with a 500 ms timeout and a 64-byte zero payload, on the
-                        // caller's thread. Each unreachable device can stall loading by up to
-                        // about half a second; 20 offline devices take roughly 10 s. Any
+                        // caller's thread, which for the page's loads is a worker thread. Any
                         // non-success status, or any exception, gives false.
                         var reply = pinger.Send(formattedIp, 500, buffer);
 
