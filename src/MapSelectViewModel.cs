@@ -78,8 +78,8 @@ namespace HealthMonitor
                 path = Path.Combine(Environment.CurrentDirectory, "Maps", "mapimage.png");
                 Uri defaultMap = new Uri(path);
                 using (StreamReader sr = new StreamReader(path))
+                using (Image image = Image.FromStream(sr.BaseStream))
                 {
-                    Image image = Image.FromStream(sr.BaseStream);
                     // DemoMap.png is rewritten on every load, after the folder was listed, so it
                     // only shows up in the list from the next visit onward.
                     image.Save(Properties.Settings.Default["NetObserverPath"]?.ToString() + @"Resources\SavedMaps\DemoMap.png");
@@ -169,8 +169,8 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// Makes the shown map the only current one: first clears every Current flag, then inserts
-        /// a new row with Current set.
+        /// Makes the shown map the only current one: first inserts a new row with Current set,
+        /// then clears the Current flag of every other map.
         /// </summary>
         public void SelectMap(object parameter)
         {
@@ -179,16 +179,19 @@ namespace HealthMonitor
                 using (DBUtil dbUtil = new DBUtil())
                 {
                     dbUtil.Establish_DB_Connection();
-                    // This must run before the insert, or two rows would be marked current.
-                    string commandString = "UPDATE Maps SET [Current]=@off WHERE [Current]=@on";
+                    // A failed insert (a name already taken, or none) throws here, before any
+                    // flag is cleared, so the map current until now stays current.
+                    string commandString = "INSERT INTO Maps (ImageSource, MapName, [Current]) VALUES (@src, @name, 1)";
+                    dbUtil.Establish_DB_Command(commandString);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@src", (object)this.SavedMapsList[this.MapIndex].ImagePath);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@name", (object)this.MapName);
+                    dbUtil.CmdToExecute.ExecuteNonQuery();
+
+                    // MapName is unique, so only the row just inserted keeps its flag.
+                    commandString = "UPDATE Maps SET [Current]=@off WHERE [Current]=@on AND MapName<>@name";
                     dbUtil.Establish_DB_Command(commandString);
                     dbUtil.CmdToExecute.Parameters.AddWithValue("@off", (object)0);
                     dbUtil.CmdToExecute.Parameters.AddWithValue("@on", (object)1);
-                    dbUtil.Execute_SQL();
-
-                    commandString = "INSERT INTO Maps (ImageSource, MapName, [Current]) VALUES (@src, @name, 1)";
-                    dbUtil.Establish_DB_Command(commandString);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@src", (object)this.SavedMapsList[this.MapIndex].ImagePath);
                     dbUtil.CmdToExecute.Parameters.AddWithValue("@name", (object)this.MapName);
                     dbUtil.Execute_SQL();
                     dbUtil.Close_DB_Connection();
@@ -197,13 +200,17 @@ namespace HealthMonitor
             catch (DbException)
             {
                 System.Windows.Forms.MessageBox.Show("This map already exists. Try using a new name before saving.", "Cannot Save Map!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return;
             }
             catch (Exception e)
             {
                 ApplicationViewModel.LogEvent(e.Message);
+                System.Windows.Forms.MessageBox.Show(e.Message, "Cannot Save Map!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
 
-            // Navigation back happens whether or not the save worked.
+            // Navigation back happens only once the save worked; after an error the page stays,
+            // so another name can be tried.
             ChangePageBack(null);
         }
 
@@ -271,21 +278,31 @@ namespace HealthMonitor
                 }
 
                 filename = openFileDialog.SafeFileName;
-                Stream fileStream = openFileDialog.OpenFile();
-
-                using (StreamReader sr = new StreamReader(fileStream))
+                try
                 {
-                    Image image = Image.FromStream(sr.BaseStream);
-                    // The saved copy keeps the original file name, so a file of the same name in
-                    // SavedMaps is overwritten.
-                    string customMapPath = Properties.Settings.Default["NetObserverPath"]?.ToString() + @"Resources\SavedMaps\" + filename;
-                    image.Save(customMapPath);
-                    MapInfo customMap = new MapInfo(new Uri(customMapPath).ToString(), Path.GetFileNameWithoutExtension(customMapPath));
-                    this.SavedMapsList.Add(customMap);
-                    // The new image is shown, so Select and Remove act on the image in view.
-                    this.MapIndex = this.SavedMapsList.Count - 1;
-                    this.MapDisplayed = customMap.ImagePath;
-                    this.MapDisplayedText = customMap.ImageFilename;
+                    Stream fileStream = openFileDialog.OpenFile();
+
+                    using (StreamReader sr = new StreamReader(fileStream))
+                    using (Image image = Image.FromStream(sr.BaseStream))
+                    {
+                        // The saved copy keeps the original file name, so a file of the same name in
+                        // SavedMaps is overwritten.
+                        string customMapPath = Properties.Settings.Default["NetObserverPath"]?.ToString() + @"Resources\SavedMaps\" + filename;
+                        image.Save(customMapPath);
+                        MapInfo customMap = new MapInfo(new Uri(customMapPath).ToString(), Path.GetFileNameWithoutExtension(customMapPath));
+                        this.SavedMapsList.Add(customMap);
+                        // The new image is shown, so Select and Remove act on the image in view.
+                        this.MapIndex = this.SavedMapsList.Count - 1;
+                        this.MapDisplayed = customMap.ImagePath;
+                        this.MapDisplayedText = customMap.ImageFilename;
+                    }
+                }
+                catch (Exception e)
+                {
+                    // A file that is no image, or a copy that cannot be written, leaves the list
+                    // and the shown map as they were.
+                    System.Windows.Forms.MessageBox.Show(e.Message, "Error Loading Map!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    ApplicationViewModel.LogEvent(e.StackTrace);
                 }
             }
         }

@@ -275,13 +275,14 @@ namespace HealthMonitor
                                     string source = Properties.Settings.Default["NetObserverPath"]?.ToString() + "Resources\\SavedMaps\\" + Path.GetFileName(path);
                                     // File.Copy without the overwrite flag throws IOException when
                                     // the target exists, so an older copy with the same file name
-                                    // is deleted first.
-                                    if (File.Exists(source))
+                                    // is deleted first. A file chosen from that folder itself is
+                                    // already in place and is left as it is.
+                                    if (File.Exists(source) && !string.Equals(Path.GetFullPath(path), Path.GetFullPath(source), StringComparison.OrdinalIgnoreCase))
                                     {
                                         File.Delete(source);  // Make sure to not overwrite
                                         File.Copy(path, source);
                                     }
-                                    else
+                                    else if (!File.Exists(source))
                                     {
                                         File.Copy(path, source);
                                     }
@@ -506,9 +507,13 @@ namespace HealthMonitor
                             0, 0, 0, IconStatus.Normal);
 
 
-                        // Determine if device is offline
-                        if (!IsOnline(obj.IPAddress))
-                            obj.DeviceStatus = IconStatus.PendingAlert;
+                        // Determine if device is offline, on a worker thread so that an offline
+                        // device does not hold up the page; the icon is marked when its ping ends.
+                        System.Threading.Tasks.Task.Run(() =>
+                        {
+                            if (!IsOnline(obj.IPAddress))
+                                System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => obj.DeviceStatus = IconStatus.PendingAlert));
+                        });
 
                         // Each icon gets its own remove command built with that icon.
                         obj.ClearIcon = new RelayCommand(RemoveIconFromMap, obj, param => true);
@@ -588,9 +593,13 @@ namespace HealthMonitor
                                 (string)dr["DeviceType"], parentHost, portor.ToString(), "0", true,
                                 (int)dr["PlacementX"], (int)dr["PlacementY"], 0, IconStatus.Normal);
 
-                            // Determine if device is offline
-                            if (!IsOnline(obj.IPAddress))
-                                obj.DeviceStatus = IconStatus.PendingAlert;
+                            // Determine if device is offline, on a worker thread so that an
+                            // offline device does not hold up the map; marked when its ping ends.
+                            System.Threading.Tasks.Task.Run(() =>
+                            {
+                                if (!IsOnline(obj.IPAddress))
+                                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => obj.DeviceStatus = IconStatus.PendingAlert));
+                            });
 
                             obj.ClearIcon = new RelayCommand(RemoveIconFromMap, obj, param => true);
 
@@ -634,8 +643,7 @@ namespace HealthMonitor
                     using (Ping pinger = new Ping())
                     {
                         // Synchronous, with a 500 ms timeout and a 64-byte zero payload, on the
-                        // caller's thread. Each unreachable device can stall loading by up to
-                        // about half a second; 20 offline devices take roughly 10 s. Any
+                        // caller's thread, which for the page's loads is a worker thread. Any
                         // non-success status, or any exception, gives false.
                         var reply = pinger.Send(formattedIp, 500, buffer);
 
@@ -741,7 +749,8 @@ namespace HealthMonitor
 
         /// <summary>
         /// Rows are matched by DeviceName, so device names must be unique for each icon to update
-        /// only its own row. Each update is a separate statement with no transaction.
+        /// only its own row. Each update is a separate statement with no transaction; the first
+        /// that fails ends the save with the error box instead of the success message.
         /// </summary>
         public void SaveMapButtonPressed(object parameter)
         {
@@ -764,7 +773,7 @@ namespace HealthMonitor
                         updb.CmdToExecute.Parameters.AddWithValue("@x", (int)id.PlacementX);
                         updb.CmdToExecute.Parameters.AddWithValue("@y", (int)id.PlacementY);
 
-                        updb.Execute_SQL();
+                        updb.CmdToExecute.ExecuteNonQuery();
                     }
 
                     // Unplaced icons are stored back as MapID -1 at 0,0, which is the "no map"
@@ -779,7 +788,7 @@ namespace HealthMonitor
                         updb.CmdToExecute.Parameters.AddWithValue("@x", 0);
                         updb.CmdToExecute.Parameters.AddWithValue("@y", 0);
 
-                        updb.Execute_SQL();
+                        updb.CmdToExecute.ExecuteNonQuery();
                     }
 
                     updb.Close_DB_Connection();
@@ -787,9 +796,10 @@ namespace HealthMonitor
             }
             catch(Exception e)
             {
-                MessageBox.Show(e.StackTrace, "Error Saving Map!", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(e.Message, "Error Saving Map!", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 ApplicationViewModel.LogEvent(e.StackTrace);
+                return;
             }
 
             MessageBox.Show("Successfully saved configuration!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
