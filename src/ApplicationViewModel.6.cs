@@ -175,14 +175,13 @@ namespace HealthMonitor
             try
             {
                 NewSNMP = new snmp(Client.EndReceive(res, ref RemoteIpEndPoint));
+                Client.BeginReceive(new AsyncCallback(snmpRecv), null);
             }
 
             catch
             {
                 return;
             }
-
-            Client.BeginReceive(new AsyncCallback(snmpRecv), null);
 
             //Decode the received bytes
             DecodeTrap(NewSNMP.RawMsg, NewSNMP);

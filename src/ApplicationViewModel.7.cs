@@ -422,6 +422,10 @@ namespace HealthMonitor
                 // EndReceive throws when the client has been closed mid-receive. Returning here
                 // ends the receive loop.
                 NewUDP = new udp(udpListener.EndReceive(res, ref localInterface)); //Takes in the Approprate UDP data.
+                // The next receive is re-armed before the slow naming and filtering work, so the
+                // following datagrams are not left waiting on it. StopUDPWatching may have closed
+                // or cleared the listener meanwhile; that also ends the loop here.
+                udpListener.BeginReceive(new AsyncCallback(udpRecv), null);
             }
             catch
             {
@@ -430,9 +434,6 @@ namespace HealthMonitor
 
 
             IPAddress ip = localInterface.Address; //Gets Sender IP
-            // The next receive is re-armed before the slow naming and filtering work, so the
-            // following datagrams are not left waiting on it.
-            udpListener.BeginReceive(new AsyncCallback(udpRecv), null);
 
             NewUDP.Source = ip.ToString();
             NewUDP.Description = Encoding.UTF8.GetString(NewUDP.RawMsg);

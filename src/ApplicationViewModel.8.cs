@@ -27,25 +27,25 @@ namespace HealthMonitor
             }
 
             syslog NewSyslog;
-            // If EndReceive throws, for example because the socket was closed, the method returns
-            // without calling BeginReceive again, so no further datagrams are received.
+            // If EndReceive or BeginReceive throws, for example because StopSyslogWatching closed
+            // or cleared the listener meanwhile, the method returns without a pending receive, so
+            // no further datagrams are received.
             try
             {
                 NewSyslog = new syslog(syslogListener.EndReceive(res, ref RemoteIpEndPoint));
+                // The next BeginReceive is started before the slow work below (DNS lookup, alert
+                // matching, UI dispatch), so the socket keeps accepting datagrams while this
+                // message is processed.
+                // SYSLOG
+                syslogListener.BeginReceive(new AsyncCallback(syslogRecv), null);
             }
             catch
             {
                 return;
             }
 
-            // The sender's address is read before the next receive is started, so it belongs to
-            // this datagram. The next BeginReceive is started before the slow work below (DNS
-            // lookup, alert matching, UI dispatch), so the socket keeps accepting datagrams while
-            // this message is processed.
+            // RemoteIpEndPoint is this call's own, so the address belongs to this datagram.
             IPAddress RemoteAddress = RemoteIpEndPoint.Address;
-
-            // SYSLOG
-            syslogListener.BeginReceive(new AsyncCallback(syslogRecv), null);
 
             // Source holds the sender's IP address as text. It is the first key tried in DeviceMap
             // and the value compared by "IP Address" filters.
