@@ -212,91 +212,95 @@ namespace HealthMonitor
                 }
             }
 
-            // Here is where we will be taking charge of alerts
-            Application.Current.Dispatcher.Invoke(new Action(() =>
+            // Filed on the UI thread, one message at a time, as in syslogRecv.
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                ManageAlert(NewSNMP);
-            }));
-
-            NewAll = new all(NewSNMP);
-            AllList.Add(NewAll);
-            SNMPList.Add(NewSNMP);
-
-            // puts the new trap at the front of the sorted lists and of the shown page
-            Action insertFirst = () =>
-            {
-                SortedAllList.Insert(0, NewAll);
-                SortedSnmpList.Insert(0, NewSNMP);
-                if (currentViewModel == typeof(NetStat))
-                    Application.Current.Dispatcher.Invoke(new Action(() =>
-                    {
-                        ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Insert(0, NewSNMP);
-                        ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                    }));
-            };
-
-            // adds the new trap to the sorted lists, honouring the time/date sorting
-            Action addToSorted = () =>
-            {
-                if (NetStatSorting.IsSortTimeDate)
+                // Here is where we will be taking charge of alerts
+                Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 &&
-                        DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                    ManageAlert(NewSNMP);
+                }));
+
+                NewAll = new all(NewSNMP);
+                AllList.Add(NewAll);
+                SNMPList.Add(NewSNMP);
+
+                // puts the new trap at the front of the sorted lists and of the shown page
+                Action insertFirst = () =>
+                {
+                    SortedAllList.Insert(0, NewAll);
+                    SortedSnmpList.Insert(0, NewSNMP);
+                    if (currentViewModel == typeof(NetStat))
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
+                            ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Insert(0, NewSNMP);
+                            ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                        }));
+                };
+
+                // adds the new trap to the sorted lists, honouring the time/date sorting
+                Action addToSorted = () =>
+                {
+                    if (NetStatSorting.IsSortTimeDate)
                     {
-                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 &&
+                            DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                         {
-                            insertFirst();
+                            if (NetStatSorting.SelectedOrder == "Earliest First")
+                            {
+                                insertFirst();
+                            }
+                            else
+                            {
+                                SortedAllList.Add(NewAll);
+                                SortedSnmpList.Add(NewSNMP);
+                                if (currentViewModel == typeof(NetStat))
+                                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                                    {
+                                        ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Add(NewSNMP);
+                                        ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                    }));
+                            }
                         }
-                        else
+                    }
+                    else
+                    {
+                        insertFirst();
+                    }
+                };
+
+                if (NetStatFilters.Count > 0)
+                {
+                    foreach (Filter filter in NetStatFilters)
+                    {
+                        // filter based on devices names
+                        //     adds if an include filter matches with device name
+                        //     adds if an exclude filter doesn't match with device name
+                        if (filter.FilterBy.ToLower() == "devicename")
                         {
-                            SortedAllList.Add(NewAll);
-                            SortedSnmpList.Add(NewSNMP);
-                            if (currentViewModel == typeof(NetStat))
-                                Application.Current.Dispatcher.Invoke(new Action(() =>
-                                {
-                                    ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Add(NewSNMP);
-                                    ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                }));
+                            if ((NewAll.SourceName == filter.Argument) == (filter.Method.ToLower() == "include"))
+                                addToSorted();
+                        }
+                        // filter based on ip addresses
+                        //     adds if an include filter matches with ip addresses
+                        //     adds if an exclude filter doesn't match with ip addresses
+                        else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
+                        {
+                            if ((NewAll.Source == filter.Argument) == (filter.Method.ToLower() == "include"))
+                                addToSorted();
+                        }
+                        else if (filter.FilterBy.ToLower() == "content")
+                        {
+                            if (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))
+                                addToSorted();
                         }
                     }
                 }
                 else
                 {
-                    insertFirst();
+                    addToSorted();
                 }
-            };
-
-            if (NetStatFilters.Count > 0)
-            {
-                foreach (Filter filter in NetStatFilters)
-                {
-                    // filter based on devices names
-                    //     adds if an include filter matches with device name
-                    //     adds if an exclude filter doesn't match with device name
-                    if (filter.FilterBy.ToLower() == "devicename")
-                    {
-                        if ((NewAll.SourceName == filter.Argument) == (filter.Method.ToLower() == "include"))
-                            addToSorted();
-                    }
-                    // filter based on ip addresses
-                    //     adds if an include filter matches with ip addresses
-                    //     adds if an exclude filter doesn't match with ip addresses
-                    else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
-                    {
-                        if ((NewAll.Source == filter.Argument) == (filter.Method.ToLower() == "include"))
-                            addToSorted();
-                    }
-                    else if (filter.FilterBy.ToLower() == "content")
-                    {
-                        if (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))
-                            addToSorted();
-                    }
-                }
-            }
-            else
-            {
-                addToSorted();
-            }
+            });
         }
 
         private void DecodeTrap(byte[] msg, snmp trap)

@@ -76,73 +76,192 @@ namespace HealthMonitor
                         }
                     }
 
-                    TcpList.Add(newTCP);
+                    // Filed on the UI thread, one message at a time, as in syslogRecv.
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        TcpList.Add(newTCP);
 
-                    // Receive callbacks run on a thread-pool thread, so the alert handling is
-                    // marshalled to the UI thread. Invoke waits for it to finish before filing
-                    // continues.
-                    Application.Current.Dispatcher.Invoke(() => { ManageAlert(newTCP); });
-                    all NewAll = new all(newTCP);
-                    AllList.Add(NewAll);
+                        // Receive callbacks run on a thread-pool thread, so the alert handling is
+                        // marshalled to the UI thread. Invoke waits for it to finish before filing
+                        // continues.
+                        Application.Current.Dispatcher.Invoke(() => { ManageAlert(newTCP); });
+                        all NewAll = new all(newTCP);
+                        AllList.Add(NewAll);
 
-                    // With no filters, every message goes straight to the sort step. With filters,
-                    // each filter is tested on its own. A message that passes several filters is
-                    // inserted once for each of them.
-                    if (NetStatFilters.Count > 0)
-                    {
-                        foreach (Filter item in NetStatFilters)
+                        // With no filters, every message goes straight to the sort step. With filters,
+                        // each filter is tested on its own. A message that passes several filters is
+                        // inserted once for each of them.
+                        if (NetStatFilters.Count > 0)
                         {
-                            // The test compares two booleans. For "include", it passes when the
-                            // name equals Argument; for any other Method, it passes when the name
-                            // differs. For example, with Argument "Router1" and Method "exclude",
-                            // a message from "Router1" gives true == false, which is false, so it
-                            // is skipped.
-                            if ((item.FilterBy.ToLower() == "devicename") && (NewAll.SourceName == item.Argument == (item.Method.ToLower() == "include")))
+                            foreach (Filter item in NetStatFilters)
                             {
-                                if (NetStatSorting.IsSortTimeDate)
+                                // The test compares two booleans. For "include", it passes when the
+                                // name equals Argument; for any other Method, it passes when the name
+                                // differs. For example, with Argument "Router1" and Method "exclude",
+                                // a message from "Router1" gives true == false, which is false, so it
+                                // is skipped.
+                                if ((item.FilterBy.ToLower() == "devicename") && (NewAll.SourceName == item.Argument == (item.Method.ToLower() == "include")))
                                 {
-                                    // Both ends of the range are inclusive. A message outside
-                                    // StartDate..EndDate is dropped from the sorted lists but
-                                    // stays in AllList and TcpList.
-                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                    if (NetStatSorting.IsSortTimeDate)
                                     {
-                                        // "Earliest First" puts the new message at index 0. Any
-                                        // other order value appends it at the end.
-                                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                                        // Both ends of the range are inclusive. A message outside
+                                        // StartDate..EndDate is dropped from the sorted lists but
+                                        // stays in AllList and TcpList.
+                                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                         {
-                                            SortedAllList.Insert(0, NewAll);
-                                            SortedTcpList.Insert(0, newTCP);
-                                            // The NetStat page's own collections are only updated
-                                            // while that page is current. They are bound to the
-                                            // UI, so they are changed on the dispatcher thread.
-                                            if (currentViewModel == typeof(NetStat))
+                                            // "Earliest First" puts the new message at index 0. Any
+                                            // other order value appends it at the end.
+                                            if (NetStatSorting.SelectedOrder == "Earliest First")
                                             {
-                                                Application.Current.Dispatcher.Invoke(() =>
+                                                SortedAllList.Insert(0, NewAll);
+                                                SortedTcpList.Insert(0, newTCP);
+                                                // The NetStat page's own collections are only updated
+                                                // while that page is current. They are bound to the
+                                                // UI, so they are changed on the dispatcher thread.
+                                                if (currentViewModel == typeof(NetStat))
                                                 {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                                });
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                                    });
+                                                }
                                             }
-                                        }
-                                        else
-                                        {
-                                            SortedAllList.Add(NewAll);
-                                            SortedTcpList.Add(newTCP);
-                                            if (currentViewModel == typeof(NetStat))
+                                            else
                                             {
-                                                Application.Current.Dispatcher.Invoke(() =>
+                                                SortedAllList.Add(NewAll);
+                                                SortedTcpList.Add(newTCP);
+                                                if (currentViewModel == typeof(NetStat))
                                                 {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                                });
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                                    });
+                                                }
                                             }
                                         }
                                     }
+                                    else
+                                    {
+                                        // When date sorting is off, new messages always go to the
+                                        // front, so the newest is shown first.
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedTcpList.Insert(0, newTCP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
                                 }
-                                else
+                                else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
                                 {
-                                    // When date sorting is off, new messages always go to the
-                                    // front, so the newest is shown first.
+                                    if (NetStatSorting.IsSortTimeDate)
+                                    {
+                                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                        {
+                                            if (NetStatSorting.SelectedOrder == "Earliest First")
+                                            {
+                                                SortedAllList.Insert(0, NewAll);
+                                                SortedTcpList.Insert(0, newTCP);
+                                                if (currentViewModel == typeof(NetStat))
+                                                {
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                                    });
+                                                }
+                                            }
+                                            else
+                                            {
+                                                SortedAllList.Add(NewAll);
+                                                SortedTcpList.Add(newTCP);
+                                                if (currentViewModel == typeof(NetStat))
+                                                {
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                                    });
+                                                }
+                                            }
+                                        }
+                                    }
+                                    else
+                                    {
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedTcpList.Insert(0, newTCP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
+                                }
+                                else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
+                                {
+                                    if (NetStatSorting.IsSortTimeDate)
+                                    {
+                                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                        {
+                                            if (NetStatSorting.SelectedOrder == "Earliest First")
+                                            {
+                                                SortedAllList.Insert(0, NewAll);
+                                                SortedTcpList.Insert(0, newTCP);
+                                                if (currentViewModel == typeof(NetStat))
+                                                {
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                                    });
+                                                }
+                                            }
+                                            else
+                                            {
+                                                SortedAllList.Add(NewAll);
+                                                SortedTcpList.Add(newTCP);
+                                                if (currentViewModel == typeof(NetStat))
+                                                {
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                                    });
+                                                }
+                                            }
+                                        }
+                                    }
+                                    else
+                                    {
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedTcpList.Insert(0, newTCP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        else if (NetStatSorting.IsSortTimeDate)
+                        {
+                            if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                            {
+                                if (NetStatSorting.SelectedOrder == "Earliest First")
+                                {
                                     SortedAllList.Insert(0, NewAll);
                                     SortedTcpList.Insert(0, newTCP);
                                     if (currentViewModel == typeof(NetStat))
@@ -154,150 +273,35 @@ namespace HealthMonitor
                                         });
                                     }
                                 }
-                            }
-                            else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
-                            {
-                                if (NetStatSorting.IsSortTimeDate)
-                                {
-                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
-                                    {
-                                        if (NetStatSorting.SelectedOrder == "Earliest First")
-                                        {
-                                            SortedAllList.Insert(0, NewAll);
-                                            SortedTcpList.Insert(0, newTCP);
-                                            if (currentViewModel == typeof(NetStat))
-                                            {
-                                                Application.Current.Dispatcher.Invoke(() =>
-                                                {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                                });
-                                            }
-                                        }
-                                        else
-                                        {
-                                            SortedAllList.Add(NewAll);
-                                            SortedTcpList.Add(newTCP);
-                                            if (currentViewModel == typeof(NetStat))
-                                            {
-                                                Application.Current.Dispatcher.Invoke(() =>
-                                                {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                                });
-                                            }
-                                        }
-                                    }
-                                }
                                 else
                                 {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedTcpList.Insert(0, newTCP);
+                                    SortedAllList.Add(NewAll);
+                                    SortedTcpList.Add(newTCP);
                                     if (currentViewModel == typeof(NetStat))
                                     {
                                         Application.Current.Dispatcher.Invoke(() =>
                                         {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                        });
-                                    }
-                                }
-                            }
-                            else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
-                            {
-                                if (NetStatSorting.IsSortTimeDate)
-                                {
-                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
-                                    {
-                                        if (NetStatSorting.SelectedOrder == "Earliest First")
-                                        {
-                                            SortedAllList.Insert(0, NewAll);
-                                            SortedTcpList.Insert(0, newTCP);
-                                            if (currentViewModel == typeof(NetStat))
-                                            {
-                                                Application.Current.Dispatcher.Invoke(() =>
-                                                {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                                });
-                                            }
-                                        }
-                                        else
-                                        {
-                                            SortedAllList.Add(NewAll);
-                                            SortedTcpList.Add(newTCP);
-                                            if (currentViewModel == typeof(NetStat))
-                                            {
-                                                Application.Current.Dispatcher.Invoke(() =>
-                                                {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                                });
-                                            }
-                                        }
-                                    }
-                                }
-                                else
-                                {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedTcpList.Insert(0, newTCP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
                                         });
                                     }
                                 }
                             }
                         }
-                    }
-                    else if (NetStatSorting.IsSortTimeDate)
-                    {
-                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                        else
                         {
-                            if (NetStatSorting.SelectedOrder == "Earliest First")
+                            SortedAllList.Insert(0, NewAll);
+                            SortedTcpList.Insert(0, newTCP);
+                            if (currentViewModel == typeof(NetStat))
                             {
-                                SortedAllList.Insert(0, NewAll);
-                                SortedTcpList.Insert(0, newTCP);
-                                if (currentViewModel == typeof(NetStat))
+                                Application.Current.Dispatcher.Invoke(() =>
                                 {
-                                    Application.Current.Dispatcher.Invoke(() =>
-                                    {
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                    });
-                                }
-                            }
-                            else
-                            {
-                                SortedAllList.Add(NewAll);
-                                SortedTcpList.Add(newTCP);
-                                if (currentViewModel == typeof(NetStat))
-                                {
-                                    Application.Current.Dispatcher.Invoke(() =>
-                                    {
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                    });
-                                }
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                });
                             }
                         }
-                    }
-                    else
-                    {
-                        SortedAllList.Insert(0, NewAll);
-                        SortedTcpList.Insert(0, newTCP);
-                        if (currentViewModel == typeof(NetStat))
-                        {
-                            Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                            });
-                        }
-                    }
+                    });
 
 
 
@@ -464,57 +468,176 @@ namespace HealthMonitor
                 }
             }
 
-            UdpList.Add(NewUDP);
+            // Filed on the UI thread, one message at a time, as in syslogRecv.
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                UdpList.Add(NewUDP);
 
-            // The alert runs on the UI thread and is waited for before the message is filed into
-            // the lists.
-            Application.Current.Dispatcher.Invoke(() => { ManageAlert(NewUDP); });
-            NewAll = new all(NewUDP);
-            AllList.Add(NewAll);
+                // The alert runs on the UI thread and is waited for before the message is filed into
+                // the lists.
+                Application.Current.Dispatcher.Invoke(() => { ManageAlert(NewUDP); });
+                NewAll = new all(NewUDP);
+                AllList.Add(NewAll);
 
-            // The rules match tcpRecv: each filter that passes inserts the message once, the date
-            // range is inclusive, and "Earliest First" inserts at the front.
-            if (NetStatFilters.Count > 0)
-            {
-                foreach (Filter item in NetStatFilters)
+                // The rules match tcpRecv: each filter that passes inserts the message once, the date
+                // range is inclusive, and "Earliest First" inserts at the front.
+                if (NetStatFilters.Count > 0)
                 {
-                    // For Method "include", the message passes when SourceName equals Argument;
-                    // for any other Method, it passes when they differ.
-                    if ((item.FilterBy.ToLower() == "devicename") && (NewAll.SourceName == item.Argument == (item.Method.ToLower() == "include")))
+                    foreach (Filter item in NetStatFilters)
                     {
-                        if (NetStatSorting.IsSortTimeDate)
+                        // For Method "include", the message passes when SourceName equals Argument;
+                        // for any other Method, it passes when they differ.
+                        if ((item.FilterBy.ToLower() == "devicename") && (NewAll.SourceName == item.Argument == (item.Method.ToLower() == "include")))
                         {
-                            if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                            if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (NetStatSorting.SelectedOrder == "Earliest First")
+                                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                 {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedUdpList.Insert(0, NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
+                                    if (NetStatSorting.SelectedOrder == "Earliest First")
                                     {
-                                        Application.Current.Dispatcher.Invoke(() =>
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedUdpList.Insert(0, NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
                                         {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                        });
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
                                     }
-                                }
-                                else
-                                {
-                                    SortedAllList.Add(NewAll);
-                                    SortedUdpList.Add(NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
+                                    else
                                     {
-                                        Application.Current.Dispatcher.Invoke(() =>
+                                        SortedAllList.Add(NewAll);
+                                        SortedUdpList.Add(NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
                                         {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                        });
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                            });
+                                        }
                                     }
                                 }
                             }
+                            else
+                            {
+                                SortedAllList.Insert(0, NewAll);
+                                SortedUdpList.Insert(0, NewUDP);
+                                if (currentViewModel == typeof(NetStat))
+                                {
+                                    Application.Current.Dispatcher.Invoke(() =>
+                                    {
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                    });
+                                }
+                            }
                         }
-                        else
+                        else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
+                        {
+                            if (NetStatSorting.IsSortTimeDate)
+                            {
+                                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                {
+                                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                                    {
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedUdpList.Insert(0, NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
+                                    else
+                                    {
+                                        SortedAllList.Add(NewAll);
+                                        SortedUdpList.Add(NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                            });
+                                        }
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                SortedAllList.Insert(0, NewAll);
+                                SortedUdpList.Insert(0, NewUDP);
+                                if (currentViewModel == typeof(NetStat))
+                                {
+                                    Application.Current.Dispatcher.Invoke(() =>
+                                    {
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                    });
+                                }
+                            }
+                        }
+                        else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
+                        {
+                            if (NetStatSorting.IsSortTimeDate)
+                            {
+                                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                {
+                                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                                    {
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedUdpList.Insert(0, NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
+                                    else
+                                    {
+                                        SortedAllList.Add(NewAll);
+                                        SortedUdpList.Add(NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                            });
+                                        }
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                SortedAllList.Insert(0, NewAll);
+                                SortedUdpList.Insert(0, NewUDP);
+                                if (currentViewModel == typeof(NetStat))
+                                {
+                                    Application.Current.Dispatcher.Invoke(() =>
+                                    {
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                    });
+                                }
+                            }
+                        }
+                    }
+                }
+                else if (NetStatSorting.IsSortTimeDate)
+                {
+                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                    {
+                        if (NetStatSorting.SelectedOrder == "Earliest First")
                         {
                             SortedAllList.Insert(0, NewAll);
                             SortedUdpList.Insert(0, NewUDP);
@@ -527,151 +650,36 @@ namespace HealthMonitor
                                 });
                             }
                         }
-                    }
-                    else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
-                    {
-                        if (NetStatSorting.IsSortTimeDate)
-                        {
-                            if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
-                            {
-                                if (NetStatSorting.SelectedOrder == "Earliest First")
-                                {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedUdpList.Insert(0, NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                        });
-                                    }
-                                }
-                                else
-                                {
-                                    SortedAllList.Add(NewAll);
-                                    SortedUdpList.Add(NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                        });
-                                    }
-                                }
-                            }
-                        }
                         else
                         {
-                            SortedAllList.Insert(0, NewAll);
-                            SortedUdpList.Insert(0, NewUDP);
+                            SortedAllList.Add(NewAll);
+                            SortedUdpList.Add(NewUDP);
                             if (currentViewModel == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
-                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                });
-                            }
-                        }
-                    }
-                    else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
-                    {
-                        if (NetStatSorting.IsSortTimeDate)
-                        {
-                            if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
-                            {
-                                if (NetStatSorting.SelectedOrder == "Earliest First")
-                                {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedUdpList.Insert(0, NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                        });
-                                    }
-                                }
-                                else
-                                {
-                                    SortedAllList.Add(NewAll);
-                                    SortedUdpList.Add(NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                        });
-                                    }
-                                }
-                            }
-                        }
-                        else
-                        {
-                            SortedAllList.Insert(0, NewAll);
-                            SortedUdpList.Insert(0, NewUDP);
-                            if (currentViewModel == typeof(NetStat))
-                            {
-                                Application.Current.Dispatcher.Invoke(() =>
-                                {
-                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
                                 });
                             }
                         }
                     }
                 }
-            }
-            else if (NetStatSorting.IsSortTimeDate)
-            {
-                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                else
                 {
-                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                    // With no filters and no date sorting, the newest message always goes first.
+                    SortedAllList.Insert(0, NewAll);
+                    SortedUdpList.Insert(0, NewUDP);
+                    if (currentViewModel == typeof(NetStat))
                     {
-                        SortedAllList.Insert(0, NewAll);
-                        SortedUdpList.Insert(0, NewUDP);
-                        if (currentViewModel == typeof(NetStat))
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
-                            Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                            });
-                        }
-                    }
-                    else
-                    {
-                        SortedAllList.Add(NewAll);
-                        SortedUdpList.Add(NewUDP);
-                        if (currentViewModel == typeof(NetStat))
-                        {
-                            Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                            });
-                        }
+                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                        });
                     }
                 }
-            }
-            else
-            {
-                // With no filters and no date sorting, the newest message always goes first.
-                SortedAllList.Insert(0, NewAll);
-                SortedUdpList.Insert(0, NewUDP);
-                if (currentViewModel == typeof(NetStat))
-                {
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                    });
-                }
-            }
+            });
 
 
 

@@ -82,283 +82,289 @@ namespace HealthMonitor
                     NewSyslog.SourceName = "Unknown";
                 }
             }
-            // The raw list always receives the message, whatever filters or sorting are active.
-            SyslogList.Add(NewSyslog);
-            // Invoke is synchronous, so alert matching, emails and logging finish on the UI thread
-            // before this callback goes on to the view lists.
+            // The message is filed on the UI thread, one at a time: the receive callbacks of every
+            // listener run at once on pool threads, while the pages and free-run events use these
+            // lists on the UI thread. Invoke waits until the filing is done.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                ManageAlert(NewSyslog);
-            });
-
-            // ALL
-            all NewAll = new all(NewSyslog);
-            AllList.Add(NewAll);
-            // Each filter is checked on its own. Every filter that accepts the message adds it to
-            // the sorted lists again, so with two accepting filters it appears twice. Filters are
-            // not combined with AND.
-            if (NetStatFilters.Count > 0)
-            {
-                // This is the same list instance, not a copy. Changing NetStatFilters on another
-                // thread while this loop runs would make the enumeration throw.
-                List<Filter> activeFilters = NetStatFilters;
-                foreach (Filter filter in activeFilters)
+                // The raw list always receives the message, whatever filters or sorting are active.
+                SyslogList.Add(NewSyslog);
+                // Invoke is synchronous, so alert matching, emails and logging finish on the UI thread
+                // before this callback goes on to the view lists.
+                Application.Current.Dispatcher.Invoke(() =>
                 {
-                    // FilterBy is matched case-insensitively against "devicename". Any FilterBy
-                    // value other than the three handled here adds nothing.
-                    if (filter.FilterBy.ToLower() == "devicename")
+                    ManageAlert(NewSyslog);
+                });
+
+                // ALL
+                all NewAll = new all(NewSyslog);
+                AllList.Add(NewAll);
+                // Each filter is checked on its own. Every filter that accepts the message adds it to
+                // the sorted lists again, so with two accepting filters it appears twice. Filters are
+                // not combined with AND.
+                if (NetStatFilters.Count > 0)
+                {
+                    // This is the same list instance, not a copy. Changing NetStatFilters on another
+                    // thread while this loop runs would make the enumeration throw.
+                    List<Filter> activeFilters = NetStatFilters;
+                    foreach (Filter filter in activeFilters)
                     {
-                        // The outer == compares two bools. For "include" the name must equal
-                        // Argument. For any other Method the name must differ. Example: Argument
-                        // "Core1" with Method "Exclude" accepts a message from "Edge2" and rejects
-                        // one from "Core1". The name comparison is exact and case-sensitive.
-                        if (NewAll.SourceName == filter.Argument == (filter.Method.ToLower() == "include"))
+                        // FilterBy is matched case-insensitively against "devicename". Any FilterBy
+                        // value other than the three handled here adds nothing.
+                        if (filter.FilterBy.ToLower() == "devicename")
                         {
-                            // With time sorting on, only messages dated within the chosen range
-                            // are added. With it off, every accepted message is added at the top.
-                            if (NetStatSorting.IsSortTimeDate)
+                            // The outer == compares two bools. For "include" the name must equal
+                            // Argument. For any other Method the name must differ. Example: Argument
+                            // "Core1" with Method "Exclude" accepts a message from "Edge2" and rejects
+                            // one from "Core1". The name comparison is exact and case-sensitive.
+                            if (NewAll.SourceName == filter.Argument == (filter.Method.ToLower() == "include"))
                             {
-                                // Both ends of the range are inclusive. StartDate and EndDate are
-                                // used as they stand, with no hour or minute parts added as in
-                                // LogEvent.
-                                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                // With time sorting on, only messages dated within the chosen range
+                                // are added. With it off, every accepted message is added at the top.
+                                if (NetStatSorting.IsSortTimeDate)
                                 {
-                                    // Push to Sorted List
-                                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                                    // Both ends of the range are inclusive. StartDate and EndDate are
+                                    // used as they stand, with no hour or minute parts added as in
+                                    // LogEvent.
+                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                     {
-                                        // With "Earliest First" the new message is inserted at
-                                        // index 0. Any other order appends it at the end. The view
-                                        // lists must get the same treatment so they stay in step
-                                        // with SortedAllList and SortedSyslogList.
-                                        SortedAllList.Insert(0, NewAll);
-                                        SortedSyslogList.Insert(0, NewSyslog);
-
-                                        // Push to view if NetStat is active
-                                        if (currentViewModel == typeof(NetStat))
+                                        // Push to Sorted List
+                                        if (NetStatSorting.SelectedOrder == "Earliest First")
                                         {
-                                            // Collections bound to the NetStat page are changed
-                                            // only on the UI thread and only while that page is
-                                            // shown. Otherwise the sorted lists are expected to
-                                            // fill the page when it is opened.
-                                            Application.Current.Dispatcher.Invoke(() =>
+                                            // With "Earliest First" the new message is inserted at
+                                            // index 0. Any other order appends it at the end. The view
+                                            // lists must get the same treatment so they stay in step
+                                            // with SortedAllList and SortedSyslogList.
+                                            SortedAllList.Insert(0, NewAll);
+                                            SortedSyslogList.Insert(0, NewSyslog);
+
+                                            // Push to view if NetStat is active
+                                            if (currentViewModel == typeof(NetStat))
                                             {
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                            });
+                                                // Collections bound to the NetStat page are changed
+                                                // only on the UI thread and only while that page is
+                                                // shown. Otherwise the sorted lists are expected to
+                                                // fill the page when it is opened.
+                                                Application.Current.Dispatcher.Invoke(() =>
+                                                {
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                                });
+                                            }
                                         }
-                                    }
-                                    else
-                                    {
-                                        SortedAllList.Add(NewAll);
-                                        SortedSyslogList.Add(NewSyslog);
-
-                                        // Push to view if NetStat is active
-                                        if (currentViewModel == typeof(NetStat))
+                                        else
                                         {
-                                            Application.Current.Dispatcher.Invoke(() =>
+                                            SortedAllList.Add(NewAll);
+                                            SortedSyslogList.Add(NewSyslog);
+
+                                            // Push to view if NetStat is active
+                                            if (currentViewModel == typeof(NetStat))
                                             {
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Add(NewSyslog);
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                            });
+                                                Application.Current.Dispatcher.Invoke(() =>
+                                                {
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Add(NewSyslog);
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                                });
+                                            }
                                         }
                                     }
                                 }
-                            }
-                            else
-                            {
-                                // Push to Sorted List
-                                SortedAllList.Insert(0, NewAll);
-                                SortedSyslogList.Insert(0, NewSyslog);
-
-                                // Push to view if NetStat is active
-                                if (currentViewModel == typeof(NetStat))
+                                else
                                 {
-                                    Application.Current.Dispatcher.Invoke(() =>
+                                    // Push to Sorted List
+                                    SortedAllList.Insert(0, NewAll);
+                                    SortedSyslogList.Insert(0, NewSyslog);
+
+                                    // Push to view if NetStat is active
+                                    if (currentViewModel == typeof(NetStat))
                                     {
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                    });
+                                        Application.Current.Dispatcher.Invoke(() =>
+                                        {
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                        });
+                                    }
                                 }
                             }
                         }
-                    }
-                    else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
-                    {
-                        // Same include/exclude rule as the device name branch, applied to the
-                        // exact sender IP text.
-                        if (NewAll.Source == filter.Argument == (filter.Method.ToLower() == "include"))
+                        else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
                         {
-                            if (NetStatSorting.IsSortTimeDate)
+                            // Same include/exclude rule as the device name branch, applied to the
+                            // exact sender IP text.
+                            if (NewAll.Source == filter.Argument == (filter.Method.ToLower() == "include"))
                             {
-                                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                if (NetStatSorting.IsSortTimeDate)
                                 {
-                                    // Push to Sorted List
-                                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                     {
-                                        SortedAllList.Insert(0, NewAll);
-                                        SortedSyslogList.Insert(0, NewSyslog);
-
-                                        // Push to view if NetStat is active
-                                        if (currentViewModel == typeof(NetStat))
+                                        // Push to Sorted List
+                                        if (NetStatSorting.SelectedOrder == "Earliest First")
                                         {
-                                            Application.Current.Dispatcher.Invoke(() =>
+                                            SortedAllList.Insert(0, NewAll);
+                                            SortedSyslogList.Insert(0, NewSyslog);
+
+                                            // Push to view if NetStat is active
+                                            if (currentViewModel == typeof(NetStat))
                                             {
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                            });
+                                                Application.Current.Dispatcher.Invoke(() =>
+                                                {
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                                });
+                                            }
                                         }
-                                    }
-                                    else
-                                    {
-                                        SortedAllList.Add(NewAll);
-                                        SortedSyslogList.Add(NewSyslog);
-
-                                        // Push to view if NetStat is active
-                                        if (currentViewModel == typeof(NetStat))
+                                        else
                                         {
-                                            Application.Current.Dispatcher.Invoke(() =>
+                                            SortedAllList.Add(NewAll);
+                                            SortedSyslogList.Add(NewSyslog);
+
+                                            // Push to view if NetStat is active
+                                            if (currentViewModel == typeof(NetStat))
                                             {
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Add(NewSyslog);
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                            });
+                                                Application.Current.Dispatcher.Invoke(() =>
+                                                {
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Add(NewSyslog);
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                                });
+                                            }
                                         }
                                     }
                                 }
-                            }
-                            else
-                            {
-                                // Push to Sorted List
-                                SortedAllList.Insert(0, NewAll);
-                                SortedSyslogList.Insert(0, NewSyslog);
-
-                                // Push to view if NetStat is active
-                                if (currentViewModel == typeof(NetStat))
+                                else
                                 {
-                                    Application.Current.Dispatcher.Invoke(() =>
+                                    // Push to Sorted List
+                                    SortedAllList.Insert(0, NewAll);
+                                    SortedSyslogList.Insert(0, NewSyslog);
+
+                                    // Push to view if NetStat is active
+                                    if (currentViewModel == typeof(NetStat))
                                     {
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                    });
+                                        Application.Current.Dispatcher.Invoke(() =>
+                                        {
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                        });
+                                    }
                                 }
                             }
                         }
-                    }
-                    else if (filter.FilterBy.ToLower() == "content")
-                    {
-                        // Content matching ignores case and looks for Argument anywhere in the
-                        // UTF-8 text. An empty Argument matches every message.
-                        if (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))
+                        else if (filter.FilterBy.ToLower() == "content")
                         {
-                            if (NetStatSorting.IsSortTimeDate)
+                            // Content matching ignores case and looks for Argument anywhere in the
+                            // UTF-8 text. An empty Argument matches every message.
+                            if (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))
                             {
-                                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                if (NetStatSorting.IsSortTimeDate)
                                 {
-                                    // Push to Sorted List
-                                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                     {
-                                        SortedAllList.Insert(0, NewAll);
-                                        SortedSyslogList.Insert(0, NewSyslog);
-
-                                        // Push to view if NetStat is active
-                                        if (currentViewModel == typeof(NetStat))
+                                        // Push to Sorted List
+                                        if (NetStatSorting.SelectedOrder == "Earliest First")
                                         {
-                                            Application.Current.Dispatcher.Invoke(() =>
+                                            SortedAllList.Insert(0, NewAll);
+                                            SortedSyslogList.Insert(0, NewSyslog);
+
+                                            // Push to view if NetStat is active
+                                            if (currentViewModel == typeof(NetStat))
                                             {
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                            });
+                                                Application.Current.Dispatcher.Invoke(() =>
+                                                {
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                                });
+                                            }
                                         }
-                                    }
-                                    else
-                                    {
-                                        SortedAllList.Add(NewAll);
-                                        SortedSyslogList.Add(NewSyslog);
-
-                                        // Push to view if NetStat is active
-                                        if (currentViewModel == typeof(NetStat))
+                                        else
                                         {
-                                            Application.Current.Dispatcher.Invoke(() =>
+                                            SortedAllList.Add(NewAll);
+                                            SortedSyslogList.Add(NewSyslog);
+
+                                            // Push to view if NetStat is active
+                                            if (currentViewModel == typeof(NetStat))
                                             {
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Add(NewSyslog);
-                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                            });
+                                                Application.Current.Dispatcher.Invoke(() =>
+                                                {
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Add(NewSyslog);
+                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                                });
+                                            }
                                         }
                                     }
                                 }
-                            }
-                            else
-                            {
-                                // Push to Sorted List
-                                SortedAllList.Insert(0, NewAll);
-                                SortedSyslogList.Insert(0, NewSyslog);
-
-                                // Push to view if NetStat is active
-                                if (currentViewModel == typeof(NetStat))
+                                else
                                 {
-                                    Application.Current.Dispatcher.Invoke(() =>
+                                    // Push to Sorted List
+                                    SortedAllList.Insert(0, NewAll);
+                                    SortedSyslogList.Insert(0, NewSyslog);
+
+                                    // Push to view if NetStat is active
+                                    if (currentViewModel == typeof(NetStat))
                                     {
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                    });
+                                        Application.Current.Dispatcher.Invoke(() =>
+                                        {
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                        });
+                                    }
                                 }
                             }
                         }
                     }
                 }
-            }
-            else if (NetStatSorting.IsSortTimeDate)
-            {
-                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                else if (NetStatSorting.IsSortTimeDate)
+                {
+                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                    {
+                        // Push to Sorted List
+                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                        {
+                            SortedAllList.Insert(0, NewAll);
+                            SortedSyslogList.Insert(0, NewSyslog);
+
+                            // Push to view if NetStat is active
+                            if (currentViewModel == typeof(NetStat))
+                            {
+                                Application.Current.Dispatcher.Invoke(() =>
+                                {
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                });
+                            }
+                        }
+                        else
+                        {
+                            SortedAllList.Add(NewAll);
+                            SortedSyslogList.Add(NewSyslog);
+
+                            // Push to view if NetStat is active
+                            if (currentViewModel == typeof(NetStat))
+                            {
+                                Application.Current.Dispatcher.Invoke(() =>
+                                {
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Add(NewSyslog);
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                });
+                            }
+                        }
+                    }
+                }
+                else
                 {
                     // Push to Sorted List
-                    if (NetStatSorting.SelectedOrder == "Earliest First")
-                    {
-                        SortedAllList.Insert(0, NewAll);
-                        SortedSyslogList.Insert(0, NewSyslog);
+                    SortedAllList.Insert(0, NewAll);
+                    SortedSyslogList.Insert(0, NewSyslog);
 
-                        // Push to view if NetStat is active
-                        if (currentViewModel == typeof(NetStat))
-                        {
-                            Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                            });
-                        }
-                    }
-                    else
+                    // Push to view if NetStat is active
+                    if (currentViewModel == typeof(NetStat))
                     {
-                        SortedAllList.Add(NewAll);
-                        SortedSyslogList.Add(NewSyslog);
-
-                        // Push to view if NetStat is active
-                        if (currentViewModel == typeof(NetStat))
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
-                            Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Add(NewSyslog);
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                            });
-                        }
+                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
+                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                        });
                     }
                 }
-            }
-            else
-            {
-                // Push to Sorted List
-                SortedAllList.Insert(0, NewAll);
-                SortedSyslogList.Insert(0, NewSyslog);
-
-                // Push to view if NetStat is active
-                if (currentViewModel == typeof(NetStat))
-                {
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).SyslogList.Insert(0, NewSyslog);
-                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                    });
-                }
-            }
+            });
         }
 
         /// <summary>
