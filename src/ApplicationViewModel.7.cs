@@ -32,6 +32,10 @@ namespace HealthMonitor
                     // never on the shared buffer.
                     byte[] received = new byte[rec];
                     Array.Copy(buffer, received, rec);
+                    // Zeroing the buffer before the next receive is armed means stale bytes from a
+                    // longer earlier chunk are not left behind in it, and nothing the next receive
+                    // writes is zeroed.
+                    Array.Clear(buffer, 0, buffer.Length);
                     // The next receive is armed before the slow work below (reverse DNS,
                     // filtering, UI calls), so the connection keeps being read while this chunk is
                     // processed.
@@ -305,9 +309,6 @@ namespace HealthMonitor
 
 
 
-                    // Zeroing the buffer after filing means stale bytes from a longer earlier
-                    // chunk are not left behind in it.
-                    Array.Clear(buffer, 0, buffer.Length);
                 }
             }
             catch (Exception exc)
