@@ -33,9 +33,8 @@ namespace HealthMonitor
 
         public void SendEmail(string AlertDescription)
         {
-            // Any exception from building addresses or sending is swallowed, so an alert notice
-            // can fail with no sign to the caller. A failure on one recipient also ends the loop,
-            // and no later recipient is sent to.
+            // A failure in building addresses or sending is written to the error log. A failure
+            // on one recipient is logged and the loop goes on to the next recipient.
             try
             {
                 var fromAddress = new MailAddress(this.EmailConfig.Address, this.EmailConfig.Address);
@@ -43,9 +42,10 @@ namespace HealthMonitor
                 var fromPassword = this.EmailConfig.Password;
                 var subject = this.EmailConfig.Subject;
 
-                // One client is built and reused for every recipient. The configured address is
-                // both the sender and the login user name.
-                var smtp = new SmtpClient
+                // One client is built and reused for every recipient, and disposed with its
+                // connection afterwards. The configured address is both the sender and the login
+                // user name.
+                using (var smtp = new SmtpClient
                 {
                     Host = this.EmailConfig.SmtpServer,
                     Port = this.EmailConfig.Port,
@@ -54,30 +54,38 @@ namespace HealthMonitor
                     DeliveryMethod = SmtpDeliveryMethod.Network,
                     UseDefaultCredentials = false,
                     Credentials = new NetworkCredential(fromAddress.Address, fromPassword)
-                };
-
-                // Each recipient gets a separate message, so no recipient sees the others'
-                // addresses.
-                foreach (string recipient in this.EmailConfig.Recipients)
+                })
                 {
-                    // The display name is set to the address itself, so the recipient sees the raw
-                    // address as the sender name.
-                    var toAddress = new MailAddress(recipient, recipient);
+                    // Each recipient gets a separate message, so no recipient sees the others'
+                    // addresses.
+                    foreach (string recipient in this.EmailConfig.Recipients)
+                    {
+                        try
+                        {
+                            // The display name is set to the address itself, so the recipient sees the raw
+                            // address as the sender name.
+                            var toAddress = new MailAddress(recipient, recipient);
 
-                    using (var message = new MailMessage(fromAddress, toAddress)
-                    {
-                        Subject = subject,
-                        Body = AlertDescription + "\r\n\n" + this.EmailConfig.Body
-                    })
-                    {
-                        // Send is synchronous, so the caller waits for every recipient in turn.
-                        smtp.Send(message);
+                            using (var message = new MailMessage(fromAddress, toAddress)
+                            {
+                                Subject = subject,
+                                Body = AlertDescription + "\r\n\n" + this.EmailConfig.Body
+                            })
+                            {
+                                // Send is synchronous, so the caller waits for every recipient in turn.
+                                smtp.Send(message);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogEvent("Alert email to " + recipient + " not sent: " + ex.Message);
+                        }
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // ignored
+                LogEvent("Alert email not sent: " + ex.Message);
             }
         }
 
