@@ -269,6 +269,8 @@ namespace HealthMonitor
                     }
                 };
 
+                // The first filter that accepts the trap adds it and ends the loop, so the trap is
+                // added once however many filters accept it.
                 if (NetStatFilters.Count > 0)
                 {
                     foreach (Filter filter in NetStatFilters)
@@ -279,7 +281,10 @@ namespace HealthMonitor
                         if (filter.FilterBy.ToLower() == "devicename")
                         {
                             if ((NewAll.SourceName == filter.Argument) == (filter.Method.ToLower() == "include"))
+                            {
                                 addToSorted();
+                                break;
+                            }
                         }
                         // filter based on ip addresses
                         //     adds if an include filter matches with ip addresses
@@ -287,12 +292,18 @@ namespace HealthMonitor
                         else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
                         {
                             if ((NewAll.Source == filter.Argument) == (filter.Method.ToLower() == "include"))
+                            {
                                 addToSorted();
+                                break;
+                            }
                         }
                         else if (filter.FilterBy.ToLower() == "content")
                         {
                             if (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))
+                            {
                                 addToSorted();
+                                break;
+                            }
                         }
                     }
                 }

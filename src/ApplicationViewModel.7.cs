@@ -93,8 +93,8 @@ namespace HealthMonitor
                         AllList.Add(NewAll);
 
                         // With no filters, every message goes straight to the sort step. With filters,
-                        // each filter is tested on its own. A message that passes several filters is
-                        // inserted once for each of them.
+                        // each filter is tested in turn, and the first one the message passes files
+                        // it and ends the loop, so it is inserted once however many filters it passes.
                         if (NetStatFilters.Count > 0)
                         {
                             foreach (Filter item in NetStatFilters)
@@ -161,6 +161,7 @@ namespace HealthMonitor
                                             });
                                         }
                                     }
+                                    break;
                                 }
                                 else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
                                 {
@@ -209,6 +210,7 @@ namespace HealthMonitor
                                             });
                                         }
                                     }
+                                    break;
                                 }
                                 else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
                                 {
@@ -257,6 +259,7 @@ namespace HealthMonitor
                                             });
                                         }
                                     }
+                                    break;
                                 }
                             }
                         }
@@ -480,8 +483,8 @@ namespace HealthMonitor
                 NewAll = new all(NewUDP);
                 AllList.Add(NewAll);
 
-                // The rules match tcpRecv: each filter that passes inserts the message once, the date
-                // range is inclusive, and "Earliest First" inserts at the front.
+                // The rules match tcpRecv: the first filter that passes inserts the message once, the
+                // date range is inclusive, and "Earliest First" inserts at the front.
                 if (NetStatFilters.Count > 0)
                 {
                     foreach (Filter item in NetStatFilters)
@@ -535,6 +538,7 @@ namespace HealthMonitor
                                     });
                                 }
                             }
+                            break;
                         }
                         else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
                         {
@@ -583,6 +587,7 @@ namespace HealthMonitor
                                     });
                                 }
                             }
+                            break;
                         }
                         else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
                         {
@@ -631,6 +636,7 @@ namespace HealthMonitor
                                     });
                                 }
                             }
+                            break;
                         }
                     }
                 }

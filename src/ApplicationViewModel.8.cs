@@ -99,9 +99,9 @@ namespace HealthMonitor
                 // ALL
                 all NewAll = new all(NewSyslog);
                 AllList.Add(NewAll);
-                // Each filter is checked on its own. Every filter that accepts the message adds it to
-                // the sorted lists again, so with two accepting filters it appears twice. Filters are
-                // not combined with AND.
+                // Each filter is checked in turn. The first filter that accepts the message adds it to
+                // the sorted lists and ends the loop, so it appears once however many filters accept
+                // it. Filters are not combined with AND.
                 if (NetStatFilters.Count > 0)
                 {
                     // This is the same list instance, not a copy. Changing NetStatFilters on another
@@ -185,6 +185,7 @@ namespace HealthMonitor
                                         });
                                     }
                                 }
+                                break;
                             }
                         }
                         else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
@@ -246,6 +247,7 @@ namespace HealthMonitor
                                         });
                                     }
                                 }
+                                break;
                             }
                         }
                         else if (filter.FilterBy.ToLower() == "content")
@@ -307,6 +309,7 @@ namespace HealthMonitor
                                         });
                                     }
                                 }
+                                break;
                             }
                         }
                     }
