@@ -364,37 +364,37 @@ namespace HealthMonitor
             {
                 if (filter.FilterBy.ToLower() == "devicename")
                 {
-                    // Concat appends each filter's matches, so the result is the union over all
-                    // filters. A message matched by two filters appears twice. Comparing the match
-                    // to (Method == "include") keeps matching rows for include and non-matching
-                    // rows for any other method.
-                    SortedAllList = SortedAllList.Concat(AllList.Where(all => (all.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedSnmpList = SortedSnmpList.Concat(SNMPList.Where(snmp => (snmp.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedTcpList = SortedTcpList.Concat(TcpList.Where(tcp => (tcp.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedUdpList = SortedUdpList.Concat(UdpList.Where(udp => (udp.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedSyslogList = SortedSyslogList.Concat(SyslogList.Where(syslog => (syslog.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    // Union adds each filter's matches, so the result is the union over all
+                    // filters, as in the listeners, and a message matched by two filters appears
+                    // once. Comparing the match to (Method == "include") keeps matching rows for
+                    // include and non-matching rows for any other method.
+                    SortedAllList = SortedAllList.Union(AllList.Where(all => (all.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedSnmpList = SortedSnmpList.Union(SNMPList.Where(snmp => (snmp.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedTcpList = SortedTcpList.Union(TcpList.Where(tcp => (tcp.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedUdpList = SortedUdpList.Union(UdpList.Where(udp => (udp.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedSyslogList = SortedSyslogList.Union(SyslogList.Where(syslog => (syslog.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
                 }
                 else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
                 {
                     // Same union rule as the device-name branch, keyed on the source address
                     // string with an exact, case-sensitive match.
-                    SortedAllList = SortedAllList.Concat(AllList.Where(all => (all.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedSnmpList = SortedSnmpList.Concat(SNMPList.Where(snmp => (snmp.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedTcpList = SortedTcpList.Concat(TcpList.Where(tcp => (tcp.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedUdpList = SortedUdpList.Concat(UdpList.Where(udp => (udp.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedSyslogList = SortedSyslogList.Concat(SyslogList.Where(syslog => (syslog.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedAllList = SortedAllList.Union(AllList.Where(all => (all.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedSnmpList = SortedSnmpList.Union(SNMPList.Where(snmp => (snmp.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedTcpList = SortedTcpList.Union(TcpList.Where(tcp => (tcp.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedUdpList = SortedUdpList.Union(UdpList.Where(udp => (udp.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedSyslogList = SortedSyslogList.Union(SyslogList.Where(syslog => (syslog.Source == filter.Argument) == (filter.Method.ToLower() == "include")).ToList()).ToList();
 
                 }
                 else if (filter.FilterBy.ToLower() == "content")
                 {
-                    SortedAllList = SortedAllList.Concat(AllList.Where(all => ((Encoding.UTF8.GetString(all.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedAllList = SortedAllList.Union(AllList.Where(all => ((Encoding.UTF8.GetString(all.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
                     // Content is matched case-insensitively against the raw bytes decoded as
                     // UTF-8. For example, argument "LinkDown" matches a message containing
                     // "linkdown".
-                    SortedSnmpList = SortedSnmpList.Concat(SNMPList.Where(snmp => ((Encoding.UTF8.GetString(snmp.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedTcpList = SortedTcpList.Concat(TcpList.Where(tcp => ((Encoding.UTF8.GetString(tcp.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedUdpList = SortedUdpList.Concat(UdpList.Where(udp => ((Encoding.UTF8.GetString(udp.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
-                    SortedSyslogList = SortedSyslogList.Concat(SyslogList.Where(syslog => ((Encoding.UTF8.GetString(syslog.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedSnmpList = SortedSnmpList.Union(SNMPList.Where(snmp => ((Encoding.UTF8.GetString(snmp.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedTcpList = SortedTcpList.Union(TcpList.Where(tcp => ((Encoding.UTF8.GetString(tcp.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedUdpList = SortedUdpList.Union(UdpList.Where(udp => ((Encoding.UTF8.GetString(udp.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
+                    SortedSyslogList = SortedSyslogList.Union(SyslogList.Where(syslog => ((Encoding.UTF8.GetString(syslog.RawMsg).ToLower()).Contains(filter.Argument.ToLower())) == (filter.Method.ToLower() == "include")).ToList()).ToList();
                 }
             }
 
