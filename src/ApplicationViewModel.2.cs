@@ -450,9 +450,9 @@ namespace HealthMonitor
         }
         public void SortLog ()
         {
-            // SortedLog is rebuilt only when null. Otherwise the previous result is the starting
-            // point whenever no filter replaces it.
-            if (SortedLog == null)
+            // With no filters SortedLog is rebuilt from Log here, so entries logged since the last
+            // sort and those a removed filter hid come back; each filter below rebuilds it from Log.
+            if (SortedLog == null || LogFilters.Count == 0)
             {
                 SortedLog = new List<LogObject>(Log);
             }
