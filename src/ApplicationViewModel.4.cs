@@ -158,10 +158,10 @@ namespace HealthMonitor
                 // Both bounds are inclusive, so an event stamped exactly at StartDate or EndDate
                 // is kept. An event outside the range goes only to AllList and is not shown.
                 if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                    if (NetStatSorting.SelectedOrder == "Earliest First") {
-                        // With "Earliest First" the new event is inserted at index 0; any other
-                        // order appends it at the end. The sorted lists and the page lists are
-                        // changed the same way, which keeps them in the same order.
+                    if (NetStatSorting.SelectedOrder != "Earliest First") {
+                        // As the refresh orders the lists, "Earliest First" appends the new event
+                        // and any other order inserts it at index 0. The sorted lists and the page
+                        // lists are changed the same way, which keeps them in the same order.
                         SortedAllList.Insert(0, fakeAll);
                         SortedSnmpList.Insert(0, fakeSNMP);
                         // The NetStat page lists are only updated while that page is the current
@@ -340,7 +340,7 @@ namespace HealthMonitor
                         if ((fakeAll.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")) {
                             if (NetStatSorting.IsSortTimeDate) {
                                 if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                                    if (NetStatSorting.SelectedOrder == "Earliest First") {
+                                    if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
                                         if (currentViewModel == typeof(NetStat)) {
@@ -386,7 +386,7 @@ namespace HealthMonitor
                         if ((fakeAll.Source == filter.Argument) == (filter.Method.ToLower() == "include")) {
                             if (NetStatSorting.IsSortTimeDate) {
                                 if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                                    if (NetStatSorting.SelectedOrder == "Earliest First") {
+                                    if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
                                         if (currentViewModel == typeof(NetStat)) {
@@ -424,7 +424,7 @@ namespace HealthMonitor
                         if ((Encoding.UTF8.GetString(fakeAll.RawMsg, 0, fakeAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))) {
                             if (NetStatSorting.IsSortTimeDate) {
                                 if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                                    if (NetStatSorting.SelectedOrder == "Earliest First") {
+                                    if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
                                         if (currentViewModel == typeof(NetStat)) {
@@ -459,7 +459,7 @@ namespace HealthMonitor
             }
             else if (NetStatSorting.IsSortTimeDate) {
                 if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                    if (NetStatSorting.SelectedOrder == "Earliest First") {
+                    if (NetStatSorting.SelectedOrder != "Earliest First") {
                         SortedAllList.Insert(0, fakeAll);
                         SortedTcpList.Insert(0, fakeTCP);
                         if (currentViewModel == typeof(NetStat)) {

@@ -183,11 +183,11 @@ namespace HealthMonitor
                                 }
                                 else
                                 {
-                                    // With "Earliest First" the event is put at index 0. Any other
-                                    // order appends it to the end. The sorted list, the UDP list
+                                    // With "Earliest First" the event is appended to the end, any
+                                    // other order puts it at index 0. The sorted list, the UDP list
                                     // and the open view are all updated the same way, so they stay
                                     // in the same order.
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0, fakeAll);
                         
@@ -263,7 +263,7 @@ namespace HealthMonitor
                                 }
                                 else
                                 {
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -333,7 +333,7 @@ namespace HealthMonitor
                                 }
                                 else
                                 {
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -402,7 +402,7 @@ namespace HealthMonitor
                 {
                     if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0)
                     {
-                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                        if (NetStatSorting.SelectedOrder != "Earliest First")
                         {
                             SortedAllList.Insert(0, fakeAll);
 
@@ -602,10 +602,10 @@ namespace HealthMonitor
                                 }
                                 else
                                 {
-                                    // "Earliest First" puts the event at index 0, and any other
-                                    // order appends it. The sorted, syslog and view lists are all
+                                    // "Earliest First" appends the event, and any other order
+                                    // puts it at index 0. The sorted, syslog and view lists are all
                                     // changed in the same way.
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -674,7 +674,7 @@ namespace HealthMonitor
                                 }
                                 else
                                 {
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -742,7 +742,7 @@ namespace HealthMonitor
                                 }
                                 else
                                 {
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -808,7 +808,7 @@ namespace HealthMonitor
                 {
                     if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0)
                     {
-                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                        if (NetStatSorting.SelectedOrder != "Earliest First")
                         {
                             SortedAllList.Insert(0, fakeAll);
             

@@ -246,7 +246,7 @@ namespace HealthMonitor
                         if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 &&
                             DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                         {
-                            if (NetStatSorting.SelectedOrder == "Earliest First")
+                            if (NetStatSorting.SelectedOrder != "Earliest First")
                             {
                                 insertFirst();
                             }

@@ -113,9 +113,9 @@ namespace HealthMonitor
                                         // stays in AllList and TcpList.
                                         if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                         {
-                                            // "Earliest First" puts the new message at index 0. Any
-                                            // other order value appends it at the end.
-                                            if (NetStatSorting.SelectedOrder == "Earliest First")
+                                            // "Earliest First" appends the new message at the end.
+                                            // Any other order value puts it at index 0.
+                                            if (NetStatSorting.SelectedOrder != "Earliest First")
                                             {
                                                 SortedAllList.Insert(0, NewAll);
                                                 SortedTcpList.Insert(0, newTCP);
@@ -169,7 +169,7 @@ namespace HealthMonitor
                                     {
                                         if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                         {
-                                            if (NetStatSorting.SelectedOrder == "Earliest First")
+                                            if (NetStatSorting.SelectedOrder != "Earliest First")
                                             {
                                                 SortedAllList.Insert(0, NewAll);
                                                 SortedTcpList.Insert(0, newTCP);
@@ -218,7 +218,7 @@ namespace HealthMonitor
                                     {
                                         if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                         {
-                                            if (NetStatSorting.SelectedOrder == "Earliest First")
+                                            if (NetStatSorting.SelectedOrder != "Earliest First")
                                             {
                                                 SortedAllList.Insert(0, NewAll);
                                                 SortedTcpList.Insert(0, newTCP);
@@ -267,7 +267,7 @@ namespace HealthMonitor
                         {
                             if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                             {
-                                if (NetStatSorting.SelectedOrder == "Earliest First")
+                                if (NetStatSorting.SelectedOrder != "Earliest First")
                                 {
                                     SortedAllList.Insert(0, NewAll);
                                     SortedTcpList.Insert(0, newTCP);
@@ -484,7 +484,7 @@ namespace HealthMonitor
                 AllList.Add(NewAll);
 
                 // The rules match tcpRecv: the first filter that passes inserts the message once, the
-                // date range is inclusive, and "Earliest First" inserts at the front.
+                // date range is inclusive, and "Earliest First" appends at the end.
                 if (NetStatFilters.Count > 0)
                 {
                     foreach (Filter item in NetStatFilters)
@@ -497,7 +497,7 @@ namespace HealthMonitor
                             {
                                 if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                 {
-                                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                                    if (NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0, NewAll);
                                         SortedUdpList.Insert(0, NewUDP);
@@ -546,7 +546,7 @@ namespace HealthMonitor
                             {
                                 if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                 {
-                                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                                    if (NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0, NewAll);
                                         SortedUdpList.Insert(0, NewUDP);
@@ -595,7 +595,7 @@ namespace HealthMonitor
                             {
                                 if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                 {
-                                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                                    if (NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0, NewAll);
                                         SortedUdpList.Insert(0, NewUDP);
@@ -644,7 +644,7 @@ namespace HealthMonitor
                 {
                     if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                     {
-                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                        if (NetStatSorting.SelectedOrder != "Earliest First")
                         {
                             SortedAllList.Insert(0, NewAll);
                             SortedUdpList.Insert(0, NewUDP);

@@ -129,10 +129,10 @@ namespace HealthMonitor
                                     if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                     {
                                         // Push to Sorted List
-                                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                                        if (NetStatSorting.SelectedOrder != "Earliest First")
                                         {
-                                            // With "Earliest First" the new message is inserted at
-                                            // index 0. Any other order appends it at the end. The view
+                                            // With "Earliest First" the new message is appended at
+                                            // the end. Any other order inserts it at index 0. The view
                                             // lists must get the same treatment so they stay in step
                                             // with SortedAllList and SortedSyslogList.
                                             SortedAllList.Insert(0, NewAll);
@@ -199,7 +199,7 @@ namespace HealthMonitor
                                     if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                     {
                                         // Push to Sorted List
-                                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                                        if (NetStatSorting.SelectedOrder != "Earliest First")
                                         {
                                             SortedAllList.Insert(0, NewAll);
                                             SortedSyslogList.Insert(0, NewSyslog);
@@ -261,7 +261,7 @@ namespace HealthMonitor
                                     if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                                     {
                                         // Push to Sorted List
-                                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                                        if (NetStatSorting.SelectedOrder != "Earliest First")
                                         {
                                             SortedAllList.Insert(0, NewAll);
                                             SortedSyslogList.Insert(0, NewSyslog);
@@ -319,7 +319,7 @@ namespace HealthMonitor
                     if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
                     {
                         // Push to Sorted List
-                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                        if (NetStatSorting.SelectedOrder != "Earliest First")
                         {
                             SortedAllList.Insert(0, NewAll);
                             SortedSyslogList.Insert(0, NewSyslog);
@@ -766,10 +766,10 @@ namespace HealthMonitor
 
                 if (DateTime.Compare(newLogObj.Date, fromDate) >= 0 && DateTime.Compare(newLogObj.Date, toDate) <= 0)
                 {
-                    if (LogSorting.SelectedOrder == "Earliest First")
+                    if (LogSorting.SelectedOrder != "Earliest First")
                     {
-                        // As in the NetStat view, "Earliest First" inserts at index 0 and other
-                        // orders append. The Log page list is kept in the same order as SortedLog.
+                        // As in the NetStat view, "Earliest First" appends and other orders
+                        // insert at index 0. The Log page list is kept in the same order as SortedLog.
                         SortedLog.Insert(0, newLogObj);
                         if (currentViewModel == typeof(Log))
                         {
