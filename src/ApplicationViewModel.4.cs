@@ -155,9 +155,9 @@ namespace HealthMonitor
             all fakeAll = new all(fakeSNMP);
             AllList.Add(fakeAll);
             if (NetStatSorting.IsSortTimeDate) {
-                // Both bounds are inclusive, so an event stamped exactly at StartDate or EndDate
-                // is kept. An event outside the range goes only to AllList and is not shown.
-                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
+                // Both bounds are inclusive, so an event stamped exactly at the start or end of
+                // the range is kept. An event outside the range goes only to AllList and is not shown.
+                if (IsInNetStatRange(fakeAll.Date)) {
                     if (NetStatSorting.SelectedOrder != "Earliest First") {
                         // As the refresh orders the lists, "Earliest First" appends the new event
                         // and any other order inserts it at index 0. The sorted lists and the page
@@ -339,7 +339,7 @@ namespace HealthMonitor
                         // compared in lower case.
                         if ((fakeAll.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")) {
                             if (NetStatSorting.IsSortTimeDate) {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
+                                if (IsInNetStatRange(fakeAll.Date)) {
                                     if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
@@ -385,7 +385,7 @@ namespace HealthMonitor
                         // on Source.
                         if ((fakeAll.Source == filter.Argument) == (filter.Method.ToLower() == "include")) {
                             if (NetStatSorting.IsSortTimeDate) {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
+                                if (IsInNetStatRange(fakeAll.Date)) {
                                     if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
@@ -423,7 +423,7 @@ namespace HealthMonitor
                         // matches the fixed TCP notice.
                         if ((Encoding.UTF8.GetString(fakeAll.RawMsg, 0, fakeAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))) {
                             if (NetStatSorting.IsSortTimeDate) {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
+                                if (IsInNetStatRange(fakeAll.Date)) {
                                     if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
@@ -458,7 +458,7 @@ namespace HealthMonitor
                 }
             }
             else if (NetStatSorting.IsSortTimeDate) {
-                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
+                if (IsInNetStatRange(fakeAll.Date)) {
                     if (NetStatSorting.SelectedOrder != "Earliest First") {
                         SortedAllList.Insert(0, fakeAll);
                         SortedTcpList.Insert(0, fakeTCP);

@@ -174,10 +174,10 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                // A date outside [StartDate, EndDate] ends the whole loop, not
+                                // A date outside the NetStat range ends the whole loop, not
                                 // just this filter, so later filters are never tried for this
                                 // event. Both ends are inclusive here.
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
@@ -257,7 +257,7 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
@@ -327,7 +327,7 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
@@ -400,7 +400,7 @@ namespace HealthMonitor
                 // lists.
                 if (NetStatSorting.IsSortTimeDate)
                 {
-                    if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0)
+                    if (IsInNetStatRange(fakeAll.Date))
                     {
                         if (NetStatSorting.SelectedOrder != "Earliest First")
                         {
@@ -596,7 +596,7 @@ namespace HealthMonitor
                             {
                                 // An out-of-range date ends the loop at once, whichever filters
                                 // come later.
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
@@ -668,7 +668,7 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
@@ -736,7 +736,7 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
@@ -806,7 +806,7 @@ namespace HealthMonitor
                 // sorted lists.
                 if (NetStatSorting.IsSortTimeDate)
                 {
-                    if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0)
+                    if (IsInNetStatRange(fakeAll.Date))
                     {
                         if (NetStatSorting.SelectedOrder != "Earliest First")
                         {

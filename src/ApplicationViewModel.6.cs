@@ -77,6 +77,18 @@ namespace HealthMonitor
             return SyslogList;
         }
 
+        /// <summary>
+        /// Tells whether a new message's date lies in the NetStat range as the RefreshNetStat
+        /// methods build it: the start and end days at the chosen hour and minute, both ends
+        /// included.
+        /// </summary>
+        private bool IsInNetStatRange(DateTime date)
+        {
+            DateTime startDate = new DateTime(NetStatSorting.StartDate.Year, NetStatSorting.StartDate.Month, NetStatSorting.StartDate.Day, NetStatSorting.StartHour, NetStatSorting.StartMinute, 0);
+            DateTime endDate = new DateTime(NetStatSorting.EndDate.Year, NetStatSorting.EndDate.Month, NetStatSorting.EndDate.Day, NetStatSorting.EndHour, NetStatSorting.EndMinute, 0);
+            return date >= startDate && date <= endDate;
+        }
+
         public List<LogObject> RefreshLogList()
         {
             bool sortActive = false;
@@ -243,8 +255,7 @@ namespace HealthMonitor
                 {
                     if (NetStatSorting.IsSortTimeDate)
                     {
-                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 &&
-                            DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                        if (IsInNetStatRange(NewAll.Date))
                         {
                             if (NetStatSorting.SelectedOrder != "Earliest First")
                             {

@@ -109,9 +109,9 @@ namespace HealthMonitor
                                     if (NetStatSorting.IsSortTimeDate)
                                     {
                                         // Both ends of the range are inclusive. A message outside
-                                        // StartDate..EndDate is dropped from the sorted lists but
+                                        // the range is dropped from the sorted lists but
                                         // stays in AllList and TcpList.
-                                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                        if (IsInNetStatRange(NewAll.Date))
                                         {
                                             // "Earliest First" appends the new message at the end.
                                             // Any other order value puts it at index 0.
@@ -167,7 +167,7 @@ namespace HealthMonitor
                                 {
                                     if (NetStatSorting.IsSortTimeDate)
                                     {
-                                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                        if (IsInNetStatRange(NewAll.Date))
                                         {
                                             if (NetStatSorting.SelectedOrder != "Earliest First")
                                             {
@@ -216,7 +216,7 @@ namespace HealthMonitor
                                 {
                                     if (NetStatSorting.IsSortTimeDate)
                                     {
-                                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                        if (IsInNetStatRange(NewAll.Date))
                                         {
                                             if (NetStatSorting.SelectedOrder != "Earliest First")
                                             {
@@ -265,7 +265,7 @@ namespace HealthMonitor
                         }
                         else if (NetStatSorting.IsSortTimeDate)
                         {
-                            if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                            if (IsInNetStatRange(NewAll.Date))
                             {
                                 if (NetStatSorting.SelectedOrder != "Earliest First")
                                 {
@@ -495,7 +495,7 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                if (IsInNetStatRange(NewAll.Date))
                                 {
                                     if (NetStatSorting.SelectedOrder != "Earliest First")
                                     {
@@ -544,7 +544,7 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                if (IsInNetStatRange(NewAll.Date))
                                 {
                                     if (NetStatSorting.SelectedOrder != "Earliest First")
                                     {
@@ -593,7 +593,7 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                if (IsInNetStatRange(NewAll.Date))
                                 {
                                     if (NetStatSorting.SelectedOrder != "Earliest First")
                                     {
@@ -642,7 +642,7 @@ namespace HealthMonitor
                 }
                 else if (NetStatSorting.IsSortTimeDate)
                 {
-                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                    if (IsInNetStatRange(NewAll.Date))
                     {
                         if (NetStatSorting.SelectedOrder != "Earliest First")
                         {

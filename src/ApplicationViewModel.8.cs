@@ -123,10 +123,10 @@ namespace HealthMonitor
                                 // are added. With it off, every accepted message is added at the top.
                                 if (NetStatSorting.IsSortTimeDate)
                                 {
-                                    // Both ends of the range are inclusive. StartDate and EndDate are
-                                    // used as they stand, with no hour or minute parts added as in
+                                    // Both ends of the range are inclusive. The start and end days
+                                    // take the chosen hour and minute, as in the refresh and in
                                     // LogEvent.
-                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                    if (IsInNetStatRange(NewAll.Date))
                                     {
                                         // Push to Sorted List
                                         if (NetStatSorting.SelectedOrder != "Earliest First")
@@ -196,7 +196,7 @@ namespace HealthMonitor
                             {
                                 if (NetStatSorting.IsSortTimeDate)
                                 {
-                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                    if (IsInNetStatRange(NewAll.Date))
                                     {
                                         // Push to Sorted List
                                         if (NetStatSorting.SelectedOrder != "Earliest First")
@@ -258,7 +258,7 @@ namespace HealthMonitor
                             {
                                 if (NetStatSorting.IsSortTimeDate)
                                 {
-                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                    if (IsInNetStatRange(NewAll.Date))
                                     {
                                         // Push to Sorted List
                                         if (NetStatSorting.SelectedOrder != "Earliest First")
@@ -316,7 +316,7 @@ namespace HealthMonitor
                 }
                 else if (NetStatSorting.IsSortTimeDate)
                 {
-                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                    if (IsInNetStatRange(NewAll.Date))
                     {
                         // Push to Sorted List
                         if (NetStatSorting.SelectedOrder != "Earliest First")
