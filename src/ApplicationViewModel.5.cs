@@ -919,10 +919,9 @@ namespace HealthMonitor
                     if (!NetStatSorting.Device.Equals(""))
                         sortedAllList = sortedAllList.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
 
-                    // This first pass excludes both bounds, so the inclusive Where that follows
-                    // never removes anything more. Taken together, an event stamped exactly
-                    // 08:30:00 is dropped when the start is 08:30.
-                    sortedAllList = sortedAllList.Where(date => (DateTime.Compare(date.Date, startDate) > 0 && DateTime.Compare(date.Date, endDate) < 0)).ToList();
+                    // Both bounds are included, as in the Where that follows and in the live
+                    // inserts: an event stamped exactly 08:30:00 is kept when the start is 08:30.
+                    sortedAllList = sortedAllList.Where(date => (DateTime.Compare(date.Date, startDate) >= 0 && DateTime.Compare(date.Date, endDate) <= 0)).ToList();
                     // "Earliest First" sorts by ascending Date, and anything else sorts by
                     // descending Date. OrderBy is stable, so events with the same timestamp keep
                     // their insertion order.
@@ -967,9 +966,8 @@ namespace HealthMonitor
                     if (!NetStatSorting.Device.Equals(""))
                         sortedSNMPList = sortedSNMPList.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
 
-                    // Both bounds are strict here, so events exactly on the start or end minute
-                    // are excluded, even though the Where that follows is inclusive.
-                    sortedSNMPList = sortedSNMPList.Where(date => (DateTime.Compare(date.Date, startDate) > 0 && DateTime.Compare(date.Date, endDate) < 0)).ToList();
+                    // Both bounds are included here, as in the Where that follows.
+                    sortedSNMPList = sortedSNMPList.Where(date => (DateTime.Compare(date.Date, startDate) >= 0 && DateTime.Compare(date.Date, endDate) <= 0)).ToList();
                     if (NetStatSorting.SelectedOrder == "Earliest First")
                         sortedSNMPList = sortedSNMPList.OrderBy(x => x.Date).Where(date => (date.Date >= startDate && date.Date <= endDate)).ToList();
                     else

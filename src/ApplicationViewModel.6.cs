@@ -22,7 +22,7 @@ namespace HealthMonitor
                 {
                     if (!NetStatSorting.Device.Equals(""))
                         list = list.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
-                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) > 0 && DateTime.Compare(msg.Date, endDate) < 0).ToList();
+                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) >= 0 && DateTime.Compare(msg.Date, endDate) <= 0).ToList();
                     if (NetStatSorting.SelectedOrder == "Earliest First")
                         list = list.OrderBy(msg => msg.Date).Where(msg => msg.Date >= startDate && msg.Date <= endDate).ToList();
                     else
@@ -44,7 +44,7 @@ namespace HealthMonitor
                 {
                     if (!NetStatSorting.Device.Equals(""))
                         list = list.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
-                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) > 0 && DateTime.Compare(msg.Date, endDate) < 0).ToList();
+                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) >= 0 && DateTime.Compare(msg.Date, endDate) <= 0).ToList();
                     if (NetStatSorting.SelectedOrder == "Earliest First")
                         list = list.OrderBy(msg => msg.Date).Where(msg => msg.Date >= startDate && msg.Date <= endDate).ToList();
                     else
@@ -66,7 +66,7 @@ namespace HealthMonitor
                 {
                     if (!NetStatSorting.Device.Equals(""))
                         list = list.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
-                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) > 0 && DateTime.Compare(msg.Date, endDate) < 0).ToList();
+                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) >= 0 && DateTime.Compare(msg.Date, endDate) <= 0).ToList();
                     if (NetStatSorting.SelectedOrder == "Earliest First")
                         list = list.OrderBy(msg => msg.Date).Where(msg => msg.Date >= startDate && msg.Date <= endDate).ToList();
                     else
@@ -127,7 +127,7 @@ namespace HealthMonitor
                 DateTime endDate = new DateTime(LogSorting.EndDate.Year, LogSorting.EndDate.Month, LogSorting.EndDate.Day, LogSorting.EndHour, LogSorting.EndMinute, 0);
                 if (!LogSorting.Device.Equals(""))
                     sorted = sorted.Where(msg => msg.Description.Contains(LogSorting.Device) || (msg.DeviceName != null && msg.DeviceName.Equals(LogSorting.Device))).ToList();
-                sorted = sorted.Where(msg => DateTime.Compare(msg.Date, startDate) > 0 && DateTime.Compare(msg.Date, endDate) < 0).ToList();
+                sorted = sorted.Where(msg => DateTime.Compare(msg.Date, startDate) >= 0 && DateTime.Compare(msg.Date, endDate) <= 0).ToList();
                 if (LogSorting.SelectedOrder == "Earliest First")
                     sorted = sorted.OrderBy(msg => msg.Date).Where(msg => msg.Date >= startDate && msg.Date <= endDate).ToList();
                 else
