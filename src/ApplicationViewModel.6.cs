@@ -422,8 +422,12 @@ namespace HealthMonitor
 
                     var newLength = sgm[i++];
 
+                    // An integer too long for an int is skipped whole, content included.
                     if (newLength > 4)
+                    {
+                        i += newLength;
                         continue;
+                    }
 
                     for (int k = 0; k < newLength; k++)
                     {
