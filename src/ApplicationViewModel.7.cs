@@ -24,7 +24,7 @@ namespace HealthMonitor
                 int rec = handler.EndReceive(res);
 
                 // EndReceive returns 0 when the remote side has closed the connection; no new
-                // receive is armed then, so reading on this socket ends here.
+                // receive is armed then, so reading on this socket ends here and it is closed.
                 if (rec > 0)
                 {
                     // The same buffer is handed to the next BeginReceive just below, so these
@@ -312,6 +312,10 @@ namespace HealthMonitor
 
 
 
+                }
+                else
+                {
+                    handler.Close();
                 }
             }
             catch (Exception exc)
