@@ -155,13 +155,13 @@ namespace HealthMonitor
             all fakeAll = new all(fakeSNMP);
             AllList.Add(fakeAll);
             if (NetStatSorting.IsSortTimeDate) {
-                // Both bounds are inclusive, so an event stamped exactly at StartDate or EndDate
-                // is kept. An event outside the range goes only to AllList and is not shown.
-                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                    if (NetStatSorting.SelectedOrder == "Earliest First") {
-                        // With "Earliest First" the new event is inserted at index 0; any other
-                        // order appends it at the end. The sorted lists and the page lists are
-                        // changed the same way, which keeps them in the same order.
+                // Both bounds are inclusive, so an event stamped exactly at the start or end of
+                // the range is kept. An event outside the range goes only to AllList and is not shown.
+                if (IsInNetStatRange(fakeAll.Date)) {
+                    if (NetStatSorting.SelectedOrder != "Earliest First") {
+                        // As the refresh orders the lists, "Earliest First" appends the new event
+                        // and any other order inserts it at index 0. The sorted lists and the page
+                        // lists are changed the same way, which keeps them in the same order.
                         SortedAllList.Insert(0, fakeAll);
                         SortedSnmpList.Insert(0, fakeSNMP);
                         // The NetStat page lists are only updated while that page is the current
@@ -339,8 +339,8 @@ namespace HealthMonitor
                         // compared in lower case.
                         if ((fakeAll.SourceName == filter.Argument) == (filter.Method.ToLower() == "include")) {
                             if (NetStatSorting.IsSortTimeDate) {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                                    if (NetStatSorting.SelectedOrder == "Earliest First") {
+                                if (IsInNetStatRange(fakeAll.Date)) {
+                                    if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
                                         if (currentViewModel == typeof(NetStat)) {
@@ -385,8 +385,8 @@ namespace HealthMonitor
                         // on Source.
                         if ((fakeAll.Source == filter.Argument) == (filter.Method.ToLower() == "include")) {
                             if (NetStatSorting.IsSortTimeDate) {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                                    if (NetStatSorting.SelectedOrder == "Earliest First") {
+                                if (IsInNetStatRange(fakeAll.Date)) {
+                                    if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
                                         if (currentViewModel == typeof(NetStat)) {
@@ -423,8 +423,8 @@ namespace HealthMonitor
                         // matches the fixed TCP notice.
                         if ((Encoding.UTF8.GetString(fakeAll.RawMsg, 0, fakeAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))) {
                             if (NetStatSorting.IsSortTimeDate) {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                                    if (NetStatSorting.SelectedOrder == "Earliest First") {
+                                if (IsInNetStatRange(fakeAll.Date)) {
+                                    if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
                                         if (currentViewModel == typeof(NetStat)) {
@@ -458,8 +458,8 @@ namespace HealthMonitor
                 }
             }
             else if (NetStatSorting.IsSortTimeDate) {
-                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0) {
-                    if (NetStatSorting.SelectedOrder == "Earliest First") {
+                if (IsInNetStatRange(fakeAll.Date)) {
+                    if (NetStatSorting.SelectedOrder != "Earliest First") {
                         SortedAllList.Insert(0, fakeAll);
                         SortedTcpList.Insert(0, fakeTCP);
                         if (currentViewModel == typeof(NetStat)) {

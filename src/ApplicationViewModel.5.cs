@@ -174,20 +174,20 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                // A date outside [StartDate, EndDate] ends the whole loop, not
+                                // A date outside the NetStat range ends the whole loop, not
                                 // just this filter, so later filters are never tried for this
                                 // event. Both ends are inclusive here.
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
                                 else
                                 {
-                                    // With "Earliest First" the event is put at index 0. Any other
-                                    // order appends it to the end. The sorted list, the UDP list
+                                    // With "Earliest First" the event is appended to the end, any
+                                    // other order puts it at index 0. The sorted list, the UDP list
                                     // and the open view are all updated the same way, so they stay
                                     // in the same order.
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0, fakeAll);
                         
@@ -257,13 +257,13 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
                                 else
                                 {
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -327,13 +327,13 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
                                 else
                                 {
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -400,9 +400,9 @@ namespace HealthMonitor
                 // lists.
                 if (NetStatSorting.IsSortTimeDate)
                 {
-                    if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0)
+                    if (IsInNetStatRange(fakeAll.Date))
                     {
-                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                        if (NetStatSorting.SelectedOrder != "Earliest First")
                         {
                             SortedAllList.Insert(0, fakeAll);
 
@@ -596,16 +596,16 @@ namespace HealthMonitor
                             {
                                 // An out-of-range date ends the loop at once, whichever filters
                                 // come later.
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
                                 else
                                 {
-                                    // "Earliest First" puts the event at index 0, and any other
-                                    // order appends it. The sorted, syslog and view lists are all
+                                    // "Earliest First" appends the event, and any other order
+                                    // puts it at index 0. The sorted, syslog and view lists are all
                                     // changed in the same way.
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -668,13 +668,13 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
                                 else
                                 {
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -736,13 +736,13 @@ namespace HealthMonitor
                         {
                             if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) < 0 || DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) > 0)
+                                if (!IsInNetStatRange(fakeAll.Date))
                                 {
                                     break;
                                 }
                                 else
                                 {
-                                    if(NetStatSorting.SelectedOrder == "Earliest First")
+                                    if(NetStatSorting.SelectedOrder != "Earliest First")
                                     {
                                         SortedAllList.Insert(0 , fakeAll);
                         
@@ -806,9 +806,9 @@ namespace HealthMonitor
                 // sorted lists.
                 if (NetStatSorting.IsSortTimeDate)
                 {
-                    if (DateTime.Compare(fakeAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(fakeAll.Date, NetStatSorting.EndDate) <= 0)
+                    if (IsInNetStatRange(fakeAll.Date))
                     {
-                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                        if (NetStatSorting.SelectedOrder != "Earliest First")
                         {
                             SortedAllList.Insert(0, fakeAll);
             
@@ -919,10 +919,9 @@ namespace HealthMonitor
                     if (!NetStatSorting.Device.Equals(""))
                         sortedAllList = sortedAllList.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
 
-                    // This first pass excludes both bounds, so the inclusive Where that follows
-                    // never removes anything more. Taken together, an event stamped exactly
-                    // 08:30:00 is dropped when the start is 08:30.
-                    sortedAllList = sortedAllList.Where(date => (DateTime.Compare(date.Date, startDate) > 0 && DateTime.Compare(date.Date, endDate) < 0)).ToList();
+                    // Both bounds are included, as in the Where that follows and in the live
+                    // inserts: an event stamped exactly 08:30:00 is kept when the start is 08:30.
+                    sortedAllList = sortedAllList.Where(date => (DateTime.Compare(date.Date, startDate) >= 0 && DateTime.Compare(date.Date, endDate) <= 0)).ToList();
                     // "Earliest First" sorts by ascending Date, and anything else sorts by
                     // descending Date. OrderBy is stable, so events with the same timestamp keep
                     // their insertion order.
@@ -967,9 +966,8 @@ namespace HealthMonitor
                     if (!NetStatSorting.Device.Equals(""))
                         sortedSNMPList = sortedSNMPList.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
 
-                    // Both bounds are strict here, so events exactly on the start or end minute
-                    // are excluded, even though the Where that follows is inclusive.
-                    sortedSNMPList = sortedSNMPList.Where(date => (DateTime.Compare(date.Date, startDate) > 0 && DateTime.Compare(date.Date, endDate) < 0)).ToList();
+                    // Both bounds are included here, as in the Where that follows.
+                    sortedSNMPList = sortedSNMPList.Where(date => (DateTime.Compare(date.Date, startDate) >= 0 && DateTime.Compare(date.Date, endDate) <= 0)).ToList();
                     if (NetStatSorting.SelectedOrder == "Earliest First")
                         sortedSNMPList = sortedSNMPList.OrderBy(x => x.Date).Where(date => (date.Date >= startDate && date.Date <= endDate)).ToList();
                     else

@@ -22,7 +22,7 @@ namespace HealthMonitor
                 {
                     if (!NetStatSorting.Device.Equals(""))
                         list = list.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
-                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) > 0 && DateTime.Compare(msg.Date, endDate) < 0).ToList();
+                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) >= 0 && DateTime.Compare(msg.Date, endDate) <= 0).ToList();
                     if (NetStatSorting.SelectedOrder == "Earliest First")
                         list = list.OrderBy(msg => msg.Date).Where(msg => msg.Date >= startDate && msg.Date <= endDate).ToList();
                     else
@@ -44,7 +44,7 @@ namespace HealthMonitor
                 {
                     if (!NetStatSorting.Device.Equals(""))
                         list = list.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
-                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) > 0 && DateTime.Compare(msg.Date, endDate) < 0).ToList();
+                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) >= 0 && DateTime.Compare(msg.Date, endDate) <= 0).ToList();
                     if (NetStatSorting.SelectedOrder == "Earliest First")
                         list = list.OrderBy(msg => msg.Date).Where(msg => msg.Date >= startDate && msg.Date <= endDate).ToList();
                     else
@@ -66,7 +66,7 @@ namespace HealthMonitor
                 {
                     if (!NetStatSorting.Device.Equals(""))
                         list = list.Where(msg => msg.SourceName.Equals(NetStatSorting.Device)).ToList();
-                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) > 0 && DateTime.Compare(msg.Date, endDate) < 0).ToList();
+                    list = list.Where(msg => DateTime.Compare(msg.Date, startDate) >= 0 && DateTime.Compare(msg.Date, endDate) <= 0).ToList();
                     if (NetStatSorting.SelectedOrder == "Earliest First")
                         list = list.OrderBy(msg => msg.Date).Where(msg => msg.Date >= startDate && msg.Date <= endDate).ToList();
                     else
@@ -75,6 +75,18 @@ namespace HealthMonitor
                 return list;
             }
             return SyslogList;
+        }
+
+        /// <summary>
+        /// Tells whether a new message's date lies in the NetStat range as the RefreshNetStat
+        /// methods build it: the start and end days at the chosen hour and minute, both ends
+        /// included.
+        /// </summary>
+        private bool IsInNetStatRange(DateTime date)
+        {
+            DateTime startDate = new DateTime(NetStatSorting.StartDate.Year, NetStatSorting.StartDate.Month, NetStatSorting.StartDate.Day, NetStatSorting.StartHour, NetStatSorting.StartMinute, 0);
+            DateTime endDate = new DateTime(NetStatSorting.EndDate.Year, NetStatSorting.EndDate.Month, NetStatSorting.EndDate.Day, NetStatSorting.EndHour, NetStatSorting.EndMinute, 0);
+            return date >= startDate && date <= endDate;
         }
 
         public List<LogObject> RefreshLogList()
@@ -115,7 +127,7 @@ namespace HealthMonitor
                 DateTime endDate = new DateTime(LogSorting.EndDate.Year, LogSorting.EndDate.Month, LogSorting.EndDate.Day, LogSorting.EndHour, LogSorting.EndMinute, 0);
                 if (!LogSorting.Device.Equals(""))
                     sorted = sorted.Where(msg => msg.Description.Contains(LogSorting.Device) || (msg.DeviceName != null && msg.DeviceName.Equals(LogSorting.Device))).ToList();
-                sorted = sorted.Where(msg => DateTime.Compare(msg.Date, startDate) > 0 && DateTime.Compare(msg.Date, endDate) < 0).ToList();
+                sorted = sorted.Where(msg => DateTime.Compare(msg.Date, startDate) >= 0 && DateTime.Compare(msg.Date, endDate) <= 0).ToList();
                 if (LogSorting.SelectedOrder == "Earliest First")
                     sorted = sorted.OrderBy(msg => msg.Date).Where(msg => msg.Date >= startDate && msg.Date <= endDate).ToList();
                 else
@@ -175,14 +187,13 @@ namespace HealthMonitor
             try
             {
                 NewSNMP = new snmp(Client.EndReceive(res, ref RemoteIpEndPoint));
+                Client.BeginReceive(new AsyncCallback(snmpRecv), null);
             }
 
             catch
             {
                 return;
             }
-
-            Client.BeginReceive(new AsyncCallback(snmpRecv), null);
 
             //Decode the received bytes
             DecodeTrap(NewSNMP.RawMsg, NewSNMP);
@@ -213,91 +224,105 @@ namespace HealthMonitor
                 }
             }
 
-            // Here is where we will be taking charge of alerts
-            Application.Current.Dispatcher.Invoke(new Action(() =>
+            // Filed on the UI thread, one message at a time, as in syslogRecv.
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                ManageAlert(NewSNMP);
-            }));
-
-            NewAll = new all(NewSNMP);
-            AllList.Add(NewAll);
-            SNMPList.Add(NewSNMP);
-
-            // puts the new trap at the front of the sorted lists and of the shown page
-            Action insertFirst = () =>
-            {
-                SortedAllList.Insert(0, NewAll);
-                SortedSnmpList.Insert(0, NewSNMP);
-                if (currentViewModel == typeof(NetStat))
-                    Application.Current.Dispatcher.Invoke(new Action(() =>
-                    {
-                        ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Insert(0, NewSNMP);
-                        ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                    }));
-            };
-
-            // adds the new trap to the sorted lists, honouring the time/date sorting
-            Action addToSorted = () =>
-            {
-                if (NetStatSorting.IsSortTimeDate)
+                // Here is where we will be taking charge of alerts
+                Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 &&
-                        DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                    ManageAlert(NewSNMP);
+                }));
+
+                NewAll = new all(NewSNMP);
+                AllList.Add(NewAll);
+                SNMPList.Add(NewSNMP);
+
+                // puts the new trap at the front of the sorted lists and of the shown page
+                Action insertFirst = () =>
+                {
+                    SortedAllList.Insert(0, NewAll);
+                    SortedSnmpList.Insert(0, NewSNMP);
+                    if (currentViewModel == typeof(NetStat))
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
+                            ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Insert(0, NewSNMP);
+                            ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                        }));
+                };
+
+                // adds the new trap to the sorted lists, honouring the time/date sorting
+                Action addToSorted = () =>
+                {
+                    if (NetStatSorting.IsSortTimeDate)
                     {
-                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                        if (IsInNetStatRange(NewAll.Date))
                         {
-                            insertFirst();
+                            if (NetStatSorting.SelectedOrder != "Earliest First")
+                            {
+                                insertFirst();
+                            }
+                            else
+                            {
+                                SortedAllList.Add(NewAll);
+                                SortedSnmpList.Add(NewSNMP);
+                                if (currentViewModel == typeof(NetStat))
+                                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                                    {
+                                        ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Add(NewSNMP);
+                                        ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                    }));
+                            }
                         }
-                        else
+                    }
+                    else
+                    {
+                        insertFirst();
+                    }
+                };
+
+                // The first filter that accepts the trap adds it and ends the loop, so the trap is
+                // added once however many filters accept it.
+                if (NetStatFilters.Count > 0)
+                {
+                    foreach (Filter filter in NetStatFilters)
+                    {
+                        // filter based on devices names
+                        //     adds if an include filter matches with device name
+                        //     adds if an exclude filter doesn't match with device name
+                        if (filter.FilterBy.ToLower() == "devicename")
                         {
-                            SortedAllList.Add(NewAll);
-                            SortedSnmpList.Add(NewSNMP);
-                            if (currentViewModel == typeof(NetStat))
-                                Application.Current.Dispatcher.Invoke(new Action(() =>
-                                {
-                                    ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Add(NewSNMP);
-                                    ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                }));
+                            if ((NewAll.SourceName == filter.Argument) == (filter.Method.ToLower() == "include"))
+                            {
+                                addToSorted();
+                                break;
+                            }
+                        }
+                        // filter based on ip addresses
+                        //     adds if an include filter matches with ip addresses
+                        //     adds if an exclude filter doesn't match with ip addresses
+                        else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
+                        {
+                            if ((NewAll.Source == filter.Argument) == (filter.Method.ToLower() == "include"))
+                            {
+                                addToSorted();
+                                break;
+                            }
+                        }
+                        else if (filter.FilterBy.ToLower() == "content")
+                        {
+                            if (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))
+                            {
+                                addToSorted();
+                                break;
+                            }
                         }
                     }
                 }
                 else
                 {
-                    insertFirst();
+                    addToSorted();
                 }
-            };
-
-            if (NetStatFilters.Count > 0)
-            {
-                foreach (Filter filter in NetStatFilters)
-                {
-                    // filter based on devices names
-                    //     adds if an include filter matches with device name
-                    //     adds if an exclude filter doesn't match with device name
-                    if (filter.FilterBy.ToLower() == "devicename")
-                    {
-                        if ((NewAll.SourceName == filter.Argument) == (filter.Method.ToLower() == "include"))
-                            addToSorted();
-                    }
-                    // filter based on ip addresses
-                    //     adds if an include filter matches with ip addresses
-                    //     adds if an exclude filter doesn't match with ip addresses
-                    else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
-                    {
-                        if ((NewAll.Source == filter.Argument) == (filter.Method.ToLower() == "include"))
-                            addToSorted();
-                    }
-                    else if (filter.FilterBy.ToLower() == "content")
-                    {
-                        if (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(filter.Argument.ToLower()) == (filter.Method.ToLower() == "include"))
-                            addToSorted();
-                    }
-                }
-            }
-            else
-            {
-                addToSorted();
-            }
+            });
         }
 
         private void DecodeTrap(byte[] msg, snmp trap)
@@ -397,8 +422,12 @@ namespace HealthMonitor
 
                     var newLength = sgm[i++];
 
+                    // An integer too long for an int is skipped whole, content included.
                     if (newLength > 4)
+                    {
+                        i += newLength;
                         continue;
+                    }
 
                     for (int k = 0; k < newLength; k++)
                     {

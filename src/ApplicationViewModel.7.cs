@@ -24,7 +24,7 @@ namespace HealthMonitor
                 int rec = handler.EndReceive(res);
 
                 // EndReceive returns 0 when the remote side has closed the connection; no new
-                // receive is armed then, so reading on this socket ends here.
+                // receive is armed then, so reading on this socket ends here and it is closed.
                 if (rec > 0)
                 {
                     // The same buffer is handed to the next BeginReceive just below, so these
@@ -32,6 +32,10 @@ namespace HealthMonitor
                     // never on the shared buffer.
                     byte[] received = new byte[rec];
                     Array.Copy(buffer, received, rec);
+                    // Zeroing the buffer before the next receive is armed means stale bytes from a
+                    // longer earlier chunk are not left behind in it, and nothing the next receive
+                    // writes is zeroed.
+                    Array.Clear(buffer, 0, buffer.Length);
                     // The next receive is armed before the slow work below (reverse DNS,
                     // filtering, UI calls), so the connection keeps being read while this chunk is
                     // processed.
@@ -76,73 +80,195 @@ namespace HealthMonitor
                         }
                     }
 
-                    TcpList.Add(newTCP);
-
-                    // Receive callbacks run on a thread-pool thread, so the alert handling is
-                    // marshalled to the UI thread. Invoke waits for it to finish before filing
-                    // continues.
-                    Application.Current.Dispatcher.Invoke(() => { ManageAlert(newTCP); });
-                    all NewAll = new all(newTCP);
-                    AllList.Add(NewAll);
-
-                    // With no filters, every message goes straight to the sort step. With filters,
-                    // each filter is tested on its own. A message that passes several filters is
-                    // inserted once for each of them.
-                    if (NetStatFilters.Count > 0)
+                    // Filed on the UI thread, one message at a time, as in syslogRecv.
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
-                        foreach (Filter item in NetStatFilters)
+                        TcpList.Add(newTCP);
+
+                        // Receive callbacks run on a thread-pool thread, so the alert handling is
+                        // marshalled to the UI thread. Invoke waits for it to finish before filing
+                        // continues.
+                        Application.Current.Dispatcher.Invoke(() => { ManageAlert(newTCP); });
+                        all NewAll = new all(newTCP);
+                        AllList.Add(NewAll);
+
+                        // With no filters, every message goes straight to the sort step. With filters,
+                        // each filter is tested in turn, and the first one the message passes files
+                        // it and ends the loop, so it is inserted once however many filters it passes.
+                        if (NetStatFilters.Count > 0)
                         {
-                            // The test compares two booleans. For "include", it passes when the
-                            // name equals Argument; for any other Method, it passes when the name
-                            // differs. For example, with Argument "Router1" and Method "exclude",
-                            // a message from "Router1" gives true == false, which is false, so it
-                            // is skipped.
-                            if ((item.FilterBy.ToLower() == "devicename") && (NewAll.SourceName == item.Argument == (item.Method.ToLower() == "include")))
+                            foreach (Filter item in NetStatFilters)
                             {
-                                if (NetStatSorting.IsSortTimeDate)
+                                // The test compares two booleans. For "include", it passes when the
+                                // name equals Argument; for any other Method, it passes when the name
+                                // differs. For example, with Argument "Router1" and Method "exclude",
+                                // a message from "Router1" gives true == false, which is false, so it
+                                // is skipped.
+                                if ((item.FilterBy.ToLower() == "devicename") && (NewAll.SourceName == item.Argument == (item.Method.ToLower() == "include")))
                                 {
-                                    // Both ends of the range are inclusive. A message outside
-                                    // StartDate..EndDate is dropped from the sorted lists but
-                                    // stays in AllList and TcpList.
-                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                                    if (NetStatSorting.IsSortTimeDate)
                                     {
-                                        // "Earliest First" puts the new message at index 0. Any
-                                        // other order value appends it at the end.
-                                        if (NetStatSorting.SelectedOrder == "Earliest First")
+                                        // Both ends of the range are inclusive. A message outside
+                                        // the range is dropped from the sorted lists but
+                                        // stays in AllList and TcpList.
+                                        if (IsInNetStatRange(NewAll.Date))
                                         {
-                                            SortedAllList.Insert(0, NewAll);
-                                            SortedTcpList.Insert(0, newTCP);
-                                            // The NetStat page's own collections are only updated
-                                            // while that page is current. They are bound to the
-                                            // UI, so they are changed on the dispatcher thread.
-                                            if (currentViewModel == typeof(NetStat))
+                                            // "Earliest First" appends the new message at the end.
+                                            // Any other order value puts it at index 0.
+                                            if (NetStatSorting.SelectedOrder != "Earliest First")
                                             {
-                                                Application.Current.Dispatcher.Invoke(() =>
+                                                SortedAllList.Insert(0, NewAll);
+                                                SortedTcpList.Insert(0, newTCP);
+                                                // The NetStat page's own collections are only updated
+                                                // while that page is current. They are bound to the
+                                                // UI, so they are changed on the dispatcher thread.
+                                                if (currentViewModel == typeof(NetStat))
                                                 {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                                });
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                                    });
+                                                }
                                             }
-                                        }
-                                        else
-                                        {
-                                            SortedAllList.Add(NewAll);
-                                            SortedTcpList.Add(newTCP);
-                                            if (currentViewModel == typeof(NetStat))
+                                            else
                                             {
-                                                Application.Current.Dispatcher.Invoke(() =>
+                                                SortedAllList.Add(NewAll);
+                                                SortedTcpList.Add(newTCP);
+                                                if (currentViewModel == typeof(NetStat))
                                                 {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                                });
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                                    });
+                                                }
                                             }
                                         }
                                     }
+                                    else
+                                    {
+                                        // When date sorting is off, new messages always go to the
+                                        // front, so the newest is shown first.
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedTcpList.Insert(0, newTCP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
+                                    break;
                                 }
-                                else
+                                else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
                                 {
-                                    // When date sorting is off, new messages always go to the
-                                    // front, so the newest is shown first.
+                                    if (NetStatSorting.IsSortTimeDate)
+                                    {
+                                        if (IsInNetStatRange(NewAll.Date))
+                                        {
+                                            if (NetStatSorting.SelectedOrder != "Earliest First")
+                                            {
+                                                SortedAllList.Insert(0, NewAll);
+                                                SortedTcpList.Insert(0, newTCP);
+                                                if (currentViewModel == typeof(NetStat))
+                                                {
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                                    });
+                                                }
+                                            }
+                                            else
+                                            {
+                                                SortedAllList.Add(NewAll);
+                                                SortedTcpList.Add(newTCP);
+                                                if (currentViewModel == typeof(NetStat))
+                                                {
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                                    });
+                                                }
+                                            }
+                                        }
+                                    }
+                                    else
+                                    {
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedTcpList.Insert(0, newTCP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
+                                    break;
+                                }
+                                else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
+                                {
+                                    if (NetStatSorting.IsSortTimeDate)
+                                    {
+                                        if (IsInNetStatRange(NewAll.Date))
+                                        {
+                                            if (NetStatSorting.SelectedOrder != "Earliest First")
+                                            {
+                                                SortedAllList.Insert(0, NewAll);
+                                                SortedTcpList.Insert(0, newTCP);
+                                                if (currentViewModel == typeof(NetStat))
+                                                {
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                                    });
+                                                }
+                                            }
+                                            else
+                                            {
+                                                SortedAllList.Add(NewAll);
+                                                SortedTcpList.Add(newTCP);
+                                                if (currentViewModel == typeof(NetStat))
+                                                {
+                                                    Application.Current.Dispatcher.Invoke(() =>
+                                                    {
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
+                                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                                    });
+                                                }
+                                            }
+                                        }
+                                    }
+                                    else
+                                    {
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedTcpList.Insert(0, newTCP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
+                                    break;
+                                }
+                            }
+                        }
+                        else if (NetStatSorting.IsSortTimeDate)
+                        {
+                            if (IsInNetStatRange(NewAll.Date))
+                            {
+                                if (NetStatSorting.SelectedOrder != "Earliest First")
+                                {
                                     SortedAllList.Insert(0, NewAll);
                                     SortedTcpList.Insert(0, newTCP);
                                     if (currentViewModel == typeof(NetStat))
@@ -154,156 +280,42 @@ namespace HealthMonitor
                                         });
                                     }
                                 }
-                            }
-                            else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
-                            {
-                                if (NetStatSorting.IsSortTimeDate)
-                                {
-                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
-                                    {
-                                        if (NetStatSorting.SelectedOrder == "Earliest First")
-                                        {
-                                            SortedAllList.Insert(0, NewAll);
-                                            SortedTcpList.Insert(0, newTCP);
-                                            if (currentViewModel == typeof(NetStat))
-                                            {
-                                                Application.Current.Dispatcher.Invoke(() =>
-                                                {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                                });
-                                            }
-                                        }
-                                        else
-                                        {
-                                            SortedAllList.Add(NewAll);
-                                            SortedTcpList.Add(newTCP);
-                                            if (currentViewModel == typeof(NetStat))
-                                            {
-                                                Application.Current.Dispatcher.Invoke(() =>
-                                                {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                                });
-                                            }
-                                        }
-                                    }
-                                }
                                 else
                                 {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedTcpList.Insert(0, newTCP);
+                                    SortedAllList.Add(NewAll);
+                                    SortedTcpList.Add(newTCP);
                                     if (currentViewModel == typeof(NetStat))
                                     {
                                         Application.Current.Dispatcher.Invoke(() =>
                                         {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                        });
-                                    }
-                                }
-                            }
-                            else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
-                            {
-                                if (NetStatSorting.IsSortTimeDate)
-                                {
-                                    if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
-                                    {
-                                        if (NetStatSorting.SelectedOrder == "Earliest First")
-                                        {
-                                            SortedAllList.Insert(0, NewAll);
-                                            SortedTcpList.Insert(0, newTCP);
-                                            if (currentViewModel == typeof(NetStat))
-                                            {
-                                                Application.Current.Dispatcher.Invoke(() =>
-                                                {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                                });
-                                            }
-                                        }
-                                        else
-                                        {
-                                            SortedAllList.Add(NewAll);
-                                            SortedTcpList.Add(newTCP);
-                                            if (currentViewModel == typeof(NetStat))
-                                            {
-                                                Application.Current.Dispatcher.Invoke(() =>
-                                                {
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
-                                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                                });
-                                            }
-                                        }
-                                    }
-                                }
-                                else
-                                {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedTcpList.Insert(0, newTCP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
+                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
                                         });
                                     }
                                 }
                             }
                         }
-                    }
-                    else if (NetStatSorting.IsSortTimeDate)
-                    {
-                        if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                        else
                         {
-                            if (NetStatSorting.SelectedOrder == "Earliest First")
+                            SortedAllList.Insert(0, NewAll);
+                            SortedTcpList.Insert(0, newTCP);
+                            if (currentViewModel == typeof(NetStat))
                             {
-                                SortedAllList.Insert(0, NewAll);
-                                SortedTcpList.Insert(0, newTCP);
-                                if (currentViewModel == typeof(NetStat))
+                                Application.Current.Dispatcher.Invoke(() =>
                                 {
-                                    Application.Current.Dispatcher.Invoke(() =>
-                                    {
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                    });
-                                }
-                            }
-                            else
-                            {
-                                SortedAllList.Add(NewAll);
-                                SortedTcpList.Add(newTCP);
-                                if (currentViewModel == typeof(NetStat))
-                                {
-                                    Application.Current.Dispatcher.Invoke(() =>
-                                    {
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(newTCP);
-                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                    });
-                                }
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                });
                             }
                         }
-                    }
-                    else
-                    {
-                        SortedAllList.Insert(0, NewAll);
-                        SortedTcpList.Insert(0, newTCP);
-                        if (currentViewModel == typeof(NetStat))
-                        {
-                            Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, newTCP);
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                            });
-                        }
-                    }
+                    });
 
 
 
-                    // Zeroing the buffer after filing means stale bytes from a longer earlier
-                    // chunk are not left behind in it.
-                    Array.Clear(buffer, 0, buffer.Length);
+                }
+                else
+                {
+                    handler.Close();
                 }
             }
             catch (Exception exc)
@@ -422,6 +434,10 @@ namespace HealthMonitor
                 // EndReceive throws when the client has been closed mid-receive. Returning here
                 // ends the receive loop.
                 NewUDP = new udp(udpListener.EndReceive(res, ref localInterface)); //Takes in the Approprate UDP data.
+                // The next receive is re-armed before the slow naming and filtering work, so the
+                // following datagrams are not left waiting on it. StopUDPWatching may have closed
+                // or cleared the listener meanwhile; that also ends the loop here.
+                udpListener.BeginReceive(new AsyncCallback(udpRecv), null);
             }
             catch
             {
@@ -430,9 +446,6 @@ namespace HealthMonitor
 
 
             IPAddress ip = localInterface.Address; //Gets Sender IP
-            // The next receive is re-armed before the slow naming and filtering work, so the
-            // following datagrams are not left waiting on it.
-            udpListener.BeginReceive(new AsyncCallback(udpRecv), null);
 
             NewUDP.Source = ip.ToString();
             NewUDP.Description = Encoding.UTF8.GetString(NewUDP.RawMsg);
@@ -463,57 +476,179 @@ namespace HealthMonitor
                 }
             }
 
-            UdpList.Add(NewUDP);
+            // Filed on the UI thread, one message at a time, as in syslogRecv.
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                UdpList.Add(NewUDP);
 
-            // The alert runs on the UI thread and is waited for before the message is filed into
-            // the lists.
-            Application.Current.Dispatcher.Invoke(() => { ManageAlert(NewUDP); });
-            NewAll = new all(NewUDP);
-            AllList.Add(NewAll);
+                // The alert runs on the UI thread and is waited for before the message is filed into
+                // the lists.
+                Application.Current.Dispatcher.Invoke(() => { ManageAlert(NewUDP); });
+                NewAll = new all(NewUDP);
+                AllList.Add(NewAll);
 
-            // The rules match tcpRecv: each filter that passes inserts the message once, the date
-            // range is inclusive, and "Earliest First" inserts at the front.
-            if (NetStatFilters.Count > 0)
-            {
-                foreach (Filter item in NetStatFilters)
+                // The rules match tcpRecv: the first filter that passes inserts the message once, the
+                // date range is inclusive, and "Earliest First" appends at the end.
+                if (NetStatFilters.Count > 0)
                 {
-                    // For Method "include", the message passes when SourceName equals Argument;
-                    // for any other Method, it passes when they differ.
-                    if ((item.FilterBy.ToLower() == "devicename") && (NewAll.SourceName == item.Argument == (item.Method.ToLower() == "include")))
+                    foreach (Filter item in NetStatFilters)
                     {
-                        if (NetStatSorting.IsSortTimeDate)
+                        // For Method "include", the message passes when SourceName equals Argument;
+                        // for any other Method, it passes when they differ.
+                        if ((item.FilterBy.ToLower() == "devicename") && (NewAll.SourceName == item.Argument == (item.Method.ToLower() == "include")))
                         {
-                            if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                            if (NetStatSorting.IsSortTimeDate)
                             {
-                                if (NetStatSorting.SelectedOrder == "Earliest First")
+                                if (IsInNetStatRange(NewAll.Date))
                                 {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedUdpList.Insert(0, NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
+                                    if (NetStatSorting.SelectedOrder != "Earliest First")
                                     {
-                                        Application.Current.Dispatcher.Invoke(() =>
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedUdpList.Insert(0, NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
                                         {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                        });
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
                                     }
-                                }
-                                else
-                                {
-                                    SortedAllList.Add(NewAll);
-                                    SortedUdpList.Add(NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
+                                    else
                                     {
-                                        Application.Current.Dispatcher.Invoke(() =>
+                                        SortedAllList.Add(NewAll);
+                                        SortedUdpList.Add(NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
                                         {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                        });
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                            });
+                                        }
                                     }
                                 }
                             }
+                            else
+                            {
+                                SortedAllList.Insert(0, NewAll);
+                                SortedUdpList.Insert(0, NewUDP);
+                                if (currentViewModel == typeof(NetStat))
+                                {
+                                    Application.Current.Dispatcher.Invoke(() =>
+                                    {
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                    });
+                                }
+                            }
+                            break;
                         }
-                        else
+                        else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
+                        {
+                            if (NetStatSorting.IsSortTimeDate)
+                            {
+                                if (IsInNetStatRange(NewAll.Date))
+                                {
+                                    if (NetStatSorting.SelectedOrder != "Earliest First")
+                                    {
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedUdpList.Insert(0, NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
+                                    else
+                                    {
+                                        SortedAllList.Add(NewAll);
+                                        SortedUdpList.Add(NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                            });
+                                        }
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                SortedAllList.Insert(0, NewAll);
+                                SortedUdpList.Insert(0, NewUDP);
+                                if (currentViewModel == typeof(NetStat))
+                                {
+                                    Application.Current.Dispatcher.Invoke(() =>
+                                    {
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                    });
+                                }
+                            }
+                            break;
+                        }
+                        else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
+                        {
+                            if (NetStatSorting.IsSortTimeDate)
+                            {
+                                if (IsInNetStatRange(NewAll.Date))
+                                {
+                                    if (NetStatSorting.SelectedOrder != "Earliest First")
+                                    {
+                                        SortedAllList.Insert(0, NewAll);
+                                        SortedUdpList.Insert(0, NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                            });
+                                        }
+                                    }
+                                    else
+                                    {
+                                        SortedAllList.Add(NewAll);
+                                        SortedUdpList.Add(NewUDP);
+                                        if (currentViewModel == typeof(NetStat))
+                                        {
+                                            Application.Current.Dispatcher.Invoke(() =>
+                                            {
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
+                                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
+                                            });
+                                        }
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                SortedAllList.Insert(0, NewAll);
+                                SortedUdpList.Insert(0, NewUDP);
+                                if (currentViewModel == typeof(NetStat))
+                                {
+                                    Application.Current.Dispatcher.Invoke(() =>
+                                    {
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                    });
+                                }
+                            }
+                            break;
+                        }
+                    }
+                }
+                else if (NetStatSorting.IsSortTimeDate)
+                {
+                    if (IsInNetStatRange(NewAll.Date))
+                    {
+                        if (NetStatSorting.SelectedOrder != "Earliest First")
                         {
                             SortedAllList.Insert(0, NewAll);
                             SortedUdpList.Insert(0, NewUDP);
@@ -526,151 +661,36 @@ namespace HealthMonitor
                                 });
                             }
                         }
-                    }
-                    else if ((item.FilterBy.Replace(" ", "").ToLower() == "ipaddress") && (NewAll.Source == item.Argument == (item.Method.ToLower() == "include")))
-                    {
-                        if (NetStatSorting.IsSortTimeDate)
-                        {
-                            if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
-                            {
-                                if (NetStatSorting.SelectedOrder == "Earliest First")
-                                {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedUdpList.Insert(0, NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                        });
-                                    }
-                                }
-                                else
-                                {
-                                    SortedAllList.Add(NewAll);
-                                    SortedUdpList.Add(NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                        });
-                                    }
-                                }
-                            }
-                        }
                         else
                         {
-                            SortedAllList.Insert(0, NewAll);
-                            SortedUdpList.Insert(0, NewUDP);
+                            SortedAllList.Add(NewAll);
+                            SortedUdpList.Add(NewUDP);
                             if (currentViewModel == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
-                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                });
-                            }
-                        }
-                    }
-                    else if ((item.FilterBy.ToLower() == "content") && (Encoding.UTF8.GetString(NewAll.RawMsg, 0, NewAll.RawMsg.Length).ToLower().Contains(item.Argument.ToLower()) == (item.Method.ToLower() == "include")))
-                    {
-                        if (NetStatSorting.IsSortTimeDate)
-                        {
-                            if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
-                            {
-                                if (NetStatSorting.SelectedOrder == "Earliest First")
-                                {
-                                    SortedAllList.Insert(0, NewAll);
-                                    SortedUdpList.Insert(0, NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                                        });
-                                    }
-                                }
-                                else
-                                {
-                                    SortedAllList.Add(NewAll);
-                                    SortedUdpList.Add(NewUDP);
-                                    if (currentViewModel == typeof(NetStat))
-                                    {
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
-                                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                                        });
-                                    }
-                                }
-                            }
-                        }
-                        else
-                        {
-                            SortedAllList.Insert(0, NewAll);
-                            SortedUdpList.Insert(0, NewUDP);
-                            if (currentViewModel == typeof(NetStat))
-                            {
-                                Application.Current.Dispatcher.Invoke(() =>
-                                {
-                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
+                                    ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
                                 });
                             }
                         }
                     }
                 }
-            }
-            else if (NetStatSorting.IsSortTimeDate)
-            {
-                if (DateTime.Compare(NewAll.Date, NetStatSorting.StartDate) >= 0 && DateTime.Compare(NewAll.Date, NetStatSorting.EndDate) <= 0)
+                else
                 {
-                    if (NetStatSorting.SelectedOrder == "Earliest First")
+                    // With no filters and no date sorting, the newest message always goes first.
+                    SortedAllList.Insert(0, NewAll);
+                    SortedUdpList.Insert(0, NewUDP);
+                    if (currentViewModel == typeof(NetStat))
                     {
-                        SortedAllList.Insert(0, NewAll);
-                        SortedUdpList.Insert(0, NewUDP);
-                        if (currentViewModel == typeof(NetStat))
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
-                            Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                            });
-                        }
-                    }
-                    else
-                    {
-                        SortedAllList.Add(NewAll);
-                        SortedUdpList.Add(NewUDP);
-                        if (currentViewModel == typeof(NetStat))
-                        {
-                            Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Add(NewUDP);
-                                ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(NewAll);
-                            });
-                        }
+                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
+                            ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
+                        });
                     }
                 }
-            }
-            else
-            {
-                // With no filters and no date sorting, the newest message always goes first.
-                SortedAllList.Insert(0, NewAll);
-                SortedUdpList.Insert(0, NewUDP);
-                if (currentViewModel == typeof(NetStat))
-                {
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).UDPList.Insert(0, NewUDP);
-                        ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, NewAll);
-                    });
-                }
-            }
+            });
 
 
 
