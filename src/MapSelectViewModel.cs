@@ -169,8 +169,8 @@ namespace HealthMonitor
         }
 
         /// <summary>
-        /// Makes the shown map the only current one: first inserts a new row with Current set,
-        /// then clears the Current flag of every other map.
+        /// Makes the shown map the only current one: first clears every Current flag, then inserts
+        /// a new row with Current set, both in one transaction.
         /// </summary>
         public void SelectMap(object parameter)
         {
@@ -179,21 +179,23 @@ namespace HealthMonitor
                 using (DBUtil dbUtil = new DBUtil())
                 {
                     dbUtil.Establish_DB_Connection();
-                    // A failed insert (a name already taken, or none) throws here, before any
-                    // flag is cleared, so the map current until now stays current.
-                    string commandString = "INSERT INTO Maps (ImageSource, MapName, [Current]) VALUES (@src, @name, 1)";
+                    dbUtil.Begin_Transaction();
+                    // This must run before the insert, or two rows would be marked current.
+                    string commandString = "UPDATE Maps SET [Current]=@off WHERE [Current]=@on";
+                    dbUtil.Establish_DB_Command(commandString);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@off", (object)0);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@on", (object)1);
+                    dbUtil.Execute_SQL();
+
+                    // A failed insert (a name already taken, or none) throws here; disposing the
+                    // connection rolls the cleared flags back, so the current map stays current.
+                    commandString = "INSERT INTO Maps (ImageSource, MapName, [Current]) VALUES (@src, @name, 1)";
                     dbUtil.Establish_DB_Command(commandString);
                     dbUtil.CmdToExecute.Parameters.AddWithValue("@src", (object)this.SavedMapsList[this.MapIndex].ImagePath);
                     dbUtil.CmdToExecute.Parameters.AddWithValue("@name", (object)this.MapName);
                     dbUtil.CmdToExecute.ExecuteNonQuery();
-
-                    // MapName is unique, so only the row just inserted keeps its flag.
-                    commandString = "UPDATE Maps SET [Current]=@off WHERE [Current]=@on AND MapName<>@name";
-                    dbUtil.Establish_DB_Command(commandString);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@off", (object)0);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@on", (object)1);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@name", (object)this.MapName);
-                    dbUtil.Execute_SQL();
+                    if (!dbUtil.Commit_Transaction())
+                        return;
                     dbUtil.Close_DB_Connection();
                 }
             }
