@@ -749,8 +749,8 @@ namespace HealthMonitor
 
         /// <summary>
         /// Rows are matched by DeviceName, so device names must be unique for each icon to update
-        /// only its own row. Each update is a separate statement with no transaction; the first
-        /// that fails ends the save with the error box instead of the success message.
+        /// only its own row. The updates run in one transaction: if one fails, none is kept and
+        /// no success message follows the error box.
         /// </summary>
         public void SaveMapButtonPressed(object parameter)
         {
@@ -759,6 +759,7 @@ namespace HealthMonitor
                 using (DBUtil updb = new DBUtil())
                 {
                     updb.Establish_DB_Connection();
+                    updb.Begin_Transaction();
 
                     string query;
                     foreach (IconData id in PlacedIcons)
@@ -773,7 +774,7 @@ namespace HealthMonitor
                         updb.CmdToExecute.Parameters.AddWithValue("@x", (int)id.PlacementX);
                         updb.CmdToExecute.Parameters.AddWithValue("@y", (int)id.PlacementY);
 
-                        updb.CmdToExecute.ExecuteNonQuery();
+                        updb.Execute_SQL();
                     }
 
                     // Unplaced icons are stored back as MapID -1 at 0,0, which is the "no map"
@@ -788,15 +789,17 @@ namespace HealthMonitor
                         updb.CmdToExecute.Parameters.AddWithValue("@x", 0);
                         updb.CmdToExecute.Parameters.AddWithValue("@y", 0);
 
-                        updb.CmdToExecute.ExecuteNonQuery();
+                        updb.Execute_SQL();
                     }
 
+                    if (!updb.Commit_Transaction())
+                        return;
                     updb.Close_DB_Connection();
                 }
             }
             catch(Exception e)
             {
-                MessageBox.Show(e.Message, "Error Saving Map!", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(e.StackTrace, "Error Saving Map!", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 ApplicationViewModel.LogEvent(e.StackTrace);
                 return;
