@@ -296,8 +296,8 @@ namespace HealthMonitor
                                 }
 
                                 // Attached devices may be switched to main devices while editing.
-                                // In that case the save path updates MainDevices by the original
-                                // IP.
+                                // In that case the save path moves the row into MainDevices and
+                                // then updates it there by the original IP.
                                 MainDeviceCheck = false;
                                 CanMainDeviceCheck = true;
 
@@ -650,6 +650,19 @@ namespace HealthMonitor
                                                     return;
                                                 }
                                             }
+
+                                            // An attached device made a main device is moved
+                                            // into MainDevices first, so the update below finds
+                                            // it. For a main device these match no row.
+                                            sql = "INSERT INTO MainDevices (Name, IPAddress, Username, Password, DeviceType, MapName) SELECT Name, IPAddress, Username, Password, DeviceType, MapName FROM ConnectedDevices WHERE IPAddress=@originalIP";
+                                            dbU.Establish_DB_Command(sql);
+                                            dbU.CmdToExecute.Parameters.AddWithValue("@originalIP", DeviceToEditIP);
+                                            dbU.Execute_SQL();
+
+                                            sql = "DELETE FROM ConnectedDevices WHERE IPAddress=@originalIP";
+                                            dbU.Establish_DB_Command(sql);
+                                            dbU.CmdToExecute.Parameters.AddWithValue("@originalIP", DeviceToEditIP);
+                                            dbU.Execute_SQL();
 
                                             // Rows are matched by the original IP, because the IP
                                             // itself may be changing in this same update.
