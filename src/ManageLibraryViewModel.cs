@@ -227,8 +227,8 @@ namespace HealthMonitor
                         row["HostName"] = dr["HostName"];
                         row["IsDHCP"] = dr["IsDHCP"];
                         row["DeviceType"] = dr["DeviceType"];
-                        // Stored as text so the grid can edit it as a string. SaveChanges parses
-                        // it with int.Parse, which throws on non-numeric input.
+                        // Stored as text so the grid can edit it as a string. SaveChanges saves
+                        // nothing while any count is not a whole number.
                         row["NumberOfPorts"] = dr["NumberOfPorts"].ToString();
                         DeviceTable.Rows.Add(row);
                     }
@@ -577,6 +577,13 @@ namespace HealthMonitor
             // Saved so the same device can be reselected after UpdateDataTable replaces the
             // tables.
             object selectedRow = this.SelectedRow;
+
+            if (DeviceTable.AsEnumerable().Any(dr => !int.TryParse(dr["NumberOfPorts"].ToString(), out _)))
+            {
+                MessageBox.Show("There seem to be devices whose number of ports is not a whole number. Please ensure every device has a number of ports.",
+                    "Number Of Ports Error!", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
 
             //Checking whether ipaddress is there, if not, searching for it based on device name
             using (DBUtil db = new DBUtil())
