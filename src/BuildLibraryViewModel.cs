@@ -129,7 +129,8 @@ namespace HealthMonitor
                 OnvifURIs = null;
                 client = null;
                 discovered = null;
-                DeviceTable.Dispose();
+                // The table exists only once LoadViewModel has run.
+                if (DeviceTable != null) { DeviceTable.Dispose(); }
                 SearchTimer.Dispose();
                 disposed = true;
             }
