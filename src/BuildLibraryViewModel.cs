@@ -496,6 +496,12 @@ namespace HealthMonitor
                 }));
                 MessageBox.Show("Onviff search complete. Try a UPnP search to further expand your library.", "Search Complete!", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
+            else
+            {
+                // Armed here as well, so the search still ends when every endpoint is skipped
+                // and no probe is sent.
+                SearchTimer.Change(10000, Timeout.Infinite);
+            }
 
             // All probes share one client and one timer. Each send restarts the 10-second timeout,
             // so the search ends 10 seconds after the last probe.
