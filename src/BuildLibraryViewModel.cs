@@ -859,10 +859,11 @@ namespace HealthMonitor
                             // remove HTTP/1.1 200 OK lines
                             receivedData = receivedData.Replace("HTTP/1.1 200 OK\r\n", "");
 
-                            // Convert the request string to a dictionary.
+                            // Convert the request string to a dictionary. Header names are
+                            // matched in any letter case, as HTTP allows.
                             Dictionary<string, string> headers = receivedData.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
                                     .Select(part => part.Split(new[] { ':' }, 2))
-                                    .ToDictionary(split => split[0], split => split[1]);
+                                    .ToDictionary(split => split[0], split => split[1], StringComparer.OrdinalIgnoreCase);
 
 
                             if (headers.ContainsKey("LOCATION"))

@@ -195,11 +195,12 @@ namespace HealthMonitor
                     if (resStr.Split('\n')[0].Equals("HTTP/1.1 200 OK\r"))
                     {
                         resStr = resStr.Replace("HTTP/1.1 200 OK" + "\r\n", "");
+                        // Header names are matched in any letter case, as HTTP allows.
                         var headerData = resStr.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
                             .Select(part => part.Split(new[] { ':' }, 2))
                             .Where(split => split.Length == 2)
-                            .GroupBy(split => split[0])
-                            .ToDictionary(group => group.Key, group => group.First()[1]);
+                            .GroupBy(split => split[0], StringComparer.OrdinalIgnoreCase)
+                            .ToDictionary(group => group.Key, group => group.First()[1], StringComparer.OrdinalIgnoreCase);
                         if (headerData.ContainsKey("LOCATION"))
                         {
                             DiscoveredDevice dev = new DiscoveredDevice("", "", false, "");
