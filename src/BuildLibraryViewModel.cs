@@ -67,6 +67,12 @@ namespace HealthMonitor
         /// Replaced at the start of each search and read from the timer and receive callbacks.
         /// </summary>
         private volatile List<string> discovered;
+        /// <summary>
+        /// Every ONVIF probe starts its own receive chain, so RecvResponse callbacks can run at once
+        /// on pool threads; each holds this lock while it reads or changes discovered and
+        /// DeviceTable.
+        /// </summary>
+        private readonly object recvLock = new object();
         private volatile bool searchNotInProgress;
         private Timer SearchTimer;
         private bool canChangeDeviceTable;
@@ -808,26 +814,29 @@ namespace HealthMonitor
                         return;
                     }
                     SearchNotInProgress = false; // lets fix it so user cant search until current search is complete
-                    if (res.AsyncState != null)
+                    lock (recvLock)
                     {
-                        if (!DeviceTable.AsEnumerable().Any(row => res.AsyncState.ToString() == row.Field<string>("IPAddress")))
-                        // do not add entry if entry already exists, avoid duplicates
+                        if (res.AsyncState != null)
                         {
-                            Application.Current.Dispatcher.Invoke(new Action(() =>
+                            if (!DeviceTable.AsEnumerable().Any(row => res.AsyncState.ToString() == row.Field<string>("IPAddress")))
+                            // do not add entry if entry already exists, avoid duplicates
                             {
-                                DataRow r = DeviceTable.NewRow();
-                                r["DeviceName"] = "";
-                                r["IPAddress"] = res.AsyncState.ToString();
-                                r["HostName"] = "";
-                                r["IsDHCP"] = "False";
-                                r["Username"] = "";
-                                r["Password"] = "";
-                                r["DeviceType"] = "";
-                                r["Manufacturer"] = "Unknown";
-                                r["ModelName"] = "Unknown";
-                                r["SerialNumber"] = "Unknown";
-                                DeviceTable.Rows.Add(r);
-                            }));
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    DataRow r = DeviceTable.NewRow();
+                                    r["DeviceName"] = "";
+                                    r["IPAddress"] = res.AsyncState.ToString();
+                                    r["HostName"] = "";
+                                    r["IsDHCP"] = "False";
+                                    r["Username"] = "";
+                                    r["Password"] = "";
+                                    r["DeviceType"] = "";
+                                    r["Manufacturer"] = "Unknown";
+                                    r["ModelName"] = "Unknown";
+                                    r["SerialNumber"] = "Unknown";
+                                    DeviceTable.Rows.Add(r);
+                                }));
+                            }
                         }
                     }
                 }
@@ -847,103 +856,106 @@ namespace HealthMonitor
                     // ST:ssdp:all a device answers once per service, and the later answers are
                     // ignored. The address counts as discovered even when its reply is not a 200
                     // response.
-                    if (!discovered.Contains(recvEP.Address.ToString()))
+                    lock (recvLock)
                     {
-                        discovered.Add(recvEP.Address.ToString());
-
-                        string receivedData = Encoding.ASCII.GetString(recvBuf);
-                        // Splitting on '\n' leaves the '\r' on the status line, so the comparison
-                        // includes it.
-                        if (receivedData.Split('\n')[0].Equals("HTTP/1.1 200 OK\r"))
+                        if (!discovered.Contains(recvEP.Address.ToString()))
                         {
-                            // remove HTTP/1.1 200 OK lines
-                            receivedData = receivedData.Replace("HTTP/1.1 200 OK\r\n", "");
+                            discovered.Add(recvEP.Address.ToString());
 
-                            // Convert the request string to a dictionary. Header names are
-                            // matched in any letter case, as HTTP allows.
-                            Dictionary<string, string> headers = receivedData.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
-                                    .Select(part => part.Split(new[] { ':' }, 2))
-                                    .ToDictionary(split => split[0], split => split[1], StringComparer.OrdinalIgnoreCase);
-
-
-                            if (headers.ContainsKey("LOCATION"))
+                            string receivedData = Encoding.ASCII.GetString(recvBuf);
+                            // Splitting on '\n' leaves the '\r' on the status line, so the comparison
+                            // includes it.
+                            if (receivedData.Split('\n')[0].Equals("HTTP/1.1 200 OK\r"))
                             {
-                                DataRow newRow = DeviceTable.NewRow();
-                                try
+                                // remove HTTP/1.1 200 OK lines
+                                receivedData = receivedData.Replace("HTTP/1.1 200 OK\r\n", "");
+
+                                // Convert the request string to a dictionary. Header names are
+                                // matched in any letter case, as HTTP allows.
+                                Dictionary<string, string> headers = receivedData.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
+                                        .Select(part => part.Split(new[] { ':' }, 2))
+                                        .ToDictionary(split => split[0], split => split[1], StringComparer.OrdinalIgnoreCase);
+
+
+                                if (headers.ContainsKey("LOCATION"))
                                 {
-                                    Uri location;
-                                    // The LOCATION value is accepted only as an absolute http or
-                                    // https URL whose host is a literal IP equal to the
-                                    // responder's address; spaces are stripped first because the
-                                    // header value keeps the space after the colon. Anything else
-                                    // throws into the catch below, which still adds the responder
-                                    // with "Unknown" details.
-                                    if (!Uri.TryCreate(headers["LOCATION"].Replace(" ", ""), UriKind.Absolute, out location) ||
-                                        (location.Scheme != Uri.UriSchemeHttp && location.Scheme != Uri.UriSchemeHttps) ||
-                                        !IPAddress.TryParse(location.DnsSafeHost, out IPAddress locationHost) ||
-                                        !locationHost.Equals(recvEP.Address))
+                                    DataRow newRow = DeviceTable.NewRow();
+                                    try
                                     {
-                                        throw new InvalidOperationException("Device description location is not an HTTP address on the responding device: " + headers["LOCATION"]);
+                                        Uri location;
+                                        // The LOCATION value is accepted only as an absolute http or
+                                        // https URL whose host is a literal IP equal to the
+                                        // responder's address; spaces are stripped first because the
+                                        // header value keeps the space after the colon. Anything else
+                                        // throws into the catch below, which still adds the responder
+                                        // with "Unknown" details.
+                                        if (!Uri.TryCreate(headers["LOCATION"].Replace(" ", ""), UriKind.Absolute, out location) ||
+                                            (location.Scheme != Uri.UriSchemeHttp && location.Scheme != Uri.UriSchemeHttps) ||
+                                            !IPAddress.TryParse(location.DnsSafeHost, out IPAddress locationHost) ||
+                                            !locationHost.Equals(recvEP.Address))
+                                        {
+                                            throw new InvalidOperationException("Device description location is not an HTTP address on the responding device: " + headers["LOCATION"]);
+                                        }
+                                        XmlDocument dataj = new XmlDocument();
+                                        // With a null resolver, any DTD or external entities named by
+                                        // the device's description document are not fetched.
+                                        dataj.XmlResolver = null;
+                                        dataj.Load(location.AbsoluteUri);
+                                        List<string> deviceNames = new List<string>();
+                                        // A missing root/device/modelName element throws a
+                                        // NullReferenceException here, which the catch turns into an
+                                        // "Unknown" row.
+                                        string name = dataj["root"]["device"]["modelName"].InnerText;
+                                        // Worked example: for modelName "Cam" with "Cam" and "Cam1"
+                                        // already in the table, the prefix matches are [Cam, Cam1],
+                                        // suffix 1 is taken and the new row becomes "Cam2". Any
+                                        // existing name starting with "Cam" counts, so with only
+                                        // "CamX" present the new row is "Cam1" rather than "Cam".
+                                        deviceNames = DeviceTable.AsEnumerable().Select(r => r.Field<string>("DeviceName")).ToList()
+                                        .Aggregate(deviceNames, (a, x) => { if (x.StartsWith(name)) { a.Add(x); } return a; });
+                                        if (deviceNames.Count > 0)
+                                        {
+                                            int suffix = 1;
+                                            while (deviceNames.Contains(name + suffix.ToString()))
+                                                suffix += 1;
+                                            newRow["DeviceName"] = name + suffix.ToString();
+                                        }
+                                        else
+                                        {
+                                            newRow["DeviceName"] = name;
+                                        }
+                                        newRow["IPAddress"] = recvEP.Address.ToString();
+                                        newRow["HostName"] = "";
+                                        newRow["IsDHCP"] = "False";
+                                        newRow["Username"] = "";
+                                        newRow["Password"] = "";
+                                        newRow["DeviceType"] = "";
+                                        newRow["Manufacturer"] = dataj["root"]["device"]["manufacturer"].InnerText;
+                                        newRow["ModelName"] = dataj["root"]["device"]["modelName"].InnerText;
+                                        newRow["SerialNumber"] = dataj["root"]["device"]["serialNumber"].InnerText;
                                     }
-                                    XmlDocument dataj = new XmlDocument();
-                                    // With a null resolver, any DTD or external entities named by
-                                    // the device's description document are not fetched.
-                                    dataj.XmlResolver = null;
-                                    dataj.Load(location.AbsoluteUri);
-                                    List<string> deviceNames = new List<string>();
-                                    // A missing root/device/modelName element throws a
-                                    // NullReferenceException here, which the catch turns into an
-                                    // "Unknown" row.
-                                    string name = dataj["root"]["device"]["modelName"].InnerText;
-                                    // Worked example: for modelName "Cam" with "Cam" and "Cam1"
-                                    // already in the table, the prefix matches are [Cam, Cam1],
-                                    // suffix 1 is taken and the new row becomes "Cam2". Any
-                                    // existing name starting with "Cam" counts, so with only
-                                    // "CamX" present the new row is "Cam1" rather than "Cam".
-                                    deviceNames = DeviceTable.AsEnumerable().Select(r => r.Field<string>("DeviceName")).ToList()
-                                    .Aggregate(deviceNames, (a, x) => { if (x.StartsWith(name)) { a.Add(x); } return a; });
-                                    if (deviceNames.Count > 0)
+                                    catch (Exception e)
                                     {
-                                        int suffix = 1;
-                                        while (deviceNames.Contains(name + suffix.ToString()))
-                                            suffix += 1;
-                                        newRow["DeviceName"] = name + suffix.ToString();
+                                        ApplicationViewModel.LogEvent(e.Message + "\r\n\n" + e.StackTrace);
+                                        newRow["DeviceName"] = "";
+                                        newRow["IPAddress"] = recvEP.Address.ToString();
+                                        newRow["HostName"] = "";
+                                        newRow["IsDHCP"] = "False";
+                                        newRow["Username"] = "";
+                                        newRow["Password"] = "";
+                                        newRow["DeviceType"] = "";
+                                        newRow["Manufacturer"] = "Unknown";
+                                        newRow["ModelName"] = "Unknown";
+                                        newRow["SerialNumber"] = "Unknown";
                                     }
-                                    else
+                                    // check for duplicates ip addresses of the found nics before adding
+                                    if (!DeviceTable.AsEnumerable().Any(row => newRow.Field<string>("IPAddress") == row.Field<string>("IPAddress")))
                                     {
-                                        newRow["DeviceName"] = name;
+                                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                                        {
+                                            DeviceTable.Rows.Add(newRow);
+                                        }));
                                     }
-                                    newRow["IPAddress"] = recvEP.Address.ToString();
-                                    newRow["HostName"] = "";
-                                    newRow["IsDHCP"] = "False";
-                                    newRow["Username"] = "";
-                                    newRow["Password"] = "";
-                                    newRow["DeviceType"] = "";
-                                    newRow["Manufacturer"] = dataj["root"]["device"]["manufacturer"].InnerText;
-                                    newRow["ModelName"] = dataj["root"]["device"]["modelName"].InnerText;
-                                    newRow["SerialNumber"] = dataj["root"]["device"]["serialNumber"].InnerText;
-                                }
-                                catch (Exception e)
-                                {
-                                    ApplicationViewModel.LogEvent(e.Message + "\r\n\n" + e.StackTrace);
-                                    newRow["DeviceName"] = "";
-                                    newRow["IPAddress"] = recvEP.Address.ToString();
-                                    newRow["HostName"] = "";
-                                    newRow["IsDHCP"] = "False";
-                                    newRow["Username"] = "";
-                                    newRow["Password"] = "";
-                                    newRow["DeviceType"] = "";
-                                    newRow["Manufacturer"] = "Unknown";
-                                    newRow["ModelName"] = "Unknown";
-                                    newRow["SerialNumber"] = "Unknown";
-                                }
-                                // check for duplicates ip addresses of the found nics before adding
-                                if (!DeviceTable.AsEnumerable().Any(row => newRow.Field<string>("IPAddress") == row.Field<string>("IPAddress")))
-                                {
-                                    Application.Current.Dispatcher.Invoke(new Action(() =>
-                                    {
-                                        DeviceTable.Rows.Add(newRow);
-                                    }));
                                 }
                             }
                         }
