@@ -845,6 +845,9 @@ namespace HealthMonitor
                     MessageBox.Show(e.StackTrace, "Error during search!", MessageBoxButton.OK, MessageBoxImage.Hand);
                     ApplicationViewModel.LogEvent(e.StackTrace);
                 }
+                // The re-armed receive and the timer carry the search on, so it is not marked
+                // finished below.
+                return;
             }
 
             try
@@ -963,7 +966,7 @@ namespace HealthMonitor
                 }
                 else
                 {
-                    // An empty buffer only comes from the failure path above, and it marks the
+                    // Only an empty datagram gets here; it ends this receive chain and marks the
                     // search as finished.
                     SearchNotInProgress = true;
                 }
