@@ -297,7 +297,9 @@ namespace HealthMonitor
         /// </summary>
         private void GetDeviceInfo(Uri uri)
         {
-            if (client == null)
+            // A client closed after an earlier failed probe is replaced, so this probe is still
+            // sent.
+            if (client == null || client.Client == null)
             {
                 client = new UdpClient();
             }
@@ -335,8 +337,7 @@ namespace HealthMonitor
             }
             catch
             {
-                // After this, the shared client is closed but not null, so later probes in the
-                // same run throw and close it again.
+                // After this, the shared client is closed, and the next probe replaces it.
                 client.Close();
             }
         }
