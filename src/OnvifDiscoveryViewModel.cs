@@ -152,7 +152,15 @@ namespace HealthMonitor
             catch
             {
                 received = new byte[0];
-                client.BeginReceive(new AsyncCallback(RecvResponse), null);
+                try
+                {
+                    client.BeginReceive(new AsyncCallback(RecvResponse), null);
+                }
+                catch
+                {
+                    // The shared client was closed after a failed probe, so no receive can start
+                    // on it; the probed host is still listed below.
+                }
                 // AsyncState is set only for direct probes from GetDeviceInfo. A probed host that
                 // fails is still listed as Unknown, marked if it is already in the library.
                 if (res.AsyncState != null)
