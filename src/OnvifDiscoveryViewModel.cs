@@ -283,8 +283,8 @@ namespace HealthMonitor
         }
         public void SelectedChanged(object param)
         {
-            // Expects the selected rows as DataRowView items with Device, IPAddress, InLibrary and
-            // DeviceName columns. An empty or null selection disables adding.
+            // Expects the selected rows as the DiscoveredDevice items that DeviceTable holds. An
+            // empty or null selection disables adding.
             System.Collections.Generic.IList<object> items = param as System.Collections.Generic.IList<object>;
             if(items == null || items.Count == 0)
             {
@@ -293,8 +293,8 @@ namespace HealthMonitor
             else
             {
                 CanAddDevice = true;
-                DataRow dr = (items[0] as DataRowView).Row;
-                DiscoveredDevice device = new DiscoveredDevice(dr["Device"].ToString(), dr["IPAddress"].ToString(), (bool)dr["InLibrary"], dr["DeviceName"].ToString());
+                DiscoveredDevice selected = items[0] as DiscoveredDevice;
+                DiscoveredDevice device = new DiscoveredDevice(selected.Device, selected.IPAddress, selected.InLibrary, selected.Name);
                 this.SelectedDevice = device;
             }
         }
