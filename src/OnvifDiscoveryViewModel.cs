@@ -40,6 +40,11 @@ namespace HealthMonitor
         /// </summary>
         UdpClient client;
         List<string> discovered;
+        /// <summary>
+        /// Replies are handled on several pool threads at once, so each holds this lock while it
+        /// checks and fills discovered.
+        /// </summary>
+        readonly object discoveredLock = new object();
 
         private ObservableCollection<DiscoveredDevice> deviceTable;
         private ObservableCollection<DiscoveredDevice> tmp;
@@ -195,71 +200,74 @@ namespace HealthMonitor
                 client.BeginReceive(new AsyncCallback(RecvResponse), null);
                 // Duplicate answers from the same address are dropped, including multiple SSDP
                 // services on one device.
-                if (!discovered.Contains(RemoteIpEndPoint.Address.ToString()))
+                lock (discoveredLock)
                 {
-                    discovered.Add(RemoteIpEndPoint.Address.ToString());
-                    var resStr = Encoding.ASCII.GetString(received);
-                    // Only replies whose first line is exactly "HTTP/1.1 200 OK" are parsed.
-                    if (resStr.Split('\n')[0].Equals("HTTP/1.1 200 OK\r"))
+                    if (!discovered.Contains(RemoteIpEndPoint.Address.ToString()))
                     {
-                        resStr = resStr.Replace("HTTP/1.1 200 OK" + "\r\n", "");
-                        // Header names are matched in any letter case, as HTTP allows.
-                        var headerData = resStr.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
-                            .Select(part => part.Split(new[] { ':' }, 2))
-                            .Where(split => split.Length == 2)
-                            .GroupBy(split => split[0], StringComparer.OrdinalIgnoreCase)
-                            .ToDictionary(group => group.Key, group => group.First()[1], StringComparer.OrdinalIgnoreCase);
-                        if (headerData.ContainsKey("LOCATION"))
+                        discovered.Add(RemoteIpEndPoint.Address.ToString());
+                        var resStr = Encoding.ASCII.GetString(received);
+                        // Only replies whose first line is exactly "HTTP/1.1 200 OK" are parsed.
+                        if (resStr.Split('\n')[0].Equals("HTTP/1.1 200 OK\r"))
                         {
-                            DiscoveredDevice dev = new DiscoveredDevice("", "", false, "");
-                            try
+                            resStr = resStr.Replace("HTTP/1.1 200 OK" + "\r\n", "");
+                            // Header names are matched in any letter case, as HTTP allows.
+                            var headerData = resStr.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
+                                .Select(part => part.Split(new[] { ':' }, 2))
+                                .Where(split => split.Length == 2)
+                                .GroupBy(split => split[0], StringComparer.OrdinalIgnoreCase)
+                                .ToDictionary(group => group.Key, group => group.First()[1], StringComparer.OrdinalIgnoreCase);
+                            if (headerData.ContainsKey("LOCATION"))
                             {
-                                XmlDocument xXD = new XmlDocument();
-                                // External entities and the DTD are not processed, and only http
-                                // or https locations are fetched.
-                                xXD.XmlResolver = null;
-                                XmlReaderSettings readerSettings = new XmlReaderSettings();
-                                readerSettings.DtdProcessing = DtdProcessing.Ignore;
-                                Uri location;
-                                if (!Uri.TryCreate(headerData["LOCATION"].Replace(" ", ""), UriKind.Absolute, out location)
-                                    || (location.Scheme != Uri.UriSchemeHttp && location.Scheme != Uri.UriSchemeHttps))
+                                DiscoveredDevice dev = new DiscoveredDevice("", "", false, "");
+                                try
                                 {
-                                    throw new UriFormatException();
-                                }
-                                using (XmlReader reader = XmlReader.Create(location.AbsoluteUri, readerSettings))
-                                {
-                                    xXD.Load(reader);
-                                }
-                                // Any failure to fetch or find root/device/modelDescription leaves
-                                // the device listed as Unknown.
-                                dev.Device = xXD["root"]["device"]["modelDescription"].InnerText;
-                                dev.IPAddress = RemoteIpEndPoint.Address.ToString();
-                            }
-                            catch
-                            {
-                                dev.Device = "Unknown";
-                                dev.IPAddress = RemoteIpEndPoint.Address.ToString();
-                            }
-                            using (var db = new DBUtil())
-                            {
-                                db.Establish_DB_Connection();
-                                String cmdString = "SELECT Name FROM (SELECT Name, IPAddress FROM MainDevices UNION ALL SELECT Name, IPAddress FROM ConnectedDevices) a WHERE IPAddress = @ipadd";
-                                db.Establish_DB_Command(@cmdString);
-                                db.CmdToExecute.Parameters.AddWithValue("@ipadd", RemoteIpEndPoint.Address.ToString());
-                                using (DataTable dtip = db.Get_DataTable())
-                                {
-                                    if (dtip.Rows.Count > 0)
+                                    XmlDocument xXD = new XmlDocument();
+                                    // External entities and the DTD are not processed, and only http
+                                    // or https locations are fetched.
+                                    xXD.XmlResolver = null;
+                                    XmlReaderSettings readerSettings = new XmlReaderSettings();
+                                    readerSettings.DtdProcessing = DtdProcessing.Ignore;
+                                    Uri location;
+                                    if (!Uri.TryCreate(headerData["LOCATION"].Replace(" ", ""), UriKind.Absolute, out location)
+                                        || (location.Scheme != Uri.UriSchemeHttp && location.Scheme != Uri.UriSchemeHttps))
                                     {
-                                        dev.InLibrary = true;
-                                        dev.Name = dtip.Rows[0]["Name"].ToString();
+                                        throw new UriFormatException();
                                     }
+                                    using (XmlReader reader = XmlReader.Create(location.AbsoluteUri, readerSettings))
+                                    {
+                                        xXD.Load(reader);
+                                    }
+                                    // Any failure to fetch or find root/device/modelDescription leaves
+                                    // the device listed as Unknown.
+                                    dev.Device = xXD["root"]["device"]["modelDescription"].InnerText;
+                                    dev.IPAddress = RemoteIpEndPoint.Address.ToString();
                                 }
-                                db.Close_DB_Connection();
+                                catch
+                                {
+                                    dev.Device = "Unknown";
+                                    dev.IPAddress = RemoteIpEndPoint.Address.ToString();
+                                }
+                                using (var db = new DBUtil())
+                                {
+                                    db.Establish_DB_Connection();
+                                    String cmdString = "SELECT Name FROM (SELECT Name, IPAddress FROM MainDevices UNION ALL SELECT Name, IPAddress FROM ConnectedDevices) a WHERE IPAddress = @ipadd";
+                                    db.Establish_DB_Command(@cmdString);
+                                    db.CmdToExecute.Parameters.AddWithValue("@ipadd", RemoteIpEndPoint.Address.ToString());
+                                    using (DataTable dtip = db.Get_DataTable())
+                                    {
+                                        if (dtip.Rows.Count > 0)
+                                        {
+                                            dev.InLibrary = true;
+                                            dev.Name = dtip.Rows[0]["Name"].ToString();
+                                        }
+                                    }
+                                    db.Close_DB_Connection();
+                                }
+                                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    DeviceTable.Add(dev);
+                                })); 
                             }
-                            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
-                            {
-                                DeviceTable.Add(dev);
-                            })); 
                         }
                     }
                 }
