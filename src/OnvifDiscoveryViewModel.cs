@@ -123,6 +123,11 @@ namespace HealthMonitor
             }
             else if (this.CurrentOption == "UPNP")
             {
+                // The previous client is closed, releasing its socket and pending receive.
+                if (client != null)
+                {
+                    client.Close();
+                }
                 client = new UdpClient();
                 try
                 {
