@@ -635,6 +635,10 @@ namespace HealthMonitor
                     //Setting up connection table
                     foreach(DataRow row in ConfigurationTable.Rows)
                     {
+                        // A port that names no device and had none changes nothing. Its empty IP
+                        // would otherwise match every device saved without an address.
+                        if (row.Field<string>("OtherDevice") == "" && row.Field<string>("OtherIP") == "")
+                            continue;
                         // With one row or none the selected device is single-port, so the link is
                         // written in both directions between it and the one other device. A row
                         // count of zero never enters this loop.
