@@ -227,8 +227,8 @@ namespace HealthMonitor
                         row["HostName"] = dr["HostName"];
                         row["IsDHCP"] = dr["IsDHCP"];
                         row["DeviceType"] = dr["DeviceType"];
-                        // Stored as text so the grid can edit it as a string. SaveChanges parses
-                        // it with int.Parse, which throws on non-numeric input.
+                        // Stored as text so the grid can edit it as a string. SaveChanges saves
+                        // nothing while any count is not a whole number.
                         row["NumberOfPorts"] = dr["NumberOfPorts"].ToString();
                         DeviceTable.Rows.Add(row);
                     }
@@ -578,6 +578,13 @@ namespace HealthMonitor
             // tables.
             object selectedRow = this.SelectedRow;
 
+            if (DeviceTable.AsEnumerable().Any(dr => !int.TryParse(dr["NumberOfPorts"].ToString(), out _)))
+            {
+                MessageBox.Show("There seem to be devices whose number of ports is not a whole number. Please ensure every device has a number of ports.",
+                    "Number Of Ports Error!", MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
             //Checking whether ipaddress is there, if not, searching for it based on device name
             using (DBUtil db = new DBUtil())
             {
@@ -628,6 +635,10 @@ namespace HealthMonitor
                     //Setting up connection table
                     foreach(DataRow row in ConfigurationTable.Rows)
                     {
+                        // A port that names no device and had none changes nothing. Its empty IP
+                        // would otherwise match every device saved without an address.
+                        if (row.Field<string>("OtherDevice") == "" && row.Field<string>("OtherIP") == "")
+                            continue;
                         // With one row or none the selected device is single-port, so the link is
                         // written in both directions between it and the one other device. A row
                         // count of zero never enters this loop.

@@ -40,6 +40,11 @@ namespace HealthMonitor
         /// </summary>
         UdpClient client;
         List<string> discovered;
+        /// <summary>
+        /// Replies are handled on several pool threads at once, so each holds this lock while it
+        /// checks and fills discovered.
+        /// </summary>
+        readonly object discoveredLock = new object();
 
         private ObservableCollection<DiscoveredDevice> deviceTable;
         private ObservableCollection<DiscoveredDevice> tmp;
@@ -118,6 +123,11 @@ namespace HealthMonitor
             }
             else if (this.CurrentOption == "UPNP")
             {
+                // The previous client is closed, releasing its socket and pending receive.
+                if (client != null)
+                {
+                    client.Close();
+                }
                 client = new UdpClient();
                 try
                 {
@@ -152,7 +162,15 @@ namespace HealthMonitor
             catch
             {
                 received = new byte[0];
-                client.BeginReceive(new AsyncCallback(RecvResponse), null);
+                try
+                {
+                    client.BeginReceive(new AsyncCallback(RecvResponse), null);
+                }
+                catch
+                {
+                    // The shared client was closed after a failed probe, so no receive can start
+                    // on it; the probed host is still listed below.
+                }
                 // AsyncState is set only for direct probes from GetDeviceInfo. A probed host that
                 // fails is still listed as Unknown, marked if it is already in the library.
                 if (res.AsyncState != null)
@@ -187,70 +205,74 @@ namespace HealthMonitor
                 client.BeginReceive(new AsyncCallback(RecvResponse), null);
                 // Duplicate answers from the same address are dropped, including multiple SSDP
                 // services on one device.
-                if (!discovered.Contains(RemoteIpEndPoint.Address.ToString()))
+                lock (discoveredLock)
                 {
-                    discovered.Add(RemoteIpEndPoint.Address.ToString());
-                    var resStr = Encoding.ASCII.GetString(received);
-                    // Only replies whose first line is exactly "HTTP/1.1 200 OK" are parsed.
-                    if (resStr.Split('\n')[0].Equals("HTTP/1.1 200 OK\r"))
+                    if (!discovered.Contains(RemoteIpEndPoint.Address.ToString()))
                     {
-                        resStr = resStr.Replace("HTTP/1.1 200 OK" + "\r\n", "");
-                        var headerData = resStr.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
-                            .Select(part => part.Split(new[] { ':' }, 2))
-                            .Where(split => split.Length == 2)
-                            .GroupBy(split => split[0])
-                            .ToDictionary(group => group.Key, group => group.First()[1]);
-                        if (headerData.ContainsKey("LOCATION"))
+                        discovered.Add(RemoteIpEndPoint.Address.ToString());
+                        var resStr = Encoding.ASCII.GetString(received);
+                        // Only replies whose first line is exactly "HTTP/1.1 200 OK" are parsed.
+                        if (resStr.Split('\n')[0].Equals("HTTP/1.1 200 OK\r"))
                         {
-                            DiscoveredDevice dev = new DiscoveredDevice("", "", false, "");
-                            try
+                            resStr = resStr.Replace("HTTP/1.1 200 OK" + "\r\n", "");
+                            // Header names are matched in any letter case, as HTTP allows.
+                            var headerData = resStr.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
+                                .Select(part => part.Split(new[] { ':' }, 2))
+                                .Where(split => split.Length == 2)
+                                .GroupBy(split => split[0], StringComparer.OrdinalIgnoreCase)
+                                .ToDictionary(group => group.Key, group => group.First()[1], StringComparer.OrdinalIgnoreCase);
+                            if (headerData.ContainsKey("LOCATION"))
                             {
-                                XmlDocument xXD = new XmlDocument();
-                                // External entities and the DTD are not processed, and only http
-                                // or https locations are fetched.
-                                xXD.XmlResolver = null;
-                                XmlReaderSettings readerSettings = new XmlReaderSettings();
-                                readerSettings.DtdProcessing = DtdProcessing.Ignore;
-                                Uri location;
-                                if (!Uri.TryCreate(headerData["LOCATION"].Replace(" ", ""), UriKind.Absolute, out location)
-                                    || (location.Scheme != Uri.UriSchemeHttp && location.Scheme != Uri.UriSchemeHttps))
+                                DiscoveredDevice dev = new DiscoveredDevice("", "", false, "");
+                                try
                                 {
-                                    throw new UriFormatException();
-                                }
-                                using (XmlReader reader = XmlReader.Create(location.AbsoluteUri, readerSettings))
-                                {
-                                    xXD.Load(reader);
-                                }
-                                // Any failure to fetch or find root/device/modelDescription leaves
-                                // the device listed as Unknown.
-                                dev.Device = xXD["root"]["device"]["modelDescription"].InnerText;
-                                dev.IPAddress = RemoteIpEndPoint.Address.ToString();
-                            }
-                            catch
-                            {
-                                dev.Device = "Unknown";
-                                dev.IPAddress = RemoteIpEndPoint.Address.ToString();
-                            }
-                            using (var db = new DBUtil())
-                            {
-                                db.Establish_DB_Connection();
-                                String cmdString = "SELECT Name FROM (SELECT Name, IPAddress FROM MainDevices UNION ALL SELECT Name, IPAddress FROM ConnectedDevices) a WHERE IPAddress = @ipadd";
-                                db.Establish_DB_Command(@cmdString);
-                                db.CmdToExecute.Parameters.AddWithValue("@ipadd", RemoteIpEndPoint.Address.ToString());
-                                using (DataTable dtip = db.Get_DataTable())
-                                {
-                                    if (dtip.Rows.Count > 0)
+                                    XmlDocument xXD = new XmlDocument();
+                                    // External entities and the DTD are not processed, and only http
+                                    // or https locations are fetched.
+                                    xXD.XmlResolver = null;
+                                    XmlReaderSettings readerSettings = new XmlReaderSettings();
+                                    readerSettings.DtdProcessing = DtdProcessing.Ignore;
+                                    Uri location;
+                                    if (!Uri.TryCreate(headerData["LOCATION"].Replace(" ", ""), UriKind.Absolute, out location)
+                                        || (location.Scheme != Uri.UriSchemeHttp && location.Scheme != Uri.UriSchemeHttps))
                                     {
-                                        dev.InLibrary = true;
-                                        dev.Name = dtip.Rows[0]["Name"].ToString();
+                                        throw new UriFormatException();
                                     }
+                                    using (XmlReader reader = XmlReader.Create(location.AbsoluteUri, readerSettings))
+                                    {
+                                        xXD.Load(reader);
+                                    }
+                                    // Any failure to fetch or find root/device/modelDescription leaves
+                                    // the device listed as Unknown.
+                                    dev.Device = xXD["root"]["device"]["modelDescription"].InnerText;
+                                    dev.IPAddress = RemoteIpEndPoint.Address.ToString();
                                 }
-                                db.Close_DB_Connection();
+                                catch
+                                {
+                                    dev.Device = "Unknown";
+                                    dev.IPAddress = RemoteIpEndPoint.Address.ToString();
+                                }
+                                using (var db = new DBUtil())
+                                {
+                                    db.Establish_DB_Connection();
+                                    String cmdString = "SELECT Name FROM (SELECT Name, IPAddress FROM MainDevices UNION ALL SELECT Name, IPAddress FROM ConnectedDevices) a WHERE IPAddress = @ipadd";
+                                    db.Establish_DB_Command(@cmdString);
+                                    db.CmdToExecute.Parameters.AddWithValue("@ipadd", RemoteIpEndPoint.Address.ToString());
+                                    using (DataTable dtip = db.Get_DataTable())
+                                    {
+                                        if (dtip.Rows.Count > 0)
+                                        {
+                                            dev.InLibrary = true;
+                                            dev.Name = dtip.Rows[0]["Name"].ToString();
+                                        }
+                                    }
+                                    db.Close_DB_Connection();
+                                }
+                                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    DeviceTable.Add(dev);
+                                })); 
                             }
-                            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
-                            {
-                                DeviceTable.Add(dev);
-                            })); 
                         }
                     }
                 }
@@ -274,8 +296,8 @@ namespace HealthMonitor
         }
         public void SelectedChanged(object param)
         {
-            // Expects the selected rows as DataRowView items with Device, IPAddress, InLibrary and
-            // DeviceName columns. An empty or null selection disables adding.
+            // Expects the selected rows as the DiscoveredDevice items that DeviceTable holds. An
+            // empty or null selection disables adding.
             System.Collections.Generic.IList<object> items = param as System.Collections.Generic.IList<object>;
             if(items == null || items.Count == 0)
             {
@@ -284,8 +306,8 @@ namespace HealthMonitor
             else
             {
                 CanAddDevice = true;
-                DataRow dr = (items[0] as DataRowView).Row;
-                DiscoveredDevice device = new DiscoveredDevice(dr["Device"].ToString(), dr["IPAddress"].ToString(), (bool)dr["InLibrary"], dr["DeviceName"].ToString());
+                DiscoveredDevice selected = items[0] as DiscoveredDevice;
+                DiscoveredDevice device = new DiscoveredDevice(selected.Device, selected.IPAddress, selected.InLibrary, selected.Name);
                 this.SelectedDevice = device;
             }
         }
@@ -296,7 +318,9 @@ namespace HealthMonitor
         /// </summary>
         private void GetDeviceInfo(Uri uri)
         {
-            if (client == null)
+            // A client closed after an earlier failed probe is replaced, so this probe is still
+            // sent.
+            if (client == null || client.Client == null)
             {
                 client = new UdpClient();
             }
@@ -334,8 +358,7 @@ namespace HealthMonitor
             }
             catch
             {
-                // After this, the shared client is closed but not null, so later probes in the
-                // same run throw and close it again.
+                // After this, the shared client is closed, and the next probe replaces it.
                 client.Close();
             }
         }
