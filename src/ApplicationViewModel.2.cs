@@ -464,29 +464,28 @@ namespace HealthMonitor
             {
                 if (filter.FilterBy.ToLower() == "devicename")
                 {
-                    // Each log filter reassigns SortedLog from the full Log. With several filters,
-                    // only the last matching filter's result remains, unlike the union used for
-                    // network messages.
+                    // Each log filter adds its matches from the full Log, so the result is the
+                    // union over all filters, as for network messages.
                     if (filter.Method.ToLower() == "include")
-                        SortedLog = Log.Where(log => log.DeviceName == filter.Argument).ToList();
+                        SortedLog = SortedLog.Union(Log.Where(log => log.DeviceName == filter.Argument)).ToList();
                     else
-                        SortedLog = Log.Where(log => log.DeviceName != filter.Argument).ToList();
+                        SortedLog = SortedLog.Union(Log.Where(log => log.DeviceName != filter.Argument)).ToList();
                 }
                 else if (filter.FilterBy.Replace(" ", "").ToLower() == "ipaddress")
                 {
                     if (filter.Method.ToLower() == "include")
-                        SortedLog = Log.Where(log => log.IPAddress == filter.Argument).ToList();
+                        SortedLog = SortedLog.Union(Log.Where(log => log.IPAddress == filter.Argument)).ToList();
                     else
-                        SortedLog = Log.Where(log => log.IPAddress != filter.Argument).ToList();
+                        SortedLog = SortedLog.Union(Log.Where(log => log.IPAddress != filter.Argument)).ToList();
                 }
                 else if (filter.FilterBy.ToLower() == "content")
                 {
                     // The content match ignores case, and the exclude branch keeps entries whose
                     // description lacks the argument.
                     if (filter.Method.ToLower() == "include")
-                        SortedLog = Log.Where(log => log.Description.ToLower().ToLower().Contains(filter.Argument.ToLower())).ToList();
+                        SortedLog = SortedLog.Union(Log.Where(log => log.Description.ToLower().ToLower().Contains(filter.Argument.ToLower()))).ToList();
                     else
-                        SortedLog = Log.Where(log => !log.Description.ToLower().Contains(filter.Argument.ToLower())).ToList();
+                        SortedLog = SortedLog.Union(Log.Where(log => !log.Description.ToLower().Contains(filter.Argument.ToLower()))).ToList();
                 }
             }
             if (LogSorting.IsSortTimeDate)
