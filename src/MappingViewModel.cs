@@ -856,7 +856,7 @@ namespace HealthMonitor
                     }
                     catch
                     {
-                        // no big deal, was not possibly at the head/end
+                        // the page is rebuilt from the database below, whatever the list holds
                         Maps.GetList();
                     }
 
