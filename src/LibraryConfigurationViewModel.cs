@@ -341,7 +341,8 @@ namespace HealthMonitor
                             }
                         }
                         // Every row is reinserted from the grid afterwards, so rows removed in the
-                        // grid disappear from the table.
+                        // grid disappear from the table; a failed insert rolls the delete back.
+                        db.Begin_Transaction();
                         cmd_str = "DELETE FROM DeviceTypes";
                         db.Establish_DB_Command(cmd_str);
                         db.Execute_SQL();
@@ -355,6 +356,8 @@ namespace HealthMonitor
                             db.Execute_SQL();
                             IconManager.AddImage(r.Field<string>("DeviceType"), r.Field<string>("IconPath"));
                         }
+                        if (!db.Commit_Transaction())
+                            return;
                         db.Close_DB_Connection();
                     }
                 }
