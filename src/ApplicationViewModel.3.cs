@@ -739,7 +739,7 @@ namespace HealthMonitor
         /// <summary>
         /// The table is rewritten from the in-memory PingTests. All rows are deleted first and then
         /// every test is inserted again, so the database mirrors the list exactly, including when
-        /// the list is empty.
+        /// the list is empty. All of it is one transaction, so a failed insert keeps the old rows.
         /// </summary>
         public void RefreshPingTests()
         {
@@ -747,6 +747,7 @@ namespace HealthMonitor
             using (DBUtil dbConn = new DBUtil())
             {
                 dbConn.Establish_DB_Connection();
+                dbConn.Begin_Transaction();
 
                 string cmdString = "DELETE FROM PingTests";
 
@@ -804,6 +805,7 @@ namespace HealthMonitor
                     dbConn.Execute_SQL();
                 }
 
+                dbConn.Commit_Transaction();
                 dbConn.Close_DB_Connection();
             }
         }
