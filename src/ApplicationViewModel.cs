@@ -14,24 +14,17 @@ using System.Security.Policy;
 using System.Resources;
 using System.Net.Mail;
 using System.Net;
-using System.Security.Principal;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Resources;
 using System.Runtime.InteropServices;
 using System.ServiceModel.Discovery;
-using System.Linq;
 using HealthMonitor.Properties;
 using System.Management;
-using System.Security.Cryptography;
 
-using System.Net;
 using System.Net.NetworkInformation;
-using System.ServiceModel.Discovery;
-using System.Collections.ObjectModel;
 
 
 namespace HealthMonitor
