@@ -561,7 +561,6 @@ namespace HealthMonitor
             
             PingTests = new ObservableCollection<PingTest>();
             PingTest pt;
-            bool hasUpdated = false;
             using (DBUtil db = new DBUtil())
             {
                 db.Establish_DB_Connection();
@@ -575,7 +574,6 @@ namespace HealthMonitor
                         selectQry = "ALTER TABLE PingTests ADD Timeout Int";
                         db.Establish_DB_Command(selectQry);
                         db.Execute_SQL();
-                        hasUpdated = true;
                     }
                 }
 
