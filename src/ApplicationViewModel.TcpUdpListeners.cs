@@ -337,7 +337,6 @@ namespace HealthMonitor
                 // Each connection gets its own 100-byte buffer, which is carried in the state
                 // object to every receive on that connection.
                 byte[] buffer = new byte[100];
-                IPEndPoint localInterface = new IPEndPoint(IPAddress.Any, 8080);
 
                 // A null listener means TCP watching has been stopped, so no accept is completed
                 // and no new one is armed.
