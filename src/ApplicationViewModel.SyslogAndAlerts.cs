@@ -64,10 +64,10 @@ namespace HealthMonitor
                     // Dns.GetHostEntry blocks this callback thread until the lookup finishes or
                     // fails. Any failure, such as no reverse record, gives "Unknown" rather than
                     // dropping the message.
-                    IPHostEntry devName = Dns.GetHostEntry(NewSyslog.Source);
-                    if (DeviceMap.ContainsKey(devName.HostName))
+                    IPHostEntry hostEntry = Dns.GetHostEntry(NewSyslog.Source);
+                    if (DeviceMap.ContainsKey(hostEntry.HostName))
                     {
-                        NewSyslog.SourceName = DeviceMap[devName.HostName];
+                        NewSyslog.SourceName = DeviceMap[hostEntry.HostName];
                     }
                     else
                     {

@@ -420,7 +420,7 @@ namespace HealthMonitor
 
             // This endpoint only exists to be passed by ref. EndReceive overwrites it with the
             // sender's address and port.
-            IPEndPoint localInterface = new IPEndPoint(IPAddress.Any, 8080);
+            IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 8080);
 
             // Null means StopUDPWatching has run, so the callback ends without reading and without
             // re-arming.
@@ -432,7 +432,7 @@ namespace HealthMonitor
             {
                 // EndReceive throws when the client has been closed mid-receive. Returning here
                 // ends the receive loop.
-                NewUDP = new udp(udpListener.EndReceive(res, ref localInterface)); //Takes in the Approprate UDP data.
+                NewUDP = new udp(udpListener.EndReceive(res, ref remoteEndPoint)); //Takes in the Approprate UDP data.
                 // The next receive is re-armed before the slow naming and filtering work, so the
                 // following datagrams are not left waiting on it. StopUDPWatching may have closed
                 // or cleared the listener meanwhile; that also ends the loop here.
@@ -444,7 +444,7 @@ namespace HealthMonitor
             }
 
 
-            IPAddress ip = localInterface.Address; //Gets Sender IP
+            IPAddress ip = remoteEndPoint.Address; //Gets Sender IP
 
             NewUDP.Source = ip.ToString();
             NewUDP.Description = Encoding.UTF8.GetString(NewUDP.RawMsg);
