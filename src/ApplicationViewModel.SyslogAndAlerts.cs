@@ -397,9 +397,8 @@ namespace HealthMonitor
             }
             else
             {
-                // Despite its name, this list holds the candidate triggers for whichever message
-                // type arrived, not only SNMP.
-                List<AlertTrigger> MatchingSNMPTriggers = new List<AlertTrigger>();
+                // This list holds the candidate triggers for whichever message type arrived.
+                List<AlertTrigger> matchingTriggers = new List<AlertTrigger>();
                 string messageString = "";
                 string sourceString = "";
                 string sourceAddress = "";
@@ -410,10 +409,10 @@ namespace HealthMonitor
                     // A trigger with null or empty Sources applies to every device. Otherwise the
                     // resolved device name or the sender's address must appear exactly in its
                     // list, and the trigger must be enabled for this message type.
-                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialSNMP.SourceName || src == PotentialSNMP.Source)) && trigger.IsSNMP)).ToList();
+                    matchingTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialSNMP.SourceName || src == PotentialSNMP.Source)) && trigger.IsSNMP)).ToList();
                     // With no candidate triggers, the message can still mark its device with the
                     // look-ahead icon. It is then logged and no alert is made.
-                    if (MatchingSNMPTriggers.Count == 0)
+                    if (matchingTriggers.Count == 0)
                     {
                         if (MatchForLookAhead(PotentialSNMP.Description))
                         {
@@ -431,8 +430,8 @@ namespace HealthMonitor
                 else if (PotentialAlert is tcp)
                 {
                     tcp PotentialTCP = PotentialAlert as tcp;
-                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialTCP.SourceName || src == PotentialTCP.Source)) && trigger.IsTCP)).ToList();
-                    if (MatchingSNMPTriggers.Count == 0)
+                    matchingTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialTCP.SourceName || src == PotentialTCP.Source)) && trigger.IsTCP)).ToList();
+                    if (matchingTriggers.Count == 0)
                     {
                         if (MatchForLookAhead(PotentialTCP.Description))
                         {
@@ -448,8 +447,8 @@ namespace HealthMonitor
                 else if (PotentialAlert is udp)
                 {
                     udp PotentialUDP = PotentialAlert as udp;
-                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialUDP.SourceName || src == PotentialUDP.Source)) && trigger.IsUDP)).ToList();
-                    if (MatchingSNMPTriggers.Count == 0)
+                    matchingTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialUDP.SourceName || src == PotentialUDP.Source)) && trigger.IsUDP)).ToList();
+                    if (matchingTriggers.Count == 0)
                     {
                         if (MatchForLookAhead(PotentialUDP.Description))
                         {
@@ -465,8 +464,8 @@ namespace HealthMonitor
                 else if (PotentialAlert is syslog)
                 {
                     syslog PotentialSYSLOG = PotentialAlert as syslog;
-                    MatchingSNMPTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialSYSLOG.SourceName || src == PotentialSYSLOG.Source)) && trigger.IsSYSLOG)).ToList();
-                    if (MatchingSNMPTriggers.Count == 0)
+                    matchingTriggers = ActiveTriggers.Where(trigger => ((trigger.Sources == null || trigger.Sources.Count == 0 || trigger.Sources.Any(src => src == PotentialSYSLOG.SourceName || src == PotentialSYSLOG.Source)) && trigger.IsSYSLOG)).ToList();
+                    if (matchingTriggers.Count == 0)
                     {
                         if (MatchForLookAhead(PotentialSYSLOG.Description))
                         {
@@ -481,12 +480,12 @@ namespace HealthMonitor
                 }
 
                 // First find triggers with no event and no text conditions
-                var OtherTypeTriggers = MatchingSNMPTriggers.Where(trigger => (!trigger.ColdStartEvent && !trigger.WarmStartEvent && !trigger.LinkUpEvent && !trigger.LinkDownEvent && !trigger.AuthenticationFailureEvent && !trigger.PoeOnEvent && !trigger.PoeOffEvent && !trigger.SecurPortEvent && !trigger.PortOverloadEvent && !trigger.PortShortCircuitEvent && !trigger.PortMPSErrorEvent && !trigger.PortSeverShortCircuitEvent && !trigger.PortThermalShutdownEvent && !trigger.PortTemperatureLimitEvent && !trigger.MainPowerOverloadEvent && !trigger.PoeAutoCheckTimeoutEvent && !trigger.PowerBudgetExceededEvent && !trigger.PowerBudgetAttemptingRestoreEvent && !trigger.PowerBudgetStoppedAttemptsToRestoreEvent && !trigger.PowerBudgetUnderSafeLevelsEvent && !trigger.PseOverloadEvent && !trigger.TrafficDetectedEvent && !trigger.LossOfTrafficDetectedEvent && (trigger.TextTriggersList == null || trigger.TextTriggersList.Count == 0))).ToList();
+                var firingTriggers = matchingTriggers.Where(trigger => (!trigger.ColdStartEvent && !trigger.WarmStartEvent && !trigger.LinkUpEvent && !trigger.LinkDownEvent && !trigger.AuthenticationFailureEvent && !trigger.PoeOnEvent && !trigger.PoeOffEvent && !trigger.SecurPortEvent && !trigger.PortOverloadEvent && !trigger.PortShortCircuitEvent && !trigger.PortMPSErrorEvent && !trigger.PortSeverShortCircuitEvent && !trigger.PortThermalShutdownEvent && !trigger.PortTemperatureLimitEvent && !trigger.MainPowerOverloadEvent && !trigger.PoeAutoCheckTimeoutEvent && !trigger.PowerBudgetExceededEvent && !trigger.PowerBudgetAttemptingRestoreEvent && !trigger.PowerBudgetStoppedAttemptsToRestoreEvent && !trigger.PowerBudgetUnderSafeLevelsEvent && !trigger.PseOverloadEvent && !trigger.TrafficDetectedEvent && !trigger.LossOfTrafficDetectedEvent && (trigger.TextTriggersList == null || trigger.TextTriggersList.Count == 0))).ToList();
                 // If any unconditional trigger matched, the keyword and text tiers are never
                 // checked for this message.
-                if (OtherTypeTriggers.Count > 0)
+                if (firingTriggers.Count > 0)
                 {
-                    foreach (AlertTrigger alertTrigger in OtherTypeTriggers)
+                    foreach (AlertTrigger alertTrigger in firingTriggers)
                     {
                         DateTime alertDate = DateTime.Now;
                         newAlert = new Alert();
@@ -506,7 +505,7 @@ namespace HealthMonitor
                 else
                 {
                     // Then find triggers that have SPECIFIC DIGITAL VALUES
-                    OtherTypeTriggers = MatchingSNMPTriggers.Where(delegate (AlertTrigger trigger)
+                    firingTriggers = matchingTriggers.Where(delegate (AlertTrigger trigger)
                   {
                       // Each test passes through only when its flag is off or its keyword is
                       // missing. The first enabled flag whose keyword is present jumps to the
@@ -595,17 +594,17 @@ namespace HealthMonitor
                   }).ToList();
                     // Triggers that also have text conditions can fire in this tier on the keyword
                     // alone. Their text is checked only if no keyword trigger matched.
-                    if (OtherTypeTriggers.Count > 0)
+                    if (firingTriggers.Count > 0)
                     {
-                        foreach (AlertTrigger alertTrigger2 in OtherTypeTriggers)
+                        foreach (AlertTrigger alertTrigger in firingTriggers)
                         {
                             DateTime alertDate = DateTime.Now;
                             newAlert = new Alert();
                             newAlert.Date = alertDate;
                             newAlert.Device = sourceString;
                             newAlert.IsPending = true;
-                            newAlert.TriggerName = alertTrigger2.AlertName;
-                            newAlert.Description = "Message Received:" + "\r\n\n" + "Trigger Name: " + alertTrigger2.AlertName + "\r\n" + "Device Source: " + sourceString + "\r\n" + "IPAddress Source: " + sourceAddress + "\r\n" + "Message Content:" + messageString;
+                            newAlert.TriggerName = alertTrigger.AlertName;
+                            newAlert.Description = "Message Received:" + "\r\n\n" + "Trigger Name: " + alertTrigger.AlertName + "\r\n" + "Device Source: " + sourceString + "\r\n" + "IPAddress Source: " + sourceAddress + "\r\n" + "Message Content:" + messageString;
                             PushAlert(newAlert);
                             UpdateIconStatus(IconStatus.PendingAlert, sourceString);
                             this.LogEvent(newAlert);
@@ -615,18 +614,18 @@ namespace HealthMonitor
                     else
                     {
                         // Finally find remaining triggers that have only text triggers
-                        OtherTypeTriggers = MatchingSNMPTriggers.Where(trigger => (trigger.TextTriggersList != null && trigger.TextTriggersList.Any(txt => (messageString.Contains(txt))))).ToList();
-                        if (OtherTypeTriggers.Count > 0)
+                        firingTriggers = matchingTriggers.Where(trigger => (trigger.TextTriggersList != null && trigger.TextTriggersList.Any(txt => (messageString.Contains(txt))))).ToList();
+                        if (firingTriggers.Count > 0)
                         {
-                            foreach (AlertTrigger alertTrigger3 in OtherTypeTriggers)
+                            foreach (AlertTrigger alertTrigger in firingTriggers)
                             {
                                 DateTime alertDate = DateTime.Now;
                                 newAlert = new Alert();
                                 newAlert.Date = alertDate;
                                 newAlert.Device = sourceString;
                                 newAlert.IsPending = true;
-                                newAlert.TriggerName = alertTrigger3.AlertName;
-                                newAlert.Description = "Message Received:" + "\r\n\n" + "Trigger Name: " + alertTrigger3.AlertName + "\r\n" + "Device Source: " + sourceString + "\r\n" + "IPAddress Source: " + sourceAddress + "\r\n" + "Message Content:" + messageString;
+                                newAlert.TriggerName = alertTrigger.AlertName;
+                                newAlert.Description = "Message Received:" + "\r\n\n" + "Trigger Name: " + alertTrigger.AlertName + "\r\n" + "Device Source: " + sourceString + "\r\n" + "IPAddress Source: " + sourceAddress + "\r\n" + "Message Content:" + messageString;
                                 PushAlert(newAlert);
                                 UpdateIconStatus(IconStatus.PendingAlert, sourceString);
                                 this.LogEvent(newAlert);
