@@ -873,11 +873,11 @@ namespace HealthMonitor
             {
                 // Names are matched exactly. When more than one entry has the same name, only the
                 // first entry's Respond flag counts.
-                IList<FreeRunPingObject> specificulaItem = FakePingList.Where(fp => fp.DeviceName == device).ToList();
+                IList<FreeRunPingObject> matchingDevices = FakePingList.Where(fp => fp.DeviceName == device).ToList();
                 
-                if (specificulaItem.Count > 0)
+                if (matchingDevices.Count > 0)
                 {
-                    if (specificulaItem[0].Respond == true)
+                    if (matchingDevices[0].Respond == true)
                     {
                         return true;
                     }
