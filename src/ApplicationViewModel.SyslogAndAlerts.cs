@@ -487,9 +487,8 @@ namespace HealthMonitor
                 {
                     foreach (AlertTrigger alertTrigger in firingTriggers)
                     {
-                        DateTime alertDate = DateTime.Now;
                         newAlert = new Alert();
-                        newAlert.Date = alertDate;
+                        newAlert.Date = DateTime.Now;
                         newAlert.Device = sourceString;
                         newAlert.IsPending = true;
                         newAlert.TriggerName = alertTrigger.AlertName;
@@ -598,9 +597,8 @@ namespace HealthMonitor
                     {
                         foreach (AlertTrigger alertTrigger in firingTriggers)
                         {
-                            DateTime alertDate = DateTime.Now;
                             newAlert = new Alert();
-                            newAlert.Date = alertDate;
+                            newAlert.Date = DateTime.Now;
                             newAlert.Device = sourceString;
                             newAlert.IsPending = true;
                             newAlert.TriggerName = alertTrigger.AlertName;
@@ -619,9 +617,8 @@ namespace HealthMonitor
                         {
                             foreach (AlertTrigger alertTrigger in firingTriggers)
                             {
-                                DateTime alertDate = DateTime.Now;
                                 newAlert = new Alert();
-                                newAlert.Date = alertDate;
+                                newAlert.Date = DateTime.Now;
                                 newAlert.Device = sourceString;
                                 newAlert.IsPending = true;
                                 newAlert.TriggerName = alertTrigger.AlertName;
