@@ -157,7 +157,7 @@ namespace HealthMonitor
             }
             catch
             {
-                MessageBox.Show("Could not bind to port 162. Please make sure no other program is currently bound to the port and restart listener", "Error binding to port!", MessageBoxButton.OK, MessageBoxImage.Error); ;
+                MessageBox.Show("Could not bind to port 162. Please make sure no other program is currently bound to the port and restart listener", "Error binding to port!", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         public void StopSNMPWatching()
@@ -431,7 +431,7 @@ namespace HealthMonitor
 
                     for (int k = 0; k < newLength; k++)
                     {
-                        value = (int)(value | sgm[i++]);
+                        value = value | sgm[i++];
 
                         if (k != newLength - 1)
                         {
