@@ -483,7 +483,7 @@ namespace HealthMonitor
                     // The content match ignores case, and the exclude branch keeps entries whose
                     // description lacks the argument.
                     if (filter.Method.ToLower() == "include")
-                        SortedLog = SortedLog.Union(Log.Where(log => log.Description.ToLower().ToLower().Contains(filter.Argument.ToLower()))).ToList();
+                        SortedLog = SortedLog.Union(Log.Where(log => log.Description.ToLower().Contains(filter.Argument.ToLower()))).ToList();
                     else
                         SortedLog = SortedLog.Union(Log.Where(log => !log.Description.ToLower().Contains(filter.Argument.ToLower()))).ToList();
                 }
