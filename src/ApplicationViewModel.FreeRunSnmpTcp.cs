@@ -167,7 +167,7 @@ namespace HealthMonitor
                         // The NetStat page lists are only updated while that page is the current
                         // view. Otherwise they are rebuilt from the sorted lists when the page is
                         // next shown.
-                        if (currentViewModel == typeof(NetStat)) {
+                        if (currentPage == typeof(NetStat)) {
                             // DataContext is cast to NetStatViewModel, so the NetStat view must
                             // carry that view model or the cast throws. Each page-list change is
                             // marshalled to the UI thread with a synchronous Invoke.
@@ -178,7 +178,7 @@ namespace HealthMonitor
                     else {
                         SortedAllList.Add(fakeAll);
                         SortedSnmpList.Add(fakeSNMP);
-                        if (currentViewModel == typeof(NetStat)) {
+                        if (currentPage == typeof(NetStat)) {
                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).SNMPList.Add(fakeSNMP); }));
                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(fakeAll); }));
                         }
@@ -188,7 +188,7 @@ namespace HealthMonitor
             else {
                 // Without date sorting the sorted lists are left untouched here. The event is only
                 // put at the top of the page lists, and only while the NetStat page is current.
-                if (currentViewModel == typeof(NetStat)) {
+                if (currentPage == typeof(NetStat)) {
                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).SNMPList.Insert(0, fakeSNMP); }));
                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, fakeAll); }));
                 }
@@ -343,7 +343,7 @@ namespace HealthMonitor
                                     if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
-                                        if (currentViewModel == typeof(NetStat)) {
+                                        if (currentPage == typeof(NetStat)) {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, fakeTCP); }));
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, fakeAll); }));
                                         }
@@ -358,7 +358,7 @@ namespace HealthMonitor
                                     else {
                                         SortedAllList.Add(fakeAll);
                                         SortedTcpList.Add(fakeTCP);
-                                        if (currentViewModel == typeof(NetStat)) {
+                                        if (currentPage == typeof(NetStat)) {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(fakeTCP); }));
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(fakeAll); }));
                                         }
@@ -371,7 +371,7 @@ namespace HealthMonitor
                                 // to the top of every list, as in the no-filter case at the end.
                                 SortedAllList.Insert(0, fakeAll);
                                 SortedTcpList.Insert(0, fakeTCP);
-                                if (currentViewModel == typeof(NetStat)) {
+                                if (currentPage == typeof(NetStat)) {
                                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, fakeTCP); }));
                                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, fakeAll); }));
                                 }
@@ -389,7 +389,7 @@ namespace HealthMonitor
                                     if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
-                                        if (currentViewModel == typeof(NetStat)) {
+                                        if (currentPage == typeof(NetStat)) {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, fakeTCP); }));
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, fakeAll); }));
                                         }
@@ -398,7 +398,7 @@ namespace HealthMonitor
                                     else {
                                         SortedAllList.Add(fakeAll);
                                         SortedTcpList.Add(fakeTCP);
-                                        if (currentViewModel == typeof(NetStat)) {
+                                        if (currentPage == typeof(NetStat)) {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(fakeTCP); }));
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(fakeAll); }));
                                         }
@@ -409,7 +409,7 @@ namespace HealthMonitor
                             else {
                                 SortedAllList.Insert(0, fakeAll);
                                 SortedTcpList.Insert(0, fakeTCP);
-                                if (currentViewModel == typeof(NetStat)) {
+                                if (currentPage == typeof(NetStat)) {
                                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, fakeTCP); }));
                                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, fakeAll); }));
                                 }
@@ -427,7 +427,7 @@ namespace HealthMonitor
                                     if (NetStatSorting.SelectedOrder != "Earliest First") {
                                         SortedAllList.Insert(0, fakeAll);
                                         SortedTcpList.Insert(0, fakeTCP);
-                                        if (currentViewModel == typeof(NetStat)) {
+                                        if (currentPage == typeof(NetStat)) {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, fakeTCP); }));
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, fakeAll); }));
                                         }
@@ -436,7 +436,7 @@ namespace HealthMonitor
                                     else {
                                         SortedAllList.Add(fakeAll);
                                         SortedTcpList.Add(fakeTCP);
-                                        if (currentViewModel == typeof(NetStat)) {
+                                        if (currentPage == typeof(NetStat)) {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(fakeTCP); }));
                                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(fakeAll); }));
                                         }
@@ -447,7 +447,7 @@ namespace HealthMonitor
                             else {
                                 SortedAllList.Insert(0, fakeAll);
                                 SortedTcpList.Insert(0, fakeTCP);
-                                if (currentViewModel == typeof(NetStat)) {
+                                if (currentPage == typeof(NetStat)) {
                                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, fakeTCP); }));
                                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, fakeAll); }));
                                 }
@@ -462,7 +462,7 @@ namespace HealthMonitor
                     if (NetStatSorting.SelectedOrder != "Earliest First") {
                         SortedAllList.Insert(0, fakeAll);
                         SortedTcpList.Insert(0, fakeTCP);
-                        if (currentViewModel == typeof(NetStat)) {
+                        if (currentPage == typeof(NetStat)) {
                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, fakeTCP); }));
                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, fakeAll); }));
                         }
@@ -470,7 +470,7 @@ namespace HealthMonitor
                     else {
                         SortedAllList.Add(fakeAll);
                         SortedTcpList.Add(fakeTCP);
-                        if (currentViewModel == typeof(NetStat)) {
+                        if (currentPage == typeof(NetStat)) {
                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Add(fakeTCP); }));
                             Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Add(fakeAll); }));
                         }
@@ -478,7 +478,7 @@ namespace HealthMonitor
                 }
             }
             else {
-                if (currentViewModel == typeof(NetStat)) {
+                if (currentPage == typeof(NetStat)) {
                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).TCPList.Insert(0, fakeTCP); }));
                     Application.Current.Dispatcher.Invoke(new System.Action(() => { ((NetStatViewModel)PageCollection.NetStatView.DataContext).AllList.Insert(0, fakeAll); }));
                 }

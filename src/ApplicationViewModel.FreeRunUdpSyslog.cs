@@ -196,7 +196,7 @@ namespace HealthMonitor
                                         // page is the current one, and only through the
                                         // dispatcher, because bound WPF collections have to be
                                         // changed on the UI thread.
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
 
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
@@ -212,7 +212,7 @@ namespace HealthMonitor
 
                                         SortedUdpList.Add(fakeUDP);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
 
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
@@ -234,7 +234,7 @@ namespace HealthMonitor
                                 
                                 SortedUdpList.Insert(0, fakeUDP);
 
-                                if (this.currentViewModel == typeof(NetStat))
+                                if (this.currentPage == typeof(NetStat))
                                 {
                                     Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                     {
@@ -268,7 +268,7 @@ namespace HealthMonitor
                         
                                         SortedUdpList.Insert(0, fakeUDP);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                             {
@@ -283,7 +283,7 @@ namespace HealthMonitor
 
                                         SortedUdpList.Add(fakeUDP);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                             {
@@ -302,7 +302,7 @@ namespace HealthMonitor
                                 
                                 SortedUdpList.Insert(0, fakeUDP);
 
-                                if (this.currentViewModel == typeof(NetStat))
+                                if (this.currentPage == typeof(NetStat))
                                 {
                                     Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                     {
@@ -338,7 +338,7 @@ namespace HealthMonitor
                         
                                         SortedUdpList.Insert(0, fakeUDP);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                             {
@@ -353,7 +353,7 @@ namespace HealthMonitor
 
                                         SortedUdpList.Add(fakeUDP);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
 
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
@@ -373,7 +373,7 @@ namespace HealthMonitor
                                 
                                 SortedUdpList.Insert(0, fakeUDP);
 
-                                if (this.currentViewModel == typeof(NetStat))
+                                if (this.currentPage == typeof(NetStat))
                                 {
                                     Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                     {
@@ -407,7 +407,7 @@ namespace HealthMonitor
 
                             SortedUdpList.Insert(0, fakeUDP);
                             
-                            if(this.currentViewModel == typeof(NetStat))
+                            if(this.currentPage == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                 {
@@ -422,7 +422,7 @@ namespace HealthMonitor
 
                             SortedUdpList.Add(fakeUDP);
                     
-                            if (this.currentViewModel == typeof(NetStat))
+                            if (this.currentPage == typeof(NetStat))
                             {
 
                                 Application.Current.Dispatcher.Invoke(new System.Action(() =>
@@ -439,7 +439,7 @@ namespace HealthMonitor
                     
                     // With no filters and no date sorting, only the view's collections receive the
                     // event here, at the front.
-                    if (this.currentViewModel == typeof(NetStat))
+                    if (this.currentPage == typeof(NetStat))
                     {
                         Application.Current.Dispatcher.Invoke(new System.Action(() =>
                         {
@@ -611,7 +611,7 @@ namespace HealthMonitor
 
                                         // View collections are touched only while the NetStat page
                                         // is shown, and always through the dispatcher.
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                             {
@@ -626,7 +626,7 @@ namespace HealthMonitor
 
                                         SortedSyslogList.Add(fakeSyslog);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                             {
@@ -645,7 +645,7 @@ namespace HealthMonitor
                                 
                                 SortedSyslogList.Insert(0, fakeSyslog);
 
-                                if (this.currentViewModel == typeof(NetStat))
+                                if (this.currentPage == typeof(NetStat))
                                 {
                                     Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                     {
@@ -678,7 +678,7 @@ namespace HealthMonitor
                         
                                         SortedSyslogList.Insert(0, fakeSyslog);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                             {
@@ -693,7 +693,7 @@ namespace HealthMonitor
 
                                         SortedSyslogList.Add(fakeSyslog);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                             {
@@ -712,7 +712,7 @@ namespace HealthMonitor
                                 
                                 SortedSyslogList.Insert(0, fakeSyslog);
 
-                                if (this.currentViewModel == typeof(NetStat))
+                                if (this.currentPage == typeof(NetStat))
                                 {
                                     Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                     {
@@ -746,7 +746,7 @@ namespace HealthMonitor
                         
                                         SortedSyslogList.Insert(0, fakeSyslog);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                             {
@@ -761,7 +761,7 @@ namespace HealthMonitor
 
                                         SortedSyslogList.Add(fakeSyslog);
 
-                                        if (this.currentViewModel == typeof(NetStat))
+                                        if (this.currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                             {
@@ -780,7 +780,7 @@ namespace HealthMonitor
                                 
                                 SortedSyslogList.Insert(0, fakeSyslog);
 
-                                if (this.currentViewModel == typeof(NetStat))
+                                if (this.currentPage == typeof(NetStat))
                                 {
                                     Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                     {
@@ -812,7 +812,7 @@ namespace HealthMonitor
             
                             SortedSyslogList.Insert(0, fakeSyslog);
                     
-                            if (this.currentViewModel == typeof(NetStat))
+                            if (this.currentPage == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                 {
@@ -827,7 +827,7 @@ namespace HealthMonitor
 
                             SortedSyslogList.Add(fakeSyslog);
 
-                            if (this.currentViewModel == typeof(NetStat))
+                            if (this.currentPage == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                 {
@@ -842,7 +842,7 @@ namespace HealthMonitor
                 {
                     // With no filters and no date sorting, only the shown view's lists receive the
                     // event, at the front.
-                    if (this.currentViewModel == typeof(NetStat))
+                    if (this.currentPage == typeof(NetStat))
                     {
                         Application.Current.Dispatcher.Invoke(new System.Action(() =>
                         {

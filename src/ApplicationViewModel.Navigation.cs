@@ -203,7 +203,7 @@ namespace HealthMonitor
                 // Pointing NextPage back at the current page hands the refusal back to whoever
                 // raised the event. Returning here also skips the device map rebuild and the
                 // navigation below.
-                e.NextPage = currentViewModel;
+                e.NextPage = currentPage;
 
                 return;
             }
@@ -211,7 +211,7 @@ namespace HealthMonitor
 
             // This test uses the page being left, not the one requested. Leaving BuildLibrary
             // rebuilds the device map so edits made there show up on the next page.
-            if(currentViewModel == typeof(BuildLibrary))
+            if(currentPage == typeof(BuildLibrary))
             {
                 PopulateDeviceMap();
             }
@@ -232,7 +232,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.RegistrationView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
             }
             else if (e.NextPage == typeof(EvaluationRegistrationView))
             {
@@ -245,7 +245,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.EvaluationRegistrationView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
             }
             else if (e.NextPage == typeof(Intro))
             {
@@ -257,12 +257,12 @@ namespace HealthMonitor
                 }
 
                 // The Intro page is navigated to first and then loaded from the event. Most other
-                // pages also record currentViewModel before loading.
+                // pages also record currentPage before loading.
                 MainNavWindow.Navigate(PageCollection.IntroView);
 
                 (PageCollection.IntroView.DataContext as IntroViewModel).LoadViewModel(e);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
             }
             else if(e.NextPage == typeof(ManageUsers))
             {
@@ -275,7 +275,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.ManageUsers);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.ManageUsers.DataContext as ManageUsersViewModel).LoadViewModel(e);
             }
@@ -290,7 +290,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.AccessUsersView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.AccessUsersView.DataContext as AccessUsersViewModel).LoadViewModel(e);
             }
@@ -305,7 +305,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.ChangeUsernameView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.ChangeUsernameView.DataContext as ChangeUsernameViewModel).LoadViewModel(e);
             }
@@ -320,7 +320,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.ChangePassword);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.ChangePassword.DataContext as ChangePasswordViewModel).LoadViewModel(e);
             }
@@ -335,7 +335,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.DeviceLibraryView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.DeviceLibraryView.DataContext as DeviceLibraryViewModel).LoadViewModel(e);
             }
@@ -350,7 +350,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.BuildLibraryView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.BuildLibraryView.DataContext as BuildLibraryViewModel).LoadViewModel(e, RefreshFreeRunDevices);
             }
@@ -365,7 +365,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.ManageLibraryView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.ManageLibraryView.DataContext as ManageLibraryViewModel).LoadViewModel(e);
 
@@ -381,7 +381,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.LibraryConfigurationView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.LibraryConfigurationView.DataContext as LibraryConfigurationViewModel).LoadViewModel(e);
             }
@@ -397,7 +397,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.AddEditDeviceView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.AddEditDeviceView.DataContext as AddEditDeviceViewModel).LoadViewModel(e);
             }
@@ -413,7 +413,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.OnvifDiscoveryView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.OnvifDiscoveryView.DataContext as OnvifDiscoveryViewModel).LoadViewModel(e);
 
@@ -429,7 +429,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.PingGeneratorView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.PingGeneratorView.DataContext as PingGeneratorViewModel).LoadViewModel(e, PingTests, RefreshPingTests, ManageAlert, AddPingTest, RemovePingTest, RespondToFreeRun);
             }
@@ -444,7 +444,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.NetStatView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.NetStatView.DataContext as NetStatViewModel).LoadNetStatViewModel(e,
                     StartSNMPWatching,
@@ -479,7 +479,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.NetStatConfiguration);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.NetStatConfiguration.DataContext as NetStatConfigurationViewModel).LoadViewModel(e, NetStatFilters, NetStatSorting, RefreshNetStatFilterAndSort);
             }
@@ -494,7 +494,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.MappingView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.MappingView.DataContext as MappingViewModel).LoadViewModel(e, RespondToFreeRun);
             }
@@ -509,7 +509,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.MapSelectView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.MapSelectView.DataContext as MapSelectViewModel).LoadViewModel(e);
             }
@@ -524,7 +524,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.NetworkTopologyView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.NetworkTopologyView.DataContext as NetworkTopologyViewModel).LoadViewModel(e, RespondToFreeRun);
             }
@@ -545,7 +545,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.AlertsView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.AlertsView.DataContext as AlertsViewModel).LoadAlertsViewModel(e, PendingAlerts, ClearedAlerts, RefreshAlertsList, UpdateIconStatus);
             }
@@ -560,7 +560,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.AlertConfigurationView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.AlertConfigurationView.DataContext as AlertConfigurationViewModel).LoadViewModel(e, PopulateActiveTriggers);
             }
@@ -575,7 +575,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.EmailView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.EmailView.DataContext as EmailViewModel).LoadViewModel(e, EmailConfig, RefreshEmailConfiguration);
             }
@@ -590,7 +590,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.LogView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.LogView.DataContext as LogViewModel).LoadViewModel(e, SortedLog, ClearLog, RefreshLogList);
             }
@@ -605,7 +605,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.LogConfigurationView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.LogConfigurationView.DataContext as LogConfigurationViewModel).LoadViewModel(e, LogFilters, LogSorting, RefreshLogFilterAndSort);
             }
@@ -620,7 +620,7 @@ namespace HealthMonitor
 
                 MainNavWindow.Navigate(PageCollection.SaveConfigurationView);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
 
                 (PageCollection.SaveConfigurationView.DataContext as SaveConfigurationViewModel).LoadViewModel(e, SessionRefresh);
             }
@@ -639,7 +639,7 @@ namespace HealthMonitor
                 // login page asks for the user again.
                 (PageCollection.LoginView.DataContext as LoginViewModel).LoadViewModel(e);
 
-                currentViewModel = e.NextPage;
+                currentPage = e.NextPage;
             }
             
         }

@@ -137,7 +137,7 @@ namespace HealthMonitor
         {
             // The name of the open page picks which view model performs sign-out. A name not
             // listed here, and "RegistrationView", do nothing.
-            switch (currentViewModel.Name)
+            switch (currentPage.Name)
             {
                 case "RegistrationView":
                     break;

@@ -242,7 +242,7 @@ namespace HealthMonitor
                 {
                     SortedAllList.Insert(0, NewAll);
                     SortedSnmpList.Insert(0, NewSNMP);
-                    if (currentViewModel == typeof(NetStat))
+                    if (currentPage == typeof(NetStat))
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
                             ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Insert(0, NewSNMP);
@@ -265,7 +265,7 @@ namespace HealthMonitor
                             {
                                 SortedAllList.Add(NewAll);
                                 SortedSnmpList.Add(NewSNMP);
-                                if (currentViewModel == typeof(NetStat))
+                                if (currentPage == typeof(NetStat))
                                     Application.Current.Dispatcher.Invoke(new Action(() =>
                                     {
                                         ((NetStatViewModel)this.PageCollection.NetStatView.DataContext).SNMPList.Add(NewSNMP);

@@ -139,7 +139,7 @@ namespace HealthMonitor
                                             SortedSyslogList.Insert(0, NewSyslog);
 
                                             // Push to view if NetStat is active
-                                            if (currentViewModel == typeof(NetStat))
+                                            if (currentPage == typeof(NetStat))
                                             {
                                                 // Collections bound to the NetStat page are changed
                                                 // only on the UI thread and only while that page is
@@ -158,7 +158,7 @@ namespace HealthMonitor
                                             SortedSyslogList.Add(NewSyslog);
 
                                             // Push to view if NetStat is active
-                                            if (currentViewModel == typeof(NetStat))
+                                            if (currentPage == typeof(NetStat))
                                             {
                                                 Application.Current.Dispatcher.Invoke(() =>
                                                 {
@@ -176,7 +176,7 @@ namespace HealthMonitor
                                     SortedSyslogList.Insert(0, NewSyslog);
 
                                     // Push to view if NetStat is active
-                                    if (currentViewModel == typeof(NetStat))
+                                    if (currentPage == typeof(NetStat))
                                     {
                                         Application.Current.Dispatcher.Invoke(() =>
                                         {
@@ -205,7 +205,7 @@ namespace HealthMonitor
                                             SortedSyslogList.Insert(0, NewSyslog);
 
                                             // Push to view if NetStat is active
-                                            if (currentViewModel == typeof(NetStat))
+                                            if (currentPage == typeof(NetStat))
                                             {
                                                 Application.Current.Dispatcher.Invoke(() =>
                                                 {
@@ -220,7 +220,7 @@ namespace HealthMonitor
                                             SortedSyslogList.Add(NewSyslog);
 
                                             // Push to view if NetStat is active
-                                            if (currentViewModel == typeof(NetStat))
+                                            if (currentPage == typeof(NetStat))
                                             {
                                                 Application.Current.Dispatcher.Invoke(() =>
                                                 {
@@ -238,7 +238,7 @@ namespace HealthMonitor
                                     SortedSyslogList.Insert(0, NewSyslog);
 
                                     // Push to view if NetStat is active
-                                    if (currentViewModel == typeof(NetStat))
+                                    if (currentPage == typeof(NetStat))
                                     {
                                         Application.Current.Dispatcher.Invoke(() =>
                                         {
@@ -267,7 +267,7 @@ namespace HealthMonitor
                                             SortedSyslogList.Insert(0, NewSyslog);
 
                                             // Push to view if NetStat is active
-                                            if (currentViewModel == typeof(NetStat))
+                                            if (currentPage == typeof(NetStat))
                                             {
                                                 Application.Current.Dispatcher.Invoke(() =>
                                                 {
@@ -282,7 +282,7 @@ namespace HealthMonitor
                                             SortedSyslogList.Add(NewSyslog);
 
                                             // Push to view if NetStat is active
-                                            if (currentViewModel == typeof(NetStat))
+                                            if (currentPage == typeof(NetStat))
                                             {
                                                 Application.Current.Dispatcher.Invoke(() =>
                                                 {
@@ -300,7 +300,7 @@ namespace HealthMonitor
                                     SortedSyslogList.Insert(0, NewSyslog);
 
                                     // Push to view if NetStat is active
-                                    if (currentViewModel == typeof(NetStat))
+                                    if (currentPage == typeof(NetStat))
                                     {
                                         Application.Current.Dispatcher.Invoke(() =>
                                         {
@@ -325,7 +325,7 @@ namespace HealthMonitor
                             SortedSyslogList.Insert(0, NewSyslog);
 
                             // Push to view if NetStat is active
-                            if (currentViewModel == typeof(NetStat))
+                            if (currentPage == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
@@ -340,7 +340,7 @@ namespace HealthMonitor
                             SortedSyslogList.Add(NewSyslog);
 
                             // Push to view if NetStat is active
-                            if (currentViewModel == typeof(NetStat))
+                            if (currentPage == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
@@ -358,7 +358,7 @@ namespace HealthMonitor
                     SortedSyslogList.Insert(0, NewSyslog);
 
                     // Push to view if NetStat is active
-                    if (currentViewModel == typeof(NetStat))
+                    if (currentPage == typeof(NetStat))
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {
@@ -663,7 +663,7 @@ namespace HealthMonitor
             PendingAlerts.Add(newAlert);
 
             // If currently shown, add to view
-            if (currentViewModel == typeof(Alerts))
+            if (currentPage == typeof(Alerts))
             {
                 ((AlertsViewModel)PageCollection.AlertsView.DataContext).PendingAlerts.Add(newAlert);
             }
@@ -767,7 +767,7 @@ namespace HealthMonitor
                         // As in the NetStat view, "Earliest First" appends and other orders
                         // insert at index 0. The Log page list is kept in the same order as SortedLog.
                         SortedLog.Insert(0, newLogObj);
-                        if (currentViewModel == typeof(Log))
+                        if (currentPage == typeof(Log))
                         {
                             Application.Current.Dispatcher.Invoke(() =>
                             {
@@ -778,7 +778,7 @@ namespace HealthMonitor
                     else
                     {
                         SortedLog.Add(newLogObj);
-                        if (currentViewModel == typeof(Log))
+                        if (currentPage == typeof(Log))
                         {
                             Application.Current.Dispatcher.Invoke(() =>
                             {
@@ -792,7 +792,7 @@ namespace HealthMonitor
             {
                 // Add to log
                 SortedLog.Insert(0, newLogObj);
-                if (currentViewModel == typeof(Log))
+                if (currentPage == typeof(Log))
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -862,7 +862,7 @@ namespace HealthMonitor
         /// </summary>
         public void UpdateIconStatus(IconStatus newStatus, string DeviceName)
         {
-            if (currentViewModel == typeof(Mapping))
+            if (currentPage == typeof(Mapping))
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -887,7 +887,7 @@ namespace HealthMonitor
                     ((MappingViewModel)PageCollection.MappingView.DataContext).RefreshIcons();
                 });
             }
-            else if (currentViewModel == typeof(NetworkTopology))
+            else if (currentPage == typeof(NetworkTopology))
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -920,7 +920,7 @@ namespace HealthMonitor
         /// </summary>
         public void UpdateIconAlertCount(int newCount, string DeviceName)
         {
-            if (currentViewModel == typeof(Mapping))
+            if (currentPage == typeof(Mapping))
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -945,7 +945,7 @@ namespace HealthMonitor
                     ((MappingViewModel)PageCollection.MappingView.DataContext).RefreshIcons();
                 });
             }
-            else if (currentViewModel == typeof(NetworkTopology))
+            else if (currentPage == typeof(NetworkTopology))
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {

@@ -122,7 +122,7 @@ namespace HealthMonitor
                                                 // The NetStat page's own collections are only updated
                                                 // while that page is current. They are bound to the
                                                 // UI, so they are changed on the dispatcher thread.
-                                                if (currentViewModel == typeof(NetStat))
+                                                if (currentPage == typeof(NetStat))
                                                 {
                                                     Application.Current.Dispatcher.Invoke(() =>
                                                     {
@@ -135,7 +135,7 @@ namespace HealthMonitor
                                             {
                                                 SortedAllList.Add(NewAll);
                                                 SortedTcpList.Add(newTCP);
-                                                if (currentViewModel == typeof(NetStat))
+                                                if (currentPage == typeof(NetStat))
                                                 {
                                                     Application.Current.Dispatcher.Invoke(() =>
                                                     {
@@ -152,7 +152,7 @@ namespace HealthMonitor
                                         // front, so the newest is shown first.
                                         SortedAllList.Insert(0, NewAll);
                                         SortedTcpList.Insert(0, newTCP);
-                                        if (currentViewModel == typeof(NetStat))
+                                        if (currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {
@@ -173,7 +173,7 @@ namespace HealthMonitor
                                             {
                                                 SortedAllList.Insert(0, NewAll);
                                                 SortedTcpList.Insert(0, newTCP);
-                                                if (currentViewModel == typeof(NetStat))
+                                                if (currentPage == typeof(NetStat))
                                                 {
                                                     Application.Current.Dispatcher.Invoke(() =>
                                                     {
@@ -186,7 +186,7 @@ namespace HealthMonitor
                                             {
                                                 SortedAllList.Add(NewAll);
                                                 SortedTcpList.Add(newTCP);
-                                                if (currentViewModel == typeof(NetStat))
+                                                if (currentPage == typeof(NetStat))
                                                 {
                                                     Application.Current.Dispatcher.Invoke(() =>
                                                     {
@@ -201,7 +201,7 @@ namespace HealthMonitor
                                     {
                                         SortedAllList.Insert(0, NewAll);
                                         SortedTcpList.Insert(0, newTCP);
-                                        if (currentViewModel == typeof(NetStat))
+                                        if (currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {
@@ -222,7 +222,7 @@ namespace HealthMonitor
                                             {
                                                 SortedAllList.Insert(0, NewAll);
                                                 SortedTcpList.Insert(0, newTCP);
-                                                if (currentViewModel == typeof(NetStat))
+                                                if (currentPage == typeof(NetStat))
                                                 {
                                                     Application.Current.Dispatcher.Invoke(() =>
                                                     {
@@ -235,7 +235,7 @@ namespace HealthMonitor
                                             {
                                                 SortedAllList.Add(NewAll);
                                                 SortedTcpList.Add(newTCP);
-                                                if (currentViewModel == typeof(NetStat))
+                                                if (currentPage == typeof(NetStat))
                                                 {
                                                     Application.Current.Dispatcher.Invoke(() =>
                                                     {
@@ -250,7 +250,7 @@ namespace HealthMonitor
                                     {
                                         SortedAllList.Insert(0, NewAll);
                                         SortedTcpList.Insert(0, newTCP);
-                                        if (currentViewModel == typeof(NetStat))
+                                        if (currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {
@@ -271,7 +271,7 @@ namespace HealthMonitor
                                 {
                                     SortedAllList.Insert(0, NewAll);
                                     SortedTcpList.Insert(0, newTCP);
-                                    if (currentViewModel == typeof(NetStat))
+                                    if (currentPage == typeof(NetStat))
                                     {
                                         Application.Current.Dispatcher.Invoke(() =>
                                         {
@@ -284,7 +284,7 @@ namespace HealthMonitor
                                 {
                                     SortedAllList.Add(NewAll);
                                     SortedTcpList.Add(newTCP);
-                                    if (currentViewModel == typeof(NetStat))
+                                    if (currentPage == typeof(NetStat))
                                     {
                                         Application.Current.Dispatcher.Invoke(() =>
                                         {
@@ -299,7 +299,7 @@ namespace HealthMonitor
                         {
                             SortedAllList.Insert(0, NewAll);
                             SortedTcpList.Insert(0, newTCP);
-                            if (currentViewModel == typeof(NetStat))
+                            if (currentPage == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
@@ -504,7 +504,7 @@ namespace HealthMonitor
                                     {
                                         SortedAllList.Insert(0, NewAll);
                                         SortedUdpList.Insert(0, NewUDP);
-                                        if (currentViewModel == typeof(NetStat))
+                                        if (currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {
@@ -517,7 +517,7 @@ namespace HealthMonitor
                                     {
                                         SortedAllList.Add(NewAll);
                                         SortedUdpList.Add(NewUDP);
-                                        if (currentViewModel == typeof(NetStat))
+                                        if (currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {
@@ -532,7 +532,7 @@ namespace HealthMonitor
                             {
                                 SortedAllList.Insert(0, NewAll);
                                 SortedUdpList.Insert(0, NewUDP);
-                                if (currentViewModel == typeof(NetStat))
+                                if (currentPage == typeof(NetStat))
                                 {
                                     Application.Current.Dispatcher.Invoke(() =>
                                     {
@@ -553,7 +553,7 @@ namespace HealthMonitor
                                     {
                                         SortedAllList.Insert(0, NewAll);
                                         SortedUdpList.Insert(0, NewUDP);
-                                        if (currentViewModel == typeof(NetStat))
+                                        if (currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {
@@ -566,7 +566,7 @@ namespace HealthMonitor
                                     {
                                         SortedAllList.Add(NewAll);
                                         SortedUdpList.Add(NewUDP);
-                                        if (currentViewModel == typeof(NetStat))
+                                        if (currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {
@@ -581,7 +581,7 @@ namespace HealthMonitor
                             {
                                 SortedAllList.Insert(0, NewAll);
                                 SortedUdpList.Insert(0, NewUDP);
-                                if (currentViewModel == typeof(NetStat))
+                                if (currentPage == typeof(NetStat))
                                 {
                                     Application.Current.Dispatcher.Invoke(() =>
                                     {
@@ -602,7 +602,7 @@ namespace HealthMonitor
                                     {
                                         SortedAllList.Insert(0, NewAll);
                                         SortedUdpList.Insert(0, NewUDP);
-                                        if (currentViewModel == typeof(NetStat))
+                                        if (currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {
@@ -615,7 +615,7 @@ namespace HealthMonitor
                                     {
                                         SortedAllList.Add(NewAll);
                                         SortedUdpList.Add(NewUDP);
-                                        if (currentViewModel == typeof(NetStat))
+                                        if (currentPage == typeof(NetStat))
                                         {
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {
@@ -630,7 +630,7 @@ namespace HealthMonitor
                             {
                                 SortedAllList.Insert(0, NewAll);
                                 SortedUdpList.Insert(0, NewUDP);
-                                if (currentViewModel == typeof(NetStat))
+                                if (currentPage == typeof(NetStat))
                                 {
                                     Application.Current.Dispatcher.Invoke(() =>
                                     {
@@ -651,7 +651,7 @@ namespace HealthMonitor
                         {
                             SortedAllList.Insert(0, NewAll);
                             SortedUdpList.Insert(0, NewUDP);
-                            if (currentViewModel == typeof(NetStat))
+                            if (currentPage == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
@@ -664,7 +664,7 @@ namespace HealthMonitor
                         {
                             SortedAllList.Add(NewAll);
                             SortedUdpList.Add(NewUDP);
-                            if (currentViewModel == typeof(NetStat))
+                            if (currentPage == typeof(NetStat))
                             {
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
@@ -680,7 +680,7 @@ namespace HealthMonitor
                     // With no filters and no date sorting, the newest message always goes first.
                     SortedAllList.Insert(0, NewAll);
                     SortedUdpList.Insert(0, NewUDP);
-                    if (currentViewModel == typeof(NetStat))
+                    if (currentPage == typeof(NetStat))
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {

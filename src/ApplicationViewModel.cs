@@ -87,7 +87,7 @@ namespace HealthMonitor
         private ObservableCollection<string> freeRunDeviceList;
         private ObservableCollection<FreeRunPingObject> fakePingList;
 
-        private Type currentViewModel;
+        private Type currentPage;
 
         #region constructor
         public ApplicationViewModel(MainWindow MainWin)
@@ -317,7 +317,7 @@ namespace HealthMonitor
             {
                 this.PageCollection.LoginView = mainNavWindow.Content as LoginView;
             }
-            currentViewModel = typeof(LoginView);
+            currentPage = typeof(LoginView);
             ((LoginViewModel)this.PageCollection.LoginView.DataContext).ChangePage += new EventHandler(
                     PageChanged);
             
