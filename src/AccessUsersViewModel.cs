@@ -178,8 +178,8 @@ namespace HealthMonitor
         /// </summary>
         public override void LoadViewModel(ChangePageEventArgs args)
         {
-            Username = (String)args.StringProperties[0];
-            Privilege = (String)args.StringProperties[1];
+            Username = args.StringProperties[0];
+            Privilege = args.StringProperties[1];
 
             AddUserErrorMessage = "";
             IsUsernameError = false;
