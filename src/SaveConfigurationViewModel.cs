@@ -98,9 +98,6 @@ namespace HealthMonitor
         /// <param name="param"></param>
         public void OnSaveConfigurationButtonPress(object param)
         {
-            string custFileName = string.Empty;
-            string custFilePath = string.Empty;
-
             using (System.Windows.Forms.SaveFileDialog saveDiag = new SaveFileDialog())
             {
                 saveDiag.InitialDirectory = @"c:\";
@@ -170,7 +167,6 @@ namespace HealthMonitor
         {
             try
             {
-                string custFileName = string.Empty;
                 string custFilePath = string.Empty;
 
                 using (System.Windows.Forms.OpenFileDialog choFile = new System.Windows.Forms.OpenFileDialog())
