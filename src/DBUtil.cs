@@ -15,7 +15,7 @@ namespace HealthMonitor
     /// </summary>
     class DBUtil : IDisposable
     {
-        #region Class Variables [Public psdoc Private]
+        #region Class Variables
 
         private SqlCeConnection dbConnection;
         private SqlCeCommand cmdToExecute;
