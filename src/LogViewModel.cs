@@ -129,8 +129,6 @@ namespace HealthMonitor
             }
         }
 
-        private Func<List<LogObject>> sortedLogList;
-
         private string rawEntry;
         public string RawEntry
         {
@@ -240,9 +238,6 @@ namespace HealthMonitor
 
         public void ExportLogButtonPressed(object param)
         {
-            string myStream = string.Empty;
-            string filename = string.Empty;
-
             using (SaveFileDialog saveFileDialog1 = new SaveFileDialog())
             {
                 saveFileDialog1.InitialDirectory = @"c:\";
