@@ -205,8 +205,8 @@ namespace HealthMonitor
 
         public void SelectedItemChanged(object param)
         {
-            LogObject self = (SelectedItem as LogObject);
-            if (self == null)
+            LogObject entry = (SelectedItem as LogObject);
+            if (entry == null)
             {
                 this.RawEntry = "";
                 return;
@@ -215,7 +215,7 @@ namespace HealthMonitor
 
             // A selection that is not a LogObject, including null, clears the raw text instead of
             // showing stale content.
-            RawEntry = self.ToString();
+            RawEntry = entry.ToString();
         }
 
         public void ChangePageBack(Object parameter)
