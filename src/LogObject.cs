@@ -51,10 +51,8 @@ namespace HealthMonitor
             {
                 // A main device reports its own port and the device connected to it. Any other
                 // device reports which port of its parent it hangs off.
-                string selfS = isMain ? "Yes\nDevice Port: " + this.PortInMessage + "\nConnected Device: "
+                return isMain ? "Yes\nDevice Port: " + this.PortInMessage + "\nConnected Device: "
                     + this.DeviceInMessage : "No\nConnected to Port: " + PortInMain + " of " + this.ParentDevice;
-
-                return selfS;
             }
         }
         public string LogObjectType { get => logObjectType; set => logObjectType = value; }
