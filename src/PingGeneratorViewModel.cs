@@ -40,7 +40,6 @@ namespace HealthMonitor
         private bool canStartStopButton;
         private ICommand removeTestButton;
         private bool canRemoveTestButton;
-        private bool awaitingPing;
         private Action refreshPings;
         private Action<object> manageAlertReference;
         private Action<PingTest> removePingTestReference;
@@ -75,7 +74,6 @@ namespace HealthMonitor
             StartStopButton = new RelayCommand(StartStopButtonPressed, param => CanStartStopButton);
             CanRemoveTestButton = true;
             RemoveTestButton = new RelayCommand(RemoveTestButtonPressed, param => CanRemoveTestButton);
-            awaitingPing = false;
             _fragmentPackets = true;
             _pingQuantity = 64;
         }
@@ -445,11 +443,6 @@ namespace HealthMonitor
                 // The payload is all zero bytes, sized by PingQuantity.
                 byte[] packet = new byte[this.PingQuantity.Value];
                 PingResult += "\r\n\nPinging " + dest.ToString() + " with " + PingQuantity.Value + " bytes of data:";
-                int timeout=5;
-
-                List<IPAddress> listOfPings = new List<IPAddress>();
-                if (pingCnt < 5)
-                    timeout = pingCnt;
 
                 // DontFragment is the inverse of FragmentPackets. With it set, an oversized packet
                 // comes back as PacketTooBig.
