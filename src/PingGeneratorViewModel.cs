@@ -230,7 +230,7 @@ namespace HealthMonitor
                 return;
             }
 
-            int tmp,tmp2,tmp3;
+            int intervalSeconds, pingCnt, deviceTimeout;
             PingTest pTest = new PingTest(manageAlertReference, FreeRunRespondReference);
             pTest.TestName = SelectedDevice + " Test";
             pTest.Device = SelectedDevice;
@@ -280,17 +280,17 @@ namespace HealthMonitor
             pTest.ErrorCount = 0;
             // Timeout is parsed first, but its 1 to 4000 ms range is checked only after the
             // interval is parsed and found within 15 to 1800 seconds.
-            if (!int.TryParse(Timeout, out tmp3))
+            if (!int.TryParse(Timeout, out deviceTimeout))
             {
                 MessageBox.Show("Please enter a valid timeout between 1 and 4000ms.", "Ping Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                 pTest.Dispose();
             }
-            else if (!int.TryParse(Interval, out tmp))
+            else if (!int.TryParse(Interval, out intervalSeconds))
             {
                 MessageBox.Show("The interval entered is not valid. Please reenter a valid interval.",  "Ping Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                 pTest.Dispose();
             }
-            else if (tmp < 15 || tmp > 1800)
+            else if (intervalSeconds < 15 || intervalSeconds > 1800)
             {
                 MessageBox.Show("Please enter an interval between 15 and 1800.", "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                 pTest.Dispose();
@@ -298,28 +298,28 @@ namespace HealthMonitor
             else
             {
                 // Interval is in seconds; ActivateTimer converts it to milliseconds.
-                pTest.Interval = tmp;
-                if (tmp3 < 1 || tmp3 > 4000)
+                pTest.Interval = intervalSeconds;
+                if (deviceTimeout < 1 || deviceTimeout > 4000)
                 {
                     MessageBox.Show("Please enter a timeout between 1 and 4000.", "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                     pTest.Dispose();
                 }
                 else
                 {
-                    pTest.DeviceTimeout = tmp3;
-                    if (!int.TryParse(PingCount, out tmp2))
+                    pTest.DeviceTimeout = deviceTimeout;
+                    if (!int.TryParse(PingCount, out pingCnt))
                     {
                         MessageBox.Show("The Ping Count entered is not valid. Please reenter a valid count.",  "Ping Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                         pTest.Dispose();
                     }
-                    else if (tmp2 > 20)
+                    else if (pingCnt > 20)
                     {
                         MessageBox.Show("Ping Count cannot be greater than 20.", "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
                         pTest.Dispose();
                     }
                     else
                     {
-                        pTest.PingCount = tmp2;
+                        pTest.PingCount = pingCnt;
                         // Translates the selected index into a byte count, for example index 0
                         // gives 64 bytes.
                         pTest.PingLength = this.Lengths[PingLength];
