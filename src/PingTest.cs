@@ -84,8 +84,6 @@ namespace HealthMonitor
             byte[] packet = new byte[PingLength];
             PingReply reply;
             int cntFail=0, cntSucc= 0;
-            CancellationTokenSource taskController = new CancellationTokenSource();
-            CancellationToken token = taskController.Token;
 
             using (Ping ping = new Ping())
             {
