@@ -104,14 +104,14 @@ namespace HealthMonitor
 
                 commandString = "INSERT INTO NetStatConfiguration(SortActive, OrderBy, StartDate, EndDate, Device, StartTime, EndTime) VALUES (@sortactive, @orderby, @startdate, @enddate, @device, @start, @end)";
                 dbUtil.Establish_DB_Command(commandString);
-                dbUtil.CmdToExecute.Parameters.AddWithValue("@sortactive", (object)this.SortConfig.IsSortTimeDate);
-                dbUtil.CmdToExecute.Parameters.AddWithValue("@orderby", (object)this.SortConfig.SelectedOrder);
-                dbUtil.CmdToExecute.Parameters.AddWithValue("@startdate", (object)this.SortConfig.StartDate.Date.ToShortDateString());
-                dbUtil.CmdToExecute.Parameters.AddWithValue("@enddate", (object)this.SortConfig.EndDate.Date.ToShortDateString());
-                dbUtil.CmdToExecute.Parameters.AddWithValue("@device", (object)this.SelectedDevice);
+                dbUtil.CmdToExecute.Parameters.AddWithValue("@sortactive", this.SortConfig.IsSortTimeDate);
+                dbUtil.CmdToExecute.Parameters.AddWithValue("@orderby", this.SortConfig.SelectedOrder);
+                dbUtil.CmdToExecute.Parameters.AddWithValue("@startdate", this.SortConfig.StartDate.Date.ToShortDateString());
+                dbUtil.CmdToExecute.Parameters.AddWithValue("@enddate", this.SortConfig.EndDate.Date.ToShortDateString());
+                dbUtil.CmdToExecute.Parameters.AddWithValue("@device", this.SelectedDevice);
                 // Times are not zero-padded: hour 9 and minute 5 are stored as "9:5".
-                dbUtil.CmdToExecute.Parameters.AddWithValue("@start", (object)(this.SortConfig.StartHour.ToString() + ":" + this.SortConfig.StartMinute.ToString()));
-                dbUtil.CmdToExecute.Parameters.AddWithValue("@end", (object)(this.SortConfig.EndHour.ToString() + ":" + this.SortConfig.EndMinute.ToString()));
+                dbUtil.CmdToExecute.Parameters.AddWithValue("@start", this.SortConfig.StartHour.ToString() + ":" + this.SortConfig.StartMinute.ToString());
+                dbUtil.CmdToExecute.Parameters.AddWithValue("@end", this.SortConfig.EndHour.ToString() + ":" + this.SortConfig.EndMinute.ToString());
                 dbUtil.Execute_SQL();
 
                 // The page's filters replace the stored ones.
@@ -123,9 +123,9 @@ namespace HealthMonitor
                 {
                     commandString = "INSERT INTO NetStatFilters(FilterMethod, FilterBy, Argument) VALUES (@method, @filterby, @argument)";
                     dbUtil.Establish_DB_Command(commandString);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@method", (object)filter.Method);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@filterby", (object)filter.FilterBy);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@argument", (object)filter.Argument);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@method", filter.Method);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@filterby", filter.FilterBy);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@argument", filter.Argument);
                     dbUtil.Execute_SQL();
                 }
 
@@ -393,7 +393,7 @@ namespace HealthMonitor
                 if (value == null || value.OrderList == null)
                     return;
                 this.OnPropertyChanged("OrderList");
-                this.SortConfig.OrderList.CollectionChanged += (NotifyCollectionChangedEventHandler)((sender, args) => this.OnPropertyChanged("OrderList"));
+                this.SortConfig.OrderList.CollectionChanged += (sender, args) => this.OnPropertyChanged("OrderList");
                 this.OnPropertyChanged("StartDate");
                 this.OnPropertyChanged("EndDate");
                 this.OnPropertyChanged("SelectedOrder");
