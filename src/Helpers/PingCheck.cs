@@ -24,7 +24,7 @@ namespace HealthMonitor.Helpers
         public static bool IsOnline(string deviceName)
         {
             // Holds the parsed address so the ping uses the same value that passed validation.
-            IPAddress fakeIp;
+            IPAddress address;
             byte[] buffer = new byte[64];
             PingReply reply;
             string devIp = "";
@@ -55,7 +55,7 @@ namespace HealthMonitor.Helpers
             }
 
 
-            if (IPAddress.TryParse(devIp, out fakeIp))
+            if (IPAddress.TryParse(devIp, out address))
             {
                 // Addresses starting with zero are reported online without sending a ping.
                 if (devIp.StartsWith("0"))
@@ -67,7 +67,7 @@ namespace HealthMonitor.Helpers
                     {
                         // Waits at most 500 ms; a timeout or any non-success status falls through
                         // to false.
-                        reply = p.Send(fakeIp, 500, buffer);
+                        reply = p.Send(address, 500, buffer);
                         if (reply.Status == IPStatus.Success)
                             return true;
                     }
@@ -103,10 +103,10 @@ namespace HealthMonitor.Helpers
             else
             {
 
-                List<FreeRunPingObject> theThings = _fakePingList.Where(fp => fp.DeviceName == device).ToList();
+                List<FreeRunPingObject> matches = _fakePingList.Where(fp => fp.DeviceName == device).ToList();
 
                 // Later duplicates of the same name are ignored.
-                if (theThings.Count > 0 && theThings[0].Respond == true)
+                if (matches.Count > 0 && matches[0].Respond == true)
                 {
                     return true;
                     
