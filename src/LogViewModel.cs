@@ -129,8 +129,6 @@ namespace HealthMonitor
             }
         }
 
-        private Func<List<LogObject>> sortedLogList;
-
         private string rawEntry;
         public string RawEntry
         {
@@ -207,8 +205,8 @@ namespace HealthMonitor
 
         public void SelectedItemChanged(object param)
         {
-            LogObject self = (SelectedItem as LogObject);
-            if (self == null)
+            LogObject entry = (SelectedItem as LogObject);
+            if (entry == null)
             {
                 this.RawEntry = "";
                 return;
@@ -217,7 +215,7 @@ namespace HealthMonitor
 
             // A selection that is not a LogObject, including null, clears the raw text instead of
             // showing stale content.
-            RawEntry = self.ToString();
+            RawEntry = entry.ToString();
         }
 
         public void ChangePageBack(Object parameter)
@@ -240,9 +238,6 @@ namespace HealthMonitor
 
         public void ExportLogButtonPressed(object param)
         {
-            string myStream = string.Empty;
-            string filename = string.Empty;
-
             using (SaveFileDialog saveFileDialog1 = new SaveFileDialog())
             {
                 saveFileDialog1.InitialDirectory = @"c:\";
