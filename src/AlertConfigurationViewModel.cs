@@ -680,28 +680,28 @@ namespace HealthMonitor
                 dbUtil.Begin_Transaction();
                 
                 //Clean up all the tables that will be changed.
-                string query2 = "DELETE FROM TriggerSources";
+                string query = "DELETE FROM TriggerSources";
                 // TriggerSources rows carry an AlertName, so they are cleared before the
                 // AlertTriggers rows they refer to.
-                dbUtil.Establish_DB_Command(query2);
+                dbUtil.Establish_DB_Command(query);
                 dbUtil.Execute_SQL();
 
-                query2 = "DELETE FROM TextTriggers";
-                dbUtil.Establish_DB_Command(query2);
+                query = "DELETE FROM TextTriggers";
+                dbUtil.Establish_DB_Command(query);
                 dbUtil.Execute_SQL();
 
-                query2 = "DELETE FROM AlertTriggers";
-                dbUtil.Establish_DB_Command(query2);
+                query = "DELETE FROM AlertTriggers";
+                dbUtil.Establish_DB_Command(query);
                 dbUtil.Execute_SQL();
 
                 // An empty TriggerList leaves all three tables empty after the save.
                 foreach(var trigger in TriggerList)
                 {
-                    query2 = "INSERT INTO AlertTriggers (AlertName, IsSNMP, IsUDP, IsTCP, IsSYSLOG, SendEmailWithAlert, IsActive)" +
+                    query = "INSERT INTO AlertTriggers (AlertName, IsSNMP, IsUDP, IsTCP, IsSYSLOG, SendEmailWithAlert, IsActive)" +
                             "VALUES (@AlertName, @IsSNMP, @IsUDP, @IsTCP, @IsSYSLOG, @SendEmailWithAlert, @IsActive)";
                     // Each insert re-establishes the command before binding, so its parameters
                     // belong to this statement only.
-                    dbUtil.Establish_DB_Command(query2);
+                    dbUtil.Establish_DB_Command(query);
 
                     dbUtil.CmdToExecute.Parameters.AddWithValue("@AlertName", trigger.AlertName);
 
@@ -716,7 +716,7 @@ namespace HealthMonitor
                     dbUtil.Execute_SQL();
 
                     // The event flags go into the row just inserted.
-                    query2 = "UPDATE AlertTriggers SET " +
+                    query = "UPDATE AlertTriggers SET " +
                         "ColdStartEvent = @ColdStartEvent, WarmStartEvent = @WarmStartEvent, " +
                         "LinkUpEvent = @LinkUpEvent, LinkDownEvent = @LinkDownEvent, " +
                         "AuthenticationFailureEvent = @AuthenticationFailureEvent, PoeOnEvent = @PoeOnEvent, " +
@@ -734,7 +734,7 @@ namespace HealthMonitor
                         "PowerBudgetUnderSafeLevelsEvent = @PowerBudgetUnderSafeLevelsEvent, " +
                         "PseOverloadEvent = @PseOverloadEvent, TrafficDetectedEvent = @TrafficDetectedEvent, " +
                         "LossOfTrafficDetectedEvent = @LossOfTrafficDetectedEvent WHERE AlertName = @AlertName";
-                    dbUtil.Establish_DB_Command(query2);
+                    dbUtil.Establish_DB_Command(query);
 
                     dbUtil.CmdToExecute.Parameters.AddWithValue("@ColdStartEvent", trigger.ColdStartEvent);
                     dbUtil.CmdToExecute.Parameters.AddWithValue("@WarmStartEvent", trigger.WarmStartEvent);
@@ -768,8 +768,8 @@ namespace HealthMonitor
                     {
                         // One row per source, keyed by the trigger's AlertName. Duplicate sources
                         // in a trigger produce duplicate rows.
-                        query2 = "INSERT INTO TriggerSources (AlertName, Source) VALUES (@alert, @source)";
-                        dbUtil.Establish_DB_Command(query2);
+                        query = "INSERT INTO TriggerSources (AlertName, Source) VALUES (@alert, @source)";
+                        dbUtil.Establish_DB_Command(query);
 
                         dbUtil.CmdToExecute.Parameters.AddWithValue("@alert", trigger.AlertName);
                         dbUtil.CmdToExecute.Parameters.AddWithValue("@source", source);
@@ -778,8 +778,8 @@ namespace HealthMonitor
 
                     foreach (var text in trigger.TextTriggersList)
                     {
-                        query2 = "INSERT INTO TextTriggers (AlertName, TextTrigger) VALUES (@alert, @text)";
-                        dbUtil.Establish_DB_Command(query2);
+                        query = "INSERT INTO TextTriggers (AlertName, TextTrigger) VALUES (@alert, @text)";
+                        dbUtil.Establish_DB_Command(query);
 
                         dbUtil.CmdToExecute.Parameters.AddWithValue("@alert", trigger.AlertName);
                         dbUtil.CmdToExecute.Parameters.AddWithValue("@text", text);
