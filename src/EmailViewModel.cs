@@ -96,10 +96,10 @@ namespace HealthMonitor
         {
             // A selection that is not a string, or is empty, is ignored. With duplicates, Remove
             // deletes only the first match.
-            string temp = SelectedRecipient as string;
-            if (!string.IsNullOrEmpty(temp))
+            string recipient = SelectedRecipient as string;
+            if (!string.IsNullOrEmpty(recipient))
             {
-                Recipients.Remove(temp);
+                Recipients.Remove(recipient);
 
             }
         }
@@ -226,10 +226,10 @@ namespace HealthMonitor
 
             EmailConfig emailConfig = new EmailConfig();
             emailConfig.SmtpServer = this.SMTPServer;
-            int size;
+            int portNumber;
             // A port that is not a number becomes 0 here, while the test send would reject it.
-            Int32.TryParse(this.Port, out size);
-            emailConfig.Port = size;
+            Int32.TryParse(this.Port, out portNumber);
+            emailConfig.Port = portNumber;
             emailConfig.IsSSL = this.EnableSSL;
             emailConfig.Address = this.EmailAddress;
             emailConfig.Password = this.EmailPassword;
