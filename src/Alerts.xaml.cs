@@ -178,16 +178,16 @@ namespace HealthMonitor
         /// </summary>
         public void ClearAlertButtonPressed(Object parameter)
         {
-            Alert temp = (this.SelectedPending as Alert);
-            if (temp != null)
+            Alert alert = (this.SelectedPending as Alert);
+            if (alert != null)
             {
-                this.PendingAlerts.Remove(temp);
-                temp.IsPending = false;
-                this.ClearedAlerts.Add(temp);
+                this.PendingAlerts.Remove(alert);
+                alert.IsPending = false;
+                this.ClearedAlerts.Add(alert);
                 // The icon for the cleared alert's device is set back to normal once no other
                 // pending alert exists for the same device.
-                if (!this.PendingAlerts.Any(a => a.Device == temp.Device))
-                    this.UpdateIconStatus(IconStatus.Normal, temp.Device);
+                if (!this.PendingAlerts.Any(a => a.Device == alert.Device))
+                    this.UpdateIconStatus(IconStatus.Normal, alert.Device);
                 this.RefreshLists(this.PendingAlerts.ToList<Alert>(), this.ClearedAlerts.ToList<Alert>());
                 // RefreshDB rewrites the whole table from both in-memory lists, so the database
                 // only matches what this page holds.
@@ -218,10 +218,10 @@ namespace HealthMonitor
         /// </summary>
         public void DeleteAlertButtonPressed(Object parameter)
         {
-            Alert temp = (this.SelectedCleared as Alert);
-            if (temp != null)
+            Alert alert = (this.SelectedCleared as Alert);
+            if (alert != null)
             {
-                this.ClearedAlerts.Remove(temp);
+                this.ClearedAlerts.Remove(alert);
                 this.RefreshDB();
                 this.RefreshLists(this.PendingAlerts.ToList<Alert>(), this.ClearedAlerts.ToList<Alert>());
             }
