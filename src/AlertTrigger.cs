@@ -187,8 +187,7 @@ namespace HealthMonitor
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
             {
-                var e = new PropertyChangedEventArgs(propertyName);
-                handler(this, e);
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

@@ -574,12 +574,10 @@ namespace HealthMonitor
 
         public String GetRawMessage()
         {
-            string s;
             // CRLF line breaks are used so the text shows on separate lines. For example, a
             // trigger "CPU" at 14:05 produces "TriggerName: CPU", "Date: ...", "Time: 2:05 PM" in
             // the en-US culture, then "Description:" and the description on the following line.
-            s = "TriggerName: " + this.triggerName + "\r\nDate: " + this.date.ToShortDateString() + "\r\nTime: " + this.date.ToShortTimeString() + "\r\nDescription:\r\n" + this.description;
-            return s;
+            return "TriggerName: " + this.triggerName + "\r\nDate: " + this.date.ToShortDateString() + "\r\nTime: " + this.date.ToShortTimeString() + "\r\nDescription:\r\n" + this.description;
         }
 
         public string TriggerName
