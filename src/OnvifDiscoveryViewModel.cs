@@ -47,7 +47,6 @@ namespace HealthMonitor
         readonly object discoveredLock = new object();
 
         private ObservableCollection<DiscoveredDevice> deviceTable;
-        private ObservableCollection<DiscoveredDevice> tmp;
 
         private string currentOption;
         private ICommand selectedDeviceChanged;
