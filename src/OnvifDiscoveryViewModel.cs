@@ -225,10 +225,10 @@ namespace HealthMonitor
                                 DiscoveredDevice dev = new DiscoveredDevice("", "", false, "");
                                 try
                                 {
-                                    XmlDocument xXD = new XmlDocument();
+                                    XmlDocument description = new XmlDocument();
                                     // External entities and the DTD are not processed, and only http
                                     // or https locations are fetched.
-                                    xXD.XmlResolver = null;
+                                    description.XmlResolver = null;
                                     XmlReaderSettings readerSettings = new XmlReaderSettings();
                                     readerSettings.DtdProcessing = DtdProcessing.Ignore;
                                     Uri location;
@@ -239,11 +239,11 @@ namespace HealthMonitor
                                     }
                                     using (XmlReader reader = XmlReader.Create(location.AbsoluteUri, readerSettings))
                                     {
-                                        xXD.Load(reader);
+                                        description.Load(reader);
                                     }
                                     // Any failure to fetch or find root/device/modelDescription leaves
                                     // the device listed as Unknown.
-                                    dev.Device = xXD["root"]["device"]["modelDescription"].InnerText;
+                                    dev.Device = description["root"]["device"]["modelDescription"].InnerText;
                                     dev.IPAddress = RemoteIpEndPoint.Address.ToString();
                                 }
                                 catch
