@@ -899,16 +899,16 @@ namespace HealthMonitor
                                         {
                                             throw new InvalidOperationException("Device description location is not an HTTP address on the responding device: " + headers["LOCATION"]);
                                         }
-                                        XmlDocument dataj = new XmlDocument();
+                                        XmlDocument description = new XmlDocument();
                                         // With a null resolver, any DTD or external entities named by
                                         // the device's description document are not fetched.
-                                        dataj.XmlResolver = null;
-                                        dataj.Load(location.AbsoluteUri);
+                                        description.XmlResolver = null;
+                                        description.Load(location.AbsoluteUri);
                                         List<string> deviceNames = new List<string>();
                                         // A missing root/device/modelName element throws a
                                         // NullReferenceException here, which the catch turns into an
                                         // "Unknown" row.
-                                        string name = dataj["root"]["device"]["modelName"].InnerText;
+                                        string name = description["root"]["device"]["modelName"].InnerText;
                                         // Worked example: for modelName "Cam" with "Cam" and "Cam1"
                                         // already in the table, the prefix matches are [Cam, Cam1],
                                         // suffix 1 is taken and the new row becomes "Cam2". Any
@@ -933,9 +933,9 @@ namespace HealthMonitor
                                         newRow["Username"] = "";
                                         newRow["Password"] = "";
                                         newRow["DeviceType"] = "";
-                                        newRow["Manufacturer"] = dataj["root"]["device"]["manufacturer"].InnerText;
-                                        newRow["ModelName"] = dataj["root"]["device"]["modelName"].InnerText;
-                                        newRow["SerialNumber"] = dataj["root"]["device"]["serialNumber"].InnerText;
+                                        newRow["Manufacturer"] = description["root"]["device"]["manufacturer"].InnerText;
+                                        newRow["ModelName"] = description["root"]["device"]["modelName"].InnerText;
+                                        newRow["SerialNumber"] = description["root"]["device"]["serialNumber"].InnerText;
                                     }
                                     catch (Exception e)
                                     {
