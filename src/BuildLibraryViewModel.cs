@@ -336,26 +336,26 @@ namespace HealthMonitor
                     using (DataTable dt = DBU.Get_DataTable())
                     {
                         // check if user has changed the devicename or ip address
-                        foreach (DataRow r_new in dt.AsEnumerable())
+                        foreach (DataRow storedRow in dt.AsEnumerable())
                         {
-                            foreach (DataRow r_cur in StaticRows)
+                            foreach (DataRow tableRow in StaticRows)
                             {
-                                if (r_cur.Field<string>("IPAddress").Equals(r_new.Field<string>("IPAddress")) &&
-                                    !r_cur.Field<string>("DeviceName").Equals(r_new.Field<string>("DeviceName")))
+                                if (tableRow.Field<string>("IPAddress").Equals(storedRow.Field<string>("IPAddress")) &&
+                                    !tableRow.Field<string>("DeviceName").Equals(storedRow.Field<string>("DeviceName")))
                                 {
                                     sqlquery = "UPDATE Devices SET DeviceName = @name WHERE DeviceName = @devname";
                                     DBU.Establish_DB_Command(sqlquery);
-                                    DBU.CmdToExecute.Parameters.AddWithValue("@devname", r_new.Field<string>("DeviceName"));
-                                    DBU.CmdToExecute.Parameters.AddWithValue("@name", r_cur.Field<string>("DeviceName"));
+                                    DBU.CmdToExecute.Parameters.AddWithValue("@devname", storedRow.Field<string>("DeviceName"));
+                                    DBU.CmdToExecute.Parameters.AddWithValue("@name", tableRow.Field<string>("DeviceName"));
                                     DBU.Execute_SQL();
                                 }
-                                if (r_cur.Field<string>("DeviceName").Equals(r_new.Field<string>("DeviceName")) &&
-                                    !r_cur.Field<string>("IPAddress").Equals(r_new.Field<string>("IPAddress")))
+                                if (tableRow.Field<string>("DeviceName").Equals(storedRow.Field<string>("DeviceName")) &&
+                                    !tableRow.Field<string>("IPAddress").Equals(storedRow.Field<string>("IPAddress")))
                                 {
                                     sqlquery = "UPDATE Devices SET IPAddress = @ip WHERE IPAddress = @oldip";
                                     DBU.Establish_DB_Command(sqlquery);
-                                    DBU.CmdToExecute.Parameters.AddWithValue("@oldip", r_new.Field<string>("IPAddress"));
-                                    DBU.CmdToExecute.Parameters.AddWithValue("@ip", r_cur.Field<string>("IPAddress"));
+                                    DBU.CmdToExecute.Parameters.AddWithValue("@oldip", storedRow.Field<string>("IPAddress"));
+                                    DBU.CmdToExecute.Parameters.AddWithValue("@ip", tableRow.Field<string>("IPAddress"));
                                     DBU.Execute_SQL();
                                 }
                             }
