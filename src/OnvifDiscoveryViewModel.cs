@@ -179,7 +179,7 @@ namespace HealthMonitor
                     {
                         db.Establish_DB_Connection();
                         String cmdString = "SELECT Name FROM (SELECT Name, IPAddress FROM MainDevices UNION ALL SELECT Name, IPAddress FROM ConnectedDevices) a WHERE IPAddress = @ipadd";
-                        db.Establish_DB_Command(@cmdString);
+                        db.Establish_DB_Command(cmdString);
                         db.CmdToExecute.Parameters.AddWithValue("@ipadd", res.AsyncState.ToString());
                         using (DataTable dtip = db.Get_DataTable())
                         {
@@ -255,7 +255,7 @@ namespace HealthMonitor
                                 {
                                     db.Establish_DB_Connection();
                                     String cmdString = "SELECT Name FROM (SELECT Name, IPAddress FROM MainDevices UNION ALL SELECT Name, IPAddress FROM ConnectedDevices) a WHERE IPAddress = @ipadd";
-                                    db.Establish_DB_Command(@cmdString);
+                                    db.Establish_DB_Command(cmdString);
                                     db.CmdToExecute.Parameters.AddWithValue("@ipadd", RemoteIpEndPoint.Address.ToString());
                                     using (DataTable dtip = db.Get_DataTable())
                                     {
