@@ -34,7 +34,7 @@ namespace HealthMonitor
         /// Filled during ONVIF discovery and never cleared, so addresses from earlier searches are
         /// queried again.
         /// </summary>
-        List<Uri> DevicesIP;
+        List<Uri> deviceURIs;
         /// <summary>
         /// Shared by the UPnP search and the per-device queries; each new UPnP search replaces it.
         /// </summary>
@@ -63,7 +63,7 @@ namespace HealthMonitor
             this.CanAddDevice = false;
             this.AddDevice = new RelayCommand(AddDevicesButtonPress, param => CanAddDevice);
             this.SelectedDeviceChanged = new RelayCommand(SelectedChanged, param => true);
-            DevicesIP = new List<Uri>();
+            deviceURIs = new List<Uri>();
         }
         #endregion
 
@@ -288,7 +288,7 @@ namespace HealthMonitor
         /// </summary>
         private void FindCompleted(object sender, FindCompletedEventArgs e)
         {
-            foreach (Uri URI in DevicesIP)
+            foreach (Uri URI in deviceURIs)
             {
                 GetDeviceInfo(URI);
             }
@@ -402,9 +402,9 @@ namespace HealthMonitor
         {
             foreach (Uri uri in e.EndpointDiscoveryMetadata.ListenUris)
             {
-                if (!DevicesIP.Contains(uri))
+                if (!deviceURIs.Contains(uri))
                 {
-                    DevicesIP.Add(uri);
+                    deviceURIs.Add(uri);
                 }
             }
         }
