@@ -387,7 +387,7 @@ namespace HealthMonitor
 
         public void AddIcon(object param)
         {
-            string directory = string.Empty;
+            string originalPath = string.Empty;
             using (System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog())
             {
                 openFileDialog.InitialDirectory = "c:\\";
@@ -414,14 +414,14 @@ namespace HealthMonitor
 
                 if(openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    directory = openFileDialog.FileName;
+                    originalPath = openFileDialog.FileName;
                     // The duplicate check compares file names only, since every import is copied
                     // into Images/NetObserverIcons under its own name.
                     if (!DeviceIcons.Any(iconPath => iconPath == "Images/NetObserverIcons/" + openFileDialog.SafeFileName))
                     {
                         // The file is copied before its record is inserted. OriginalPath is kept
                         // so LoadViewModel can restore a missing copy.
-                        File.Copy(directory, "Images/NetObserverIcons/" + openFileDialog.SafeFileName);
+                        File.Copy(originalPath, "Images/NetObserverIcons/" + openFileDialog.SafeFileName);
                         DeviceIcons.Add("Images/NetObserverIcons/" + openFileDialog.SafeFileName);
                         using (DBUtil db = new DBUtil())
                         {
@@ -429,7 +429,7 @@ namespace HealthMonitor
                             string cmd_str = "INSERT INTO DeviceIcons (IconPath, OriginalPath) VALUES (@newPath, @origPath)";
                             db.Establish_DB_Command(cmd_str);
                             db.CmdToExecute.Parameters.AddWithValue("@newPath", "Images/NetObserverIcons/" + openFileDialog.SafeFileName);
-                            db.CmdToExecute.Parameters.AddWithValue("@origPath", directory);
+                            db.CmdToExecute.Parameters.AddWithValue("@origPath", originalPath);
                             db.Execute_SQL();
                             db.Close_DB_Connection();
                         }
