@@ -437,9 +437,8 @@ namespace HealthMonitor
                                     if (innerDt.Rows.Count > 0)
                                     {
                                         dr = ConfigurationTable.NewRow();
-                                        // The existing comment's reasoning: a device with at most
-                                        // one port gets only one row, so 1 is the only port number
-                                        // it can have.
+                                        // A device with at most one port gets only one row, so 1
+                                        // is the only port number it can have.
                                         dr["PortNumber"] = 1;    //Always going to be 1, since the rest will not be available
                                         dr["OtherDevice"] = innerDt.Rows[0].Field<string>("DeviceName");
                                         dr["OtherIP"] = innerDt.Rows[0].Field<string>("IPAddress");
