@@ -700,7 +700,7 @@ namespace HealthMonitor
                             string ip = "";
                             string otherIP = row.Field<string>("OtherIP");
                             string deviceName = row.Field<string>("OtherDevice");
-                            bool original = false;
+                            bool unhooked = false;
                             bool child = false;
                             //Setting up parent
                             if (this.SelectedRow != null)
@@ -724,7 +724,7 @@ namespace HealthMonitor
                                     else
                                     {
                                         db.CmdToExecute.Parameters.AddWithValue("@ip", "");
-                                        original = true;
+                                        unhooked = true;
                                         currentValues.Remove(otherIP);
                                     }
                                 }
@@ -766,7 +766,7 @@ namespace HealthMonitor
                             {
                                 // A cleared port's former device is written with the out-of-range
                                 // port and an empty parent, unhooking it.
-                                if (!original)
+                                if (!unhooked)
                                 {
                                     db.CmdToExecute.Parameters.AddWithValue("@port", portNum);
                                     if (currentValues.ContainsKey(otherIP))
