@@ -261,12 +261,12 @@ namespace HealthMonitor
                         db.Establish_DB_Command(query);
                         db.CmdToExecute.Parameters.AddWithValue("@ip", ip);
 
-                        using (DataTable dtSelected = db.Get_DataTable())
+                        using (DataTable dtChildren = db.Get_DataTable())
                         {
-                            foreach (DataRow selectedRow in dtSelected.Rows)
+                            foreach (DataRow childRow in dtChildren.Rows)
                             {
-                                if (!currentValues.ContainsKey(selectedRow["IPAddress"].ToString()))
-                                    currentValues.Add(selectedRow["IPAddress"].ToString(), new Models.DeviceData() { ParentIp = selectedRow.Field<string>("ParentIP"), PortNumber = selectedRow.Field<int>("ParentPort"), DeviceName = selectedRow.Field<string>("DeviceName") });
+                                if (!currentValues.ContainsKey(childRow["IPAddress"].ToString()))
+                                    currentValues.Add(childRow["IPAddress"].ToString(), new Models.DeviceData() { ParentIp = childRow.Field<string>("ParentIP"), PortNumber = childRow.Field<int>("ParentPort"), DeviceName = childRow.Field<string>("DeviceName") });
                             }
                         }
 
