@@ -166,7 +166,7 @@ namespace HealthMonitor
                                     NewDeviceType = (int)AddEditDeviceType.CameraFixed;
                                     break;
                                 case "Camera PTZ":
-                                    NewDeviceType = (int)AddEditDeviceType.CameraPTZ; ;
+                                    NewDeviceType = (int)AddEditDeviceType.CameraPTZ;
                                     break;
                                 case "VMS Server":
                                     NewDeviceType = (int)AddEditDeviceType.ServerRunningVMS;
