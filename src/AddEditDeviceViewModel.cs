@@ -393,7 +393,7 @@ namespace HealthMonitor
                         }
                         else
                         {
-                            String deviceIP = NewDeviceIP0.ToString() + "." + NewDeviceIP1.ToString() + "." + NewDeviceIP2.ToString() + "." + NewDeviceIP3.ToString();
+                            String deviceIP = NewDeviceIP0 + "." + NewDeviceIP1 + "." + NewDeviceIP2 + "." + NewDeviceIP3;
                             
 
 
