@@ -306,8 +306,7 @@ namespace HealthMonitor
             {
                 CanAddDevice = true;
                 DiscoveredDevice selected = items[0] as DiscoveredDevice;
-                DiscoveredDevice device = new DiscoveredDevice(selected.Device, selected.IPAddress, selected.InLibrary, selected.Name);
-                this.SelectedDevice = device;
+                this.SelectedDevice = new DiscoveredDevice(selected.Device, selected.IPAddress, selected.InLibrary, selected.Name);
             }
         }
 
