@@ -535,7 +535,7 @@ namespace HealthMonitor
         public void ChangePageBack(object param)
         {
             ChangePageEventArgs e = new ChangePageEventArgs();
-            e.NextPage = (typeof(DeviceLibraryView));
+            e.NextPage = typeof(DeviceLibraryView);
             // Passes the user and privilege on so the next page keeps the same rights.
             e.StringProperties = new string[] { Username, Privilege };
             this.OnChangePage(e);
