@@ -336,26 +336,26 @@ namespace HealthMonitor
                     using (DataTable dt = DBU.Get_DataTable())
                     {
                         // check if user has changed the devicename or ip address
-                        foreach (DataRow r_new in dt.AsEnumerable())
+                        foreach (DataRow storedRow in dt.AsEnumerable())
                         {
-                            foreach (DataRow r_cur in StaticRows)
+                            foreach (DataRow tableRow in StaticRows)
                             {
-                                if (r_cur.Field<string>("IPAddress").Equals(r_new.Field<string>("IPAddress")) &&
-                                    !r_cur.Field<string>("DeviceName").Equals(r_new.Field<string>("DeviceName")))
+                                if (tableRow.Field<string>("IPAddress").Equals(storedRow.Field<string>("IPAddress")) &&
+                                    !tableRow.Field<string>("DeviceName").Equals(storedRow.Field<string>("DeviceName")))
                                 {
                                     sqlquery = "UPDATE Devices SET DeviceName = @name WHERE DeviceName = @devname";
                                     DBU.Establish_DB_Command(sqlquery);
-                                    DBU.CmdToExecute.Parameters.AddWithValue("@devname", r_new.Field<string>("DeviceName"));
-                                    DBU.CmdToExecute.Parameters.AddWithValue("@name", r_cur.Field<string>("DeviceName"));
+                                    DBU.CmdToExecute.Parameters.AddWithValue("@devname", storedRow.Field<string>("DeviceName"));
+                                    DBU.CmdToExecute.Parameters.AddWithValue("@name", tableRow.Field<string>("DeviceName"));
                                     DBU.Execute_SQL();
                                 }
-                                if (r_cur.Field<string>("DeviceName").Equals(r_new.Field<string>("DeviceName")) &&
-                                    !r_cur.Field<string>("IPAddress").Equals(r_new.Field<string>("IPAddress")))
+                                if (tableRow.Field<string>("DeviceName").Equals(storedRow.Field<string>("DeviceName")) &&
+                                    !tableRow.Field<string>("IPAddress").Equals(storedRow.Field<string>("IPAddress")))
                                 {
                                     sqlquery = "UPDATE Devices SET IPAddress = @ip WHERE IPAddress = @oldip";
                                     DBU.Establish_DB_Command(sqlquery);
-                                    DBU.CmdToExecute.Parameters.AddWithValue("@oldip", r_new.Field<string>("IPAddress"));
-                                    DBU.CmdToExecute.Parameters.AddWithValue("@ip", r_cur.Field<string>("IPAddress"));
+                                    DBU.CmdToExecute.Parameters.AddWithValue("@oldip", storedRow.Field<string>("IPAddress"));
+                                    DBU.CmdToExecute.Parameters.AddWithValue("@ip", tableRow.Field<string>("IPAddress"));
                                     DBU.Execute_SQL();
                                 }
                             }
@@ -899,16 +899,16 @@ namespace HealthMonitor
                                         {
                                             throw new InvalidOperationException("Device description location is not an HTTP address on the responding device: " + headers["LOCATION"]);
                                         }
-                                        XmlDocument dataj = new XmlDocument();
+                                        XmlDocument description = new XmlDocument();
                                         // With a null resolver, any DTD or external entities named by
                                         // the device's description document are not fetched.
-                                        dataj.XmlResolver = null;
-                                        dataj.Load(location.AbsoluteUri);
+                                        description.XmlResolver = null;
+                                        description.Load(location.AbsoluteUri);
                                         List<string> deviceNames = new List<string>();
                                         // A missing root/device/modelName element throws a
                                         // NullReferenceException here, which the catch turns into an
                                         // "Unknown" row.
-                                        string name = dataj["root"]["device"]["modelName"].InnerText;
+                                        string name = description["root"]["device"]["modelName"].InnerText;
                                         // Worked example: for modelName "Cam" with "Cam" and "Cam1"
                                         // already in the table, the prefix matches are [Cam, Cam1],
                                         // suffix 1 is taken and the new row becomes "Cam2". Any
@@ -933,9 +933,9 @@ namespace HealthMonitor
                                         newRow["Username"] = "";
                                         newRow["Password"] = "";
                                         newRow["DeviceType"] = "";
-                                        newRow["Manufacturer"] = dataj["root"]["device"]["manufacturer"].InnerText;
-                                        newRow["ModelName"] = dataj["root"]["device"]["modelName"].InnerText;
-                                        newRow["SerialNumber"] = dataj["root"]["device"]["serialNumber"].InnerText;
+                                        newRow["Manufacturer"] = description["root"]["device"]["manufacturer"].InnerText;
+                                        newRow["ModelName"] = description["root"]["device"]["modelName"].InnerText;
+                                        newRow["SerialNumber"] = description["root"]["device"]["serialNumber"].InnerText;
                                     }
                                     catch (Exception e)
                                     {

@@ -261,12 +261,12 @@ namespace HealthMonitor
                         db.Establish_DB_Command(query);
                         db.CmdToExecute.Parameters.AddWithValue("@ip", ip);
 
-                        using (DataTable dtSelected = db.Get_DataTable())
+                        using (DataTable dtChildren = db.Get_DataTable())
                         {
-                            foreach (DataRow selectedRow in dtSelected.Rows)
+                            foreach (DataRow childRow in dtChildren.Rows)
                             {
-                                if (!currentValues.ContainsKey(selectedRow["IPAddress"].ToString()))
-                                    currentValues.Add(selectedRow["IPAddress"].ToString(), new Models.DeviceData() { ParentIp = selectedRow.Field<string>("ParentIP"), PortNumber = selectedRow.Field<int>("ParentPort"), DeviceName = selectedRow.Field<string>("DeviceName") });
+                                if (!currentValues.ContainsKey(childRow["IPAddress"].ToString()))
+                                    currentValues.Add(childRow["IPAddress"].ToString(), new Models.DeviceData() { ParentIp = childRow.Field<string>("ParentIP"), PortNumber = childRow.Field<int>("ParentPort"), DeviceName = childRow.Field<string>("DeviceName") });
                             }
                         }
 
@@ -437,9 +437,8 @@ namespace HealthMonitor
                                     if (innerDt.Rows.Count > 0)
                                     {
                                         dr = ConfigurationTable.NewRow();
-                                        // The existing comment's reasoning: a device with at most
-                                        // one port gets only one row, so 1 is the only port number
-                                        // it can have.
+                                        // A device with at most one port gets only one row, so 1
+                                        // is the only port number it can have.
                                         dr["PortNumber"] = 1;    //Always going to be 1, since the rest will not be available
                                         dr["OtherDevice"] = innerDt.Rows[0].Field<string>("DeviceName");
                                         dr["OtherIP"] = innerDt.Rows[0].Field<string>("IPAddress");
@@ -536,7 +535,7 @@ namespace HealthMonitor
         public void ChangePageBack(object param)
         {
             ChangePageEventArgs e = new ChangePageEventArgs();
-            e.NextPage = (typeof(DeviceLibraryView));
+            e.NextPage = typeof(DeviceLibraryView);
             // Passes the user and privilege on so the next page keeps the same rights.
             e.StringProperties = new string[] { Username, Privilege };
             this.OnChangePage(e);
@@ -701,7 +700,7 @@ namespace HealthMonitor
                             string ip = "";
                             string otherIP = row.Field<string>("OtherIP");
                             string deviceName = row.Field<string>("OtherDevice");
-                            bool original = false;
+                            bool unhooked = false;
                             bool child = false;
                             //Setting up parent
                             if (this.SelectedRow != null)
@@ -725,7 +724,7 @@ namespace HealthMonitor
                                     else
                                     {
                                         db.CmdToExecute.Parameters.AddWithValue("@ip", "");
-                                        original = true;
+                                        unhooked = true;
                                         currentValues.Remove(otherIP);
                                     }
                                 }
@@ -767,7 +766,7 @@ namespace HealthMonitor
                             {
                                 // A cleared port's former device is written with the out-of-range
                                 // port and an empty parent, unhooking it.
-                                if (!original)
+                                if (!unhooked)
                                 {
                                     db.CmdToExecute.Parameters.AddWithValue("@port", portNum);
                                     if (currentValues.ContainsKey(otherIP))

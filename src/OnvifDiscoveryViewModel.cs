@@ -34,7 +34,7 @@ namespace HealthMonitor
         /// Filled during ONVIF discovery and never cleared, so addresses from earlier searches are
         /// queried again.
         /// </summary>
-        List<Uri> DevicesIP;
+        List<Uri> deviceURIs;
         /// <summary>
         /// Shared by the UPnP search and the per-device queries; each new UPnP search replaces it.
         /// </summary>
@@ -47,7 +47,6 @@ namespace HealthMonitor
         readonly object discoveredLock = new object();
 
         private ObservableCollection<DiscoveredDevice> deviceTable;
-        private ObservableCollection<DiscoveredDevice> tmp;
 
         private string currentOption;
         private ICommand selectedDeviceChanged;
@@ -64,7 +63,7 @@ namespace HealthMonitor
             this.CanAddDevice = false;
             this.AddDevice = new RelayCommand(AddDevicesButtonPress, param => CanAddDevice);
             this.SelectedDeviceChanged = new RelayCommand(SelectedChanged, param => true);
-            DevicesIP = new List<Uri>();
+            deviceURIs = new List<Uri>();
         }
         #endregion
 
@@ -180,7 +179,7 @@ namespace HealthMonitor
                     {
                         db.Establish_DB_Connection();
                         String cmdString = "SELECT Name FROM (SELECT Name, IPAddress FROM MainDevices UNION ALL SELECT Name, IPAddress FROM ConnectedDevices) a WHERE IPAddress = @ipadd";
-                        db.Establish_DB_Command(@cmdString);
+                        db.Establish_DB_Command(cmdString);
                         db.CmdToExecute.Parameters.AddWithValue("@ipadd", res.AsyncState.ToString());
                         using (DataTable dtip = db.Get_DataTable())
                         {
@@ -226,10 +225,10 @@ namespace HealthMonitor
                                 DiscoveredDevice dev = new DiscoveredDevice("", "", false, "");
                                 try
                                 {
-                                    XmlDocument xXD = new XmlDocument();
+                                    XmlDocument description = new XmlDocument();
                                     // External entities and the DTD are not processed, and only http
                                     // or https locations are fetched.
-                                    xXD.XmlResolver = null;
+                                    description.XmlResolver = null;
                                     XmlReaderSettings readerSettings = new XmlReaderSettings();
                                     readerSettings.DtdProcessing = DtdProcessing.Ignore;
                                     Uri location;
@@ -240,11 +239,11 @@ namespace HealthMonitor
                                     }
                                     using (XmlReader reader = XmlReader.Create(location.AbsoluteUri, readerSettings))
                                     {
-                                        xXD.Load(reader);
+                                        description.Load(reader);
                                     }
                                     // Any failure to fetch or find root/device/modelDescription leaves
                                     // the device listed as Unknown.
-                                    dev.Device = xXD["root"]["device"]["modelDescription"].InnerText;
+                                    dev.Device = description["root"]["device"]["modelDescription"].InnerText;
                                     dev.IPAddress = RemoteIpEndPoint.Address.ToString();
                                 }
                                 catch
@@ -256,7 +255,7 @@ namespace HealthMonitor
                                 {
                                     db.Establish_DB_Connection();
                                     String cmdString = "SELECT Name FROM (SELECT Name, IPAddress FROM MainDevices UNION ALL SELECT Name, IPAddress FROM ConnectedDevices) a WHERE IPAddress = @ipadd";
-                                    db.Establish_DB_Command(@cmdString);
+                                    db.Establish_DB_Command(cmdString);
                                     db.CmdToExecute.Parameters.AddWithValue("@ipadd", RemoteIpEndPoint.Address.ToString());
                                     using (DataTable dtip = db.Get_DataTable())
                                     {
@@ -289,7 +288,7 @@ namespace HealthMonitor
         /// </summary>
         private void FindCompleted(object sender, FindCompletedEventArgs e)
         {
-            foreach (Uri URI in DevicesIP)
+            foreach (Uri URI in deviceURIs)
             {
                 GetDeviceInfo(URI);
             }
@@ -307,8 +306,7 @@ namespace HealthMonitor
             {
                 CanAddDevice = true;
                 DiscoveredDevice selected = items[0] as DiscoveredDevice;
-                DiscoveredDevice device = new DiscoveredDevice(selected.Device, selected.IPAddress, selected.InLibrary, selected.Name);
-                this.SelectedDevice = device;
+                this.SelectedDevice = new DiscoveredDevice(selected.Device, selected.IPAddress, selected.InLibrary, selected.Name);
             }
         }
 
@@ -403,9 +401,9 @@ namespace HealthMonitor
         {
             foreach (Uri uri in e.EndpointDiscoveryMetadata.ListenUris)
             {
-                if (!DevicesIP.Contains(uri))
+                if (!deviceURIs.Contains(uri))
                 {
-                    DevicesIP.Add(uri);
+                    deviceURIs.Add(uri);
                 }
             }
         }
