@@ -64,11 +64,6 @@ namespace HealthMonitor
         /// </summary>
         private Func<string,bool> freeRunResponseReference;
 
-        /// <summary>
-        /// Cache of online statuses for devices
-        /// </summary>
-        Dictionary<string, bool> isDevceOnline;
-
         private bool disposed = false;
 
         #region MappingViewModel Constructor
