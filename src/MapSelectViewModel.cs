@@ -250,7 +250,6 @@ namespace HealthMonitor
         /// </summary>
         public void LoadMap(object parameter)
         {
-            string path = string.Empty;
             string filename = string.Empty;
 
             using (OpenFileDialog openFileDialog = new OpenFileDialog())
