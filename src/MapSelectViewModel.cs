@@ -183,16 +183,16 @@ namespace HealthMonitor
                     // This must run before the insert, or two rows would be marked current.
                     string commandString = "UPDATE Maps SET [Current]=@off WHERE [Current]=@on";
                     dbUtil.Establish_DB_Command(commandString);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@off", (object)0);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@on", (object)1);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@off", 0);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@on", 1);
                     dbUtil.Execute_SQL();
 
                     // A failed insert (a name already taken, or none) throws here; disposing the
                     // connection rolls the cleared flags back, so the current map stays current.
                     commandString = "INSERT INTO Maps (ImageSource, MapName, [Current]) VALUES (@src, @name, 1)";
                     dbUtil.Establish_DB_Command(commandString);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@src", (object)this.SavedMapsList[this.MapIndex].ImagePath);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@name", (object)this.MapName);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@src", this.SavedMapsList[this.MapIndex].ImagePath);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@name", this.MapName);
                     dbUtil.CmdToExecute.ExecuteNonQuery();
                     if (!dbUtil.Commit_Transaction())
                         return;
@@ -265,10 +265,10 @@ namespace HealthMonitor
                     string str = imageCodecInfo.CodecName.Substring(8).Replace("Codec", "Files").Trim();
                     // Each entry has the form "Label (patterns)|patterns", joined by "|" after the
                     // first one.
-                    openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", (object)openFileDialog.Filter, (object)delimiter, (object)str, (object)imageCodecInfo.FilenameExtension);
+                    openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", openFileDialog.Filter, delimiter, str, imageCodecInfo.FilenameExtension);
                     delimiter = "|";
                 }
-                openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", (object)openFileDialog.Filter, (object)delimiter, (object)"All Files", (object)"*.*");
+                openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", openFileDialog.Filter, delimiter, "All Files", "*.*");
                 openFileDialog.DefaultExt = ".png";
                 // FilterIndex is 1-based, so 2 preselects the second encoder entry.
                 openFileDialog.FilterIndex = 2;
