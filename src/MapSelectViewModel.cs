@@ -262,10 +262,10 @@ namespace HealthMonitor
                 {
                     // Builds a filter label from the codec name by dropping its first 8 characters
                     // and renaming "Codec" to "Files".
-                    string str = imageCodecInfo.CodecName.Substring(8).Replace("Codec", "Files").Trim();
+                    string label = imageCodecInfo.CodecName.Substring(8).Replace("Codec", "Files").Trim();
                     // Each entry has the form "Label (patterns)|patterns", joined by "|" after the
                     // first one.
-                    openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", openFileDialog.Filter, delimiter, str, imageCodecInfo.FilenameExtension);
+                    openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", openFileDialog.Filter, delimiter, label, imageCodecInfo.FilenameExtension);
                     delimiter = "|";
                 }
                 openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", openFileDialog.Filter, delimiter, "All Files", "*.*");
