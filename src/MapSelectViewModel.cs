@@ -281,9 +281,7 @@ namespace HealthMonitor
                 filename = openFileDialog.SafeFileName;
                 try
                 {
-                    Stream fileStream = openFileDialog.OpenFile();
-
-                    using (StreamReader sr = new StreamReader(fileStream))
+                    using (StreamReader sr = new StreamReader(openFileDialog.OpenFile()))
                     using (Image image = Image.FromStream(sr.BaseStream))
                     {
                         // The saved copy keeps the original file name, so a file of the same name in
