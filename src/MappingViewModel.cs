@@ -462,7 +462,7 @@ namespace HealthMonitor
                         db.Establish_DB_Command(temp);
                         db.CmdToExecute.Parameters.AddWithValue("@ip", dr.Field<string>("IPAddress"));
                         string parentHost = "";
-                        int portor = 0;
+                        int port = 0;
                         using (DataTable odt = db.Get_DataTable())
                         {
                             if (odt.Rows.Count > 0)
@@ -476,7 +476,7 @@ namespace HealthMonitor
                                 if (!(odr.Field<int>("NumberOfPorts") > 1))
                                 {
                                     parentHost = ApplicationViewModel.GetDeviceFromIP(odr.Field<string>("ParentIP"));
-                                    portor = odr.Field<int>("ParentPort");
+                                    port = odr.Field<int>("ParentPort");
                                 }
                                 else
                                 {
@@ -491,14 +491,14 @@ namespace HealthMonitor
                                     }
 
                                     parentHost = "";
-                                    portor = numberOfPortsTaken;
+                                    port = numberOfPortsTaken;
                                 }
                             }
                         }
 
                         // Unplaced icons start with IsPlaced false and zero coordinates.
                         IconData obj = new IconData(IconManager.GetImage(dr["DeviceType"].ToString()), dr["DeviceName"].ToString(), dr["IPAddress"].ToString(),
-                            dr["DeviceType"].ToString(), parentHost, portor.ToString(), "0", false,
+                            dr["DeviceType"].ToString(), parentHost, port.ToString(), "0", false,
                             0, 0, 0, IconStatus.Normal);
 
 
@@ -552,7 +552,7 @@ namespace HealthMonitor
                             util.Establish_DB_Command(temp);
                             util.CmdToExecute.Parameters.AddWithValue("@ip", dr.Field<string>("IPAddress"));
                             string parentHost = "";
-                            int portor = 0;
+                            int port = 0;
                             using (DataTable odt = util.Get_DataTable())
                             {
                                 if (odt.Rows.Count > 0)
@@ -562,7 +562,7 @@ namespace HealthMonitor
                                     if (!(odr.Field<int>("NumberOfPorts") > 1))
                                     {
                                         parentHost = ApplicationViewModel.GetDeviceFromIP(odr.Field<string>("ParentIP"));
-                                        portor = odr.Field<int>("ParentPort");
+                                        port = odr.Field<int>("ParentPort");
                                     }
                                     else
                                     {
@@ -577,7 +577,7 @@ namespace HealthMonitor
                                         }
 
                                         parentHost = "";
-                                        portor = numberOfPortsTaken;
+                                        port = numberOfPortsTaken;
                                     }
                                 }
                             }
@@ -585,7 +585,7 @@ namespace HealthMonitor
                             // and PlacementY to be non-null. A DBNull throws InvalidCastException,
                             // which the catch below reports.
                             IconData obj = new IconData(IconManager.GetImage(dr["DeviceType"].ToString()), (string)dr["DeviceName"], (string)dr["IPAddress"],
-                                (string)dr["DeviceType"], parentHost, portor.ToString(), "0", true,
+                                (string)dr["DeviceType"], parentHost, port.ToString(), "0", true,
                                 (int)dr["PlacementX"], (int)dr["PlacementY"], 0, IconStatus.Normal);
 
                             // Determine if device is offline, on a worker thread so that an
