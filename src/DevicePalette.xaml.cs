@@ -148,9 +148,9 @@ namespace HealthMonitor
 
         #region Public Methods
 
-        public static void SetCanDrag(UIElement element, bool o)
+        public static void SetCanDrag(UIElement element, bool value)
         {
-            element.SetValue(CanDragProperty, o);
+            element.SetValue(CanDragProperty, value);
         }
         /// <summary>
         /// The second parameter is ignored; it only matches the getter's call shape.
@@ -280,12 +280,12 @@ namespace HealthMonitor
             }
 
             Point currentPos = e.GetPosition(element.Parent as UIElement);
-            Point elementCenter = e.GetPosition(element);
+            Point pointerInElement = e.GetPosition(element);
             Point location = new Point();
             // Top left of the element in parent coordinates, by the same offset rule used while
             // moving.
-            location.X = currentPos.X - elementCenter.X;
-            location.Y = currentPos.Y - elementCenter.Y;
+            location.X = currentPos.X - pointerInElement.X;
+            location.Y = currentPos.Y - pointerInElement.Y;
 
             Vector diff = InitialPos - currentPos;
             // Movement within the system drag threshold on both axes counts as a click, which
