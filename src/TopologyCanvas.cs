@@ -84,10 +84,10 @@ namespace HealthMonitor
             // Removes all children, including the old curves, before re-adding.
             canvas.Children.Clear();
 
-            double mainIconLeft = (canvas.ActualWidth - canvas.IconWidth) / 2;
+            double centredIconLeft = (canvas.ActualWidth - canvas.IconWidth) / 2;
             double mainIconTop = (canvas.ActualHeight - canvas.IconWidth) / 2;
             // Main icon sits 2.5 icon widths left of centre; with width 50 that is 125 units.
-            double lineRelativeLeftPoint = mainIconLeft - 2.5 * canvas.IconWidth;
+            double lineRelativeLeftPoint = centredIconLeft - 2.5 * canvas.IconWidth;
             double lineRelativeTopPoint = mainIconTop;
             // Curves start at the vertical middle of the main icon and at its right edge.
             double lineConnectedIconTopPoint = mainIconTop + canvas.IconWidth / 2;
@@ -165,8 +165,8 @@ namespace HealthMonitor
                     Point start = new Point(lineConnectionIconLeft, controlPoint[i, 0]);
                     // The middle points sit halfway across each gap, giving an S shape whose ends
                     // are flat.
-                    lines.Points.Add(new Point(mainIconLeft - (mainIconLeft - lineConnectionIconLeft) / 2, controlPoint[i, 1]));
-                    lines.Points.Add(new Point(((rightIconLeft - mainIconLeft) / 2) + mainIconLeft, controlPoint[i, 2]));
+                    lines.Points.Add(new Point(centredIconLeft - (centredIconLeft - lineConnectionIconLeft) / 2, controlPoint[i, 1]));
+                    lines.Points.Add(new Point(((rightIconLeft - centredIconLeft) / 2) + centredIconLeft, controlPoint[i, 2]));
                     lines.Points.Add(new Point(rightIconLeft, controlPoint[i, 3]));
 
                     Path path = new Path();
