@@ -120,15 +120,15 @@ namespace HealthMonitor
                             DataRow newRow = DeviceList.NewRow();
                             newRow["DeviceName"] = r["DeviceName"];
                             DeviceList.Rows.Add(newRow);
-                            IconData d1 = new IconData();
-                            d1.DeviceName = r["DeviceName"].ToString();
-                            d1.IPAddress = r["IPAddress"].ToString();
-                            d1.DeviceType = r["DeviceType"].ToString();
-                            d1.ParentDevice = "";
+                            IconData device = new IconData();
+                            device.DeviceName = r["DeviceName"].ToString();
+                            device.IPAddress = r["IPAddress"].ToString();
+                            device.DeviceType = r["DeviceType"].ToString();
+                            device.ParentDevice = "";
                             // Port holds the child count here, not a port number. A device with
                             // three children gets Port "3".
-                            d1.Port = rowCount.ToString();
-                            MainDevices.Add(d1);
+                            device.Port = rowCount.ToString();
+                            MainDevices.Add(device);
                         }
                     }
                     d.Close_DB_Connection();
@@ -161,16 +161,16 @@ namespace HealthMonitor
                 DataRowView d = this.SelectedDevice as DataRowView;
                 if (d != null)
                 {
-                    string selectedD = d.Row["DeviceName"].ToString();
+                    string selectedName = d.Row["DeviceName"].ToString();
                     foreach (IconData icon in MainDevices)
                     {
                         // Matching is by name, so if two devices share a name only the first one
                         // in MainDevices is ever shown.
-                        if (icon.DeviceName == selectedD)
+                        if (icon.DeviceName == selectedName)
                         {
                             // The ping runs on the calling thread and can block it for up to one
                             // second.
-                            if (IsOnline(selectedD))
+                            if (IsOnline(selectedName))
                                 icon.DeviceStatus = IconStatus.Normal;
                             else
                                 icon.DeviceStatus = IconStatus.PendingAlert;
@@ -194,13 +194,13 @@ namespace HealthMonitor
                                             cmdString = "SELECT ParentIP FROM Devices WHERE IPAddress=@ip";
                                             d2.Establish_DB_Command(@cmdString);
                                             d2.CmdToExecute.Parameters.AddWithValue("@ip", icon.IPAddress);
-                                            using (DataTable dTables = d2.Get_DataTable())
+                                            using (DataTable dtParent = d2.Get_DataTable())
                                             {
-                                                if (dTables.Rows.Count > 0)
+                                                if (dtParent.Rows.Count > 0)
                                                 {
                                                     cmdString = "SELECT DeviceName, DeviceType FROM Devices WHERE IPAddress=@parentip";
                                                     d2.Establish_DB_Command(@cmdString);
-                                                    d2.CmdToExecute.Parameters.AddWithValue("@parentip", dTables.Rows[0].Field<string>("ParentIP"));
+                                                    d2.CmdToExecute.Parameters.AddWithValue("@parentip", dtParent.Rows[0].Field<string>("ParentIP"));
                                                     using (var dtDevice = d2.Get_DataTable())
                                                     {
                                                         if (dtDevice.Rows.Count > 0)
@@ -211,7 +211,7 @@ namespace HealthMonitor
                                                             c.Port = "1";
                                                             c.ParentDevice = icon.DeviceName;
                                                             c.DeviceName = dtDevice.Rows[0]["DeviceName"].ToString();
-                                                            c.IPAddress = dTables.Rows[0].Field<string>("ParentIP");
+                                                            c.IPAddress = dtParent.Rows[0].Field<string>("ParentIP");
                                                             c.DeviceType = dtDevice.Rows[0]["DeviceType"].ToString();
                                                             c.DeviceStatus = IconStatus.Normal;
                                                             ConnectedIconList.Add(c);
