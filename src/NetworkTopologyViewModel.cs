@@ -310,8 +310,7 @@ namespace HealthMonitor
             }
             try
             {
-                bool success = System.Net.IPAddress.TryParse(ip, out ipAddress);
-                if (!success)
+                if (!System.Net.IPAddress.TryParse(ip, out ipAddress))
                     return false;
                 // Any address starting with "0" counts as online and is never pinged.
                 if (ip.StartsWith("0"))
