@@ -35,15 +35,15 @@ namespace HealthMonitor
 
         public MapSelectViewModel()
         {
-            this.BackButton = new RelayCommand(new Action<object>(this.ChangePageBack), param => true);
-            this.PreviousButton = new RelayCommand(new Action<object>(this.DisplayPreviousMap), param => true);
-            this.NextButton = new RelayCommand(new Action<object>(this.DisplayNextMap), param => true);
+            this.BackButton = new RelayCommand(this.ChangePageBack, param => true);
+            this.PreviousButton = new RelayCommand(this.DisplayPreviousMap, param => true);
+            this.NextButton = new RelayCommand(this.DisplayNextMap, param => true);
             this.CanSelectMap = true;
-            this.SelectButton = new RelayCommand(new Action<object>(this.SelectMap), param => this.CanSelectMap);
+            this.SelectButton = new RelayCommand(this.SelectMap, param => this.CanSelectMap);
             this.CanRemoveImage = true;
-            this.RemoveImageButton = new RelayCommand(new Action<object>(this.RemoveMap), param => this.CanRemoveImage);
+            this.RemoveImageButton = new RelayCommand(this.RemoveMap, param => this.CanRemoveImage);
             this.CanLoadMap = true;
-            this.LoadButton = new RelayCommand(new Action<object>(this.LoadMap), param => this.CanLoadMap);
+            this.LoadButton = new RelayCommand(this.LoadMap, param => this.CanLoadMap);
         }
 
         public override void LoadViewModel(ChangePageEventArgs args)
