@@ -35,15 +35,15 @@ namespace HealthMonitor
 
         public MapSelectViewModel()
         {
-            this.BackButton = new RelayCommand(new Action<object>(this.ChangePageBack), param => true);
-            this.PreviousButton = new RelayCommand(new Action<object>(this.DisplayPreviousMap), param => true);
-            this.NextButton = new RelayCommand(new Action<object>(this.DisplayNextMap), param => true);
+            this.BackButton = new RelayCommand(this.ChangePageBack, param => true);
+            this.PreviousButton = new RelayCommand(this.DisplayPreviousMap, param => true);
+            this.NextButton = new RelayCommand(this.DisplayNextMap, param => true);
             this.CanSelectMap = true;
-            this.SelectButton = new RelayCommand(new Action<object>(this.SelectMap), param => this.CanSelectMap);
+            this.SelectButton = new RelayCommand(this.SelectMap, param => this.CanSelectMap);
             this.CanRemoveImage = true;
-            this.RemoveImageButton = new RelayCommand(new Action<object>(this.RemoveMap), param => this.CanRemoveImage);
+            this.RemoveImageButton = new RelayCommand(this.RemoveMap, param => this.CanRemoveImage);
             this.CanLoadMap = true;
-            this.LoadButton = new RelayCommand(new Action<object>(this.LoadMap), param => this.CanLoadMap);
+            this.LoadButton = new RelayCommand(this.LoadMap, param => this.CanLoadMap);
         }
 
         public override void LoadViewModel(ChangePageEventArgs args)
@@ -183,16 +183,16 @@ namespace HealthMonitor
                     // This must run before the insert, or two rows would be marked current.
                     string commandString = "UPDATE Maps SET [Current]=@off WHERE [Current]=@on";
                     dbUtil.Establish_DB_Command(commandString);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@off", (object)0);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@on", (object)1);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@off", 0);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@on", 1);
                     dbUtil.Execute_SQL();
 
                     // A failed insert (a name already taken, or none) throws here; disposing the
                     // connection rolls the cleared flags back, so the current map stays current.
                     commandString = "INSERT INTO Maps (ImageSource, MapName, [Current]) VALUES (@src, @name, 1)";
                     dbUtil.Establish_DB_Command(commandString);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@src", (object)this.SavedMapsList[this.MapIndex].ImagePath);
-                    dbUtil.CmdToExecute.Parameters.AddWithValue("@name", (object)this.MapName);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@src", this.SavedMapsList[this.MapIndex].ImagePath);
+                    dbUtil.CmdToExecute.Parameters.AddWithValue("@name", this.MapName);
                     dbUtil.CmdToExecute.ExecuteNonQuery();
                     if (!dbUtil.Commit_Transaction())
                         return;
@@ -250,7 +250,6 @@ namespace HealthMonitor
         /// </summary>
         public void LoadMap(object parameter)
         {
-            string path = string.Empty;
             string filename = string.Empty;
 
             using (OpenFileDialog openFileDialog = new OpenFileDialog())
@@ -263,13 +262,13 @@ namespace HealthMonitor
                 {
                     // Builds a filter label from the codec name by dropping its first 8 characters
                     // and renaming "Codec" to "Files".
-                    string str = imageCodecInfo.CodecName.Substring(8).Replace("Codec", "Files").Trim();
+                    string label = imageCodecInfo.CodecName.Substring(8).Replace("Codec", "Files").Trim();
                     // Each entry has the form "Label (patterns)|patterns", joined by "|" after the
                     // first one.
-                    openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", (object)openFileDialog.Filter, (object)delimiter, (object)str, (object)imageCodecInfo.FilenameExtension);
+                    openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", openFileDialog.Filter, delimiter, label, imageCodecInfo.FilenameExtension);
                     delimiter = "|";
                 }
-                openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", (object)openFileDialog.Filter, (object)delimiter, (object)"All Files", (object)"*.*");
+                openFileDialog.Filter = string.Format("{0}{1}{2} ({3})|{3}", openFileDialog.Filter, delimiter, "All Files", "*.*");
                 openFileDialog.DefaultExt = ".png";
                 // FilterIndex is 1-based, so 2 preselects the second encoder entry.
                 openFileDialog.FilterIndex = 2;
@@ -282,9 +281,7 @@ namespace HealthMonitor
                 filename = openFileDialog.SafeFileName;
                 try
                 {
-                    Stream fileStream = openFileDialog.OpenFile();
-
-                    using (StreamReader sr = new StreamReader(fileStream))
+                    using (StreamReader sr = new StreamReader(openFileDialog.OpenFile()))
                     using (Image image = Image.FromStream(sr.BaseStream))
                     {
                         // The saved copy keeps the original file name, so a file of the same name in
